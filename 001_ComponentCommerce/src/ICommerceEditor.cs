@@ -1,0 +1,11 @@
+/// <summary>
+/// Editor lifecycle: Create, Load, then Save.
+/// </summary>
+public interface ICommerceEditor
+{
+    void Save();
+    
+    void Create();
+    
+    void Load();
+}

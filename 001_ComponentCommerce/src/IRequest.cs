@@ -1,0 +1,13 @@
+using System;
+
+
+namespace Component_Commerce
+{
+	/// <summary>
+	/// Implementations must call onEndRequest with the request's success.
+	/// </summary>
+	public interface IRequest
+	{
+		void SendRequest(Action<bool> onEndRequest);
+    }
+}

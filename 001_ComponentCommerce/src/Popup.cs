@@ -1,0 +1,6 @@
+namespace Component_Commerce
+{
+    public abstract class Popup : Panel
+    {
+    }
+}

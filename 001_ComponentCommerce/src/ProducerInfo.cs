@@ -1,0 +1,14 @@
+using UnityEngine;
+
+public class ProducerInfo : MonoBehaviour
+{
+    void Start()
+    {
+        
+    }
+
+    void Update()
+    {
+        
+    }
+}

@@ -1,0 +1,10 @@
+namespace Component_Commerce
+{
+    /// <summary>
+    /// Data for a TableViewTitle row.
+    /// </summary>
+    public class TableViewTitleData : TableViewObjectData
+    {
+        public string title;
+    }
+}

@@ -1,0 +1,290 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using Component_MusicXml;
+using UnityEngine;
+
+namespace Component_Gakufu
+{
+	/// <summary>
+	/// Flat list of the staves of all selected parts, with the index range of each part and the
+	/// brace groups.
+	/// </summary>
+	public class PartsData
+	{
+		public class Group
+		{
+			public int Count;
+
+			public string Id;
+
+			public int Offset;
+		}
+
+		public class BraceGroup
+		{
+			public int Count;
+
+			public int Offset;
+
+			public GroupSymbol Type;
+		}
+
+		public List<BraceGroup> BraceGroups
+		{
+			get { return braceGroups; }
+		}
+
+		public int Count
+		{
+			get { return staves.Count; }
+		}
+
+		public List<Group> Groups
+		{
+			get { return parts; }
+		}
+
+		/// <summary>
+		/// Gets the <see cref="StaffData"/> with the specified index.
+		/// </summary>
+		public StaffData this[int index]
+		{
+			get { return staves[index]; }
+		}
+
+		public void CalculateVerticalLayout(float spaceHeight)
+		{
+			// The gap between staves is seven spaces of the base height, and it is not scaled by
+			// the multiplier.
+			var lineSpace = spaceHeight * 7f;
+
+			var y = 0f;
+			foreach (var staff in staves)
+			{
+				var multiplier = 1f;
+
+				switch (staff.ClefSign)
+				{
+					case ClefSign.TAB:
+					{
+						// This is a very tall staff, so make it easier to read.
+						multiplier = 1.5f;
+						break;
+					}
+					case ClefSign.Percussion:
+					{
+						// Percussion staves with 2 or 3 lines are doubled in spacing, so that they
+						// stay visible.
+						if (staff.Lines == 2 || staff.Lines == 3)
+							multiplier = 2f;
+						break;
+					}
+				}
+
+				staff.Y = y;
+				staff.SpaceHeight = spaceHeight * multiplier;
+				staff.Multiplier = multiplier;
+
+				// Height uses the scaled space height just set, so a 5-line TAB staff at
+				// spaceHeight 10 uses 60 + 70.
+				y += (staff.Height + lineSpace);
+			}
+		}
+
+		/// <summary>
+		/// Gets the index.
+		/// </summary>
+		/// <param name="part">The part index.</param>
+		/// <param name="staff">The staff index, zero-based.</param>
+		/// <returns></returns>
+		public int GetIndex(int part, int staff)
+		{
+			// Part is the position among the selected parts, not the original score part index.
+			var partData = parts[part];
+			return partData.Offset + staff;
+		}
+
+		/// <summary>
+		/// Gets the staff.
+		/// </summary>
+		/// <param name="part">The part index.</param>
+		/// <param name="staff">The staff index, zero-based.</param>
+		/// <returns></returns>
+		public StaffData GetStaff(int part, int staff)
+		{
+			var i = GetIndex(part, staff);
+			return this[i];
+		}
+
+		public void Initialize(MeasureData measure, ScoreHeaderData scoreHeaderData)
+		{
+			foreach (var part in measure.MeasureParts)
+			{
+				int staffCount;
+				int lineCount;
+				GetStaffAndLineCount(part, out staffCount, out lineCount);
+
+				ClefSign clefSign;
+				GetClefSign(part, out clefSign);
+
+				var stavesList = new List<StaffData>();
+				for (var i = 0; i < staffCount; i++)
+				{
+					var staff = new StaffData
+					{
+						Lines = lineCount,
+						ClefSign = clefSign
+					};
+
+					stavesList.Add(staff);
+				}
+
+				// Staves are appended in part order, which gives each part a contiguous Offset
+				// range.
+				Add(stavesList, part.PartId);
+			}
+
+			CreateBraceGroups(scoreHeaderData);
+			MarkStavesThatHaveBrackets();
+		}
+
+		private static void GetClefSign(Measure part, out ClefSign clefSign)
+		{
+			// The last clef found in the measure wins, and every staff of the part gets the same
+			// sign.
+			clefSign = ClefSign.None;
+			foreach (var element in part.Elements)
+			{
+				var attributes = element as Attributes;
+				if (attributes == null || attributes.Clefs == null)
+					continue;
+
+				foreach (var clef in attributes.Clefs)
+					clefSign = clef.Sign;
+			}
+		}
+
+		private static void GetStaffAndLineCount(Measure part, out int staffCount, out int lineCount)
+		{
+			// The defaults are one staff with five lines, and the last staff-details value applies
+			// to all staves of the part.
+			staffCount = 1;
+			lineCount = 5;
+			foreach (var element in part.Elements)
+			{
+				var attributes = element as Attributes;
+				if (attributes == null)
+					continue;
+
+				if (attributes.Staves.HasValue)
+					staffCount = attributes.Staves.Value;
+
+				if (attributes.StaffDetails == null)
+					continue;
+
+				foreach (var staffDetail in attributes.StaffDetails)
+					if (staffDetail.StaffLines.HasValue)
+						lineCount = staffDetail.StaffLines.Value;
+			}
+		}
+
+		private void Add(IList<StaffData> partStaves, string id)
+		{
+			var partIndex = parts.Count;
+			var offset = staves.Count;
+			parts.Add(new Group
+			{
+				Offset = offset,
+				Count = partStaves.Count,
+				Id = id
+			});
+			for (var i = 0; i < partStaves.Count; i++)
+			{
+				partStaves[i].Part = partIndex;
+				partStaves[i].LocalIndex = i;
+			}
+
+			staves.AddRange(partStaves);
+		}
+
+		private void CreateBraceGroups(ScoreHeaderData scoreHeaderData)
+		{
+			var startIndex = 0;
+			foreach (var partGroup in scoreHeaderData.PartGroups)
+			{
+				if (partGroup.Group == null)
+				{
+					foreach (var part in partGroup.Parts)
+					{
+						// Ungrouped entries advance by the number of parts in the entry, not by
+						// their staff count, while the grouped branch counts staves.
+						if (parts.FirstOrDefault(p => p.Id == part.Id) != null)
+							startIndex += partGroup.Parts.Count;
+					}
+
+					continue;
+				}
+
+				var partCount = 0;
+				foreach (var part in partGroup.Parts)
+				{
+					var p = parts.FirstOrDefault(p2 => p2.Id == part.Id);
+					if (p != null)
+					{
+						partCount += p.Count;
+					}
+				}
+
+				// A group that covers one staff or none gets no brace, but it still advances the
+				// offset.
+				if (partCount <= 1)
+				{
+					startIndex += partCount;
+				}
+				else
+				{
+					var braceGroup = new BraceGroup();
+					braceGroup.Count = partCount;
+					braceGroup.Offset = startIndex;
+					braceGroup.Type = partGroup.Group.GroupSymbol;
+					startIndex += partCount;
+					BraceGroups.Add(braceGroup);
+				}
+			}
+		}
+
+		private void MarkStavesThatHaveBrackets()
+		{
+			foreach (var braceGroup in braceGroups)
+			{
+				// Only bracket-type groups mark staves, and other symbols are kept only as brace
+				// groups.
+				if (braceGroup.Type == null || braceGroup.Type.Value != GroupSymbolValue.bracket)
+					continue;
+
+				try
+				{
+					for (var index = 0; index < braceGroup.Count; index++)
+					{
+						// If the group offsets run past the last staff, the loop stops at the
+						// first bad index, and the staves before it stay marked.
+						staves[index + braceGroup.Offset].IsBracketed = true;
+					}
+				}
+				catch
+				{
+					Debug.LogWarning("Problem with brace group indices");
+				}
+			}
+		}
+
+		#region Fields
+
+		private readonly List<BraceGroup> braceGroups = new List<BraceGroup>();
+		private readonly List<Group> parts = new List<Group>();
+		private readonly List<StaffData> staves = new List<StaffData>();
+
+		#endregion Fields
+	}
+}

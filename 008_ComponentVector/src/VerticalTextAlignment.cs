@@ -1,0 +1,12 @@
+namespace Component_Vector
+{
+  /// <summary>
+  /// Vertical anchor of a text block relative to its Position.
+  /// </summary>
+  public enum VerticalTextAlignment
+  {
+    Top,
+    Middle,
+    Bottom,
+  }
+}
