@@ -1,0 +1,65 @@
+// Stand-in for UnityEngine's attributes (metadata only, as the engine's serializer and inspector read them).
+using System;
+
+namespace UnityEngine
+{
+  // Unity's SerializeField has no AttributeUsage restriction (one sits on a method in the project).
+  public sealed class SerializeField : Attribute { }
+  public sealed class HideInInspector : Attribute { }
+  public sealed class ExecuteInEditMode : Attribute { }
+  public sealed class PreferBinarySerialization : Attribute { }
+  public sealed class DisallowMultipleComponent : Attribute { }
+
+  [AttributeUsage(AttributeTargets.Class, AllowMultiple = true)]
+  public sealed class RequireComponent : Attribute
+  {
+    public Type m_Type0;
+    public RequireComponent(Type requiredComponent) { m_Type0 = requiredComponent; }
+  }
+
+  [AttributeUsage(AttributeTargets.Class, Inherited = false)]
+  public sealed class CreateAssetMenuAttribute : Attribute
+  {
+    public string menuName { get; set; }
+    public string fileName { get; set; }
+    public int order { get; set; }
+  }
+
+  public abstract class PropertyAttribute : Attribute { }
+
+  public sealed class RangeAttribute : PropertyAttribute
+  {
+    public readonly float min;
+    public readonly float max;
+    public RangeAttribute(float min, float max) { this.min = min; this.max = max; }
+  }
+
+  public class SpaceAttribute : PropertyAttribute
+  {
+    public readonly float height;
+    public SpaceAttribute() { height = 8f; }
+    public SpaceAttribute(float height) { this.height = height; }
+  }
+
+  public class TooltipAttribute : PropertyAttribute
+  {
+    public readonly string tooltip;
+    public TooltipAttribute(string tooltip) { this.tooltip = tooltip; }
+  }
+
+  public class HeaderAttribute : PropertyAttribute
+  {
+    public readonly string header;
+    public HeaderAttribute(string header) { this.header = header; }
+  }
+}
+
+namespace UnityEngine.Serialization
+{
+  [AttributeUsage(AttributeTargets.Field, AllowMultiple = true)]
+  public class FormerlySerializedAsAttribute : Attribute
+  {
+    public string oldName { get; }
+    public FormerlySerializedAsAttribute(string oldName) { this.oldName = oldName; }
+  }
+}

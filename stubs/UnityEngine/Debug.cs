@@ -1,0 +1,14 @@
+// Stand-in for UnityEngine.Debug: the console is standard output (errors go to standard error).
+using System;
+
+namespace UnityEngine
+{
+  public static class Debug
+  {
+    public static void Log(object message) => Console.Out.WriteLine(message);
+    public static void LogWarning(object message) => Console.Out.WriteLine("Warning: " + message);
+    public static void LogError(object message) => Console.Error.WriteLine("Error: " + message);
+    public static void LogException(Exception exception) => Console.Error.WriteLine("Exception: " + exception);
+    public static void Assert(bool condition, object message = null) { if (!condition) LogError("Assertion failed: " + message); }
+  }
+}
