@@ -52,7 +52,8 @@ namespace Calrero.Data {
             if (csv == null)
                 return;
 
-            csv = csv.Trim();
+            // Only the end is trimmed: leading blank lines are empty first measures.
+            csv = csv.TrimEnd();
             if (string.IsNullOrEmpty(csv))
                 return;
 

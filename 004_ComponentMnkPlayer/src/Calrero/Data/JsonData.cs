@@ -1,4 +1,3 @@
-using Calrero.CommonLibrary.Extensions;
 using System;
 using UnityEngine;
 

@@ -1,4 +1,3 @@
-using Calrero.CommonLibrary.Extensions;
 using System;
 using System.Collections.Generic;
 using UnityEngine;
