@@ -60,7 +60,7 @@ namespace UnityEngine
             .OrderBy(f => f.MetadataToken);
           foreach (var f in fields)
           {
-            if (f.IsInitOnly || f.IsLiteral || f.IsNotSerialized) continue;
+            if (f.IsInitOnly || f.IsLiteral || f.IsDefined(typeof(NonSerializedAttribute), false)) continue;
             if (!f.IsPublic && !f.IsDefined(typeof(SerializeField), false)) continue;
             if (!CanSerialize(f.FieldType)) continue;
             result.Add(f);
