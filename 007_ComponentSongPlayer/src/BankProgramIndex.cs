@@ -41,12 +41,17 @@ namespace Component_SongPlayer
 		}
 
 		/// <summary>
-		/// Reads the index at the start of a bundle's file name. A name without an index (a
-		/// manifest, say) gives bank and program -1, which no song asks for.
+		/// Reads the index at the start of a bundle's file name. A name without an index, or a
+		/// bundle's manifest, gives bank and program -1, which no song asks for.
 		/// </summary>
 		public static BankProgramIndex Parse(string fileName)
 		{
 			string token = fileName ?? string.Empty;
+			if (token.EndsWith(".manifest", StringComparison.OrdinalIgnoreCase))
+			{
+				return new BankProgramIndex(-1, -1, false);
+			}
+
 			int space = token.IndexOf(' ');
 			if (space != -1)
 			{

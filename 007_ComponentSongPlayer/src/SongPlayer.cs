@@ -98,7 +98,6 @@ namespace Component_SongPlayer
 				isLooping = false;
 				Song = null;
 				events = new SequencerEvent[0];
-				Synth.AllNotesOff(true);
 				Reposition(0, true);
 			}
 
@@ -290,7 +289,8 @@ namespace Component_SongPlayer
 					break;
 				}
 
-				frame += (int)Math.Ceiling((until - tick) / ticksPerFrame);
+				// (a loop whose end lies behind the position goes back at once)
+				frame += (int)Math.Ceiling(Math.Max(0, until - tick) / ticksPerFrame);
 				tick = until;
 
 				if (reachesStop)

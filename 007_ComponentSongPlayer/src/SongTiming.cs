@@ -182,7 +182,7 @@ namespace Component_SongPlayer
 			{
 				// A 4/4 signature at tick 0 guarantees the measure loop below always has a
 				// signature for tick 0.
-				timeSigEvents.Insert(0, new TimeSignatureEvent(0, 4, 4, 0, 0));
+				timeSigEvents.Insert(0, new TimeSignatureEvent(0, 4, 2, 24, 8));
 			}
 
 			// copy it over for later -> first timing signature
