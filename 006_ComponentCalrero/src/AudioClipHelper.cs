@@ -13,7 +13,7 @@ namespace Component_Calrero
             if (audioclip == null)
             {
                 channels = 1;
-                sampleRate = 4100;
+                sampleRate = 44100;
                 data = new float[1];
                 return;
             }

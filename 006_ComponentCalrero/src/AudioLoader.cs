@@ -3,8 +3,6 @@ using UnityEngine;
 
 namespace Component_Calrero
 {
-    public delegate void AudioLoaderResult(bool success, float[] data, int channels, int samplerate);
-
     public static class AudioLoader
     {
         #region AssetBundle
