@@ -109,7 +109,7 @@ namespace Component_Gakufu
                     // The mask starts out fully transparent.
                     var maskAnimation = new VectorSprite(maskSprite, position, Vector2.one, Vector2.zero)
                     {
-                        Color = Color.clear
+                        Color = UnityEngine.Color.clear
                     };
                     Items.Add(maskAnimation);
                 }

@@ -128,8 +128,8 @@ namespace Component_Vector
       rect = GetPixelAdjustedRect();
 
       // The origin is the top-left corner. Items use a Y axis that points down, and the renderer
-      // negates Y when it writes vertices.
-      var origin = new Vector2(rect.xMin, rect.yMax);
+      // negates Y when it writes vertices, so the top edge is given negated.
+      var origin = new Vector2(rect.xMin, -rect.yMax);
 
       foreach (var item in items)
       {

@@ -32,6 +32,11 @@ namespace Component_Vector
     {
     }
 
+    public VectorSprite(Sprite sprite)
+      : this(sprite, Vector2.zero)
+    {
+    }
+
     public VectorSprite(Sprite sprite, Vector2 position, float scale)
       : this(sprite, position, sprite.GetSize() * scale, sprite.GetAnchor())
     {

@@ -7,6 +7,7 @@ namespace Component_Vector
   {
     Top,
     Middle,
+    Center = Middle,
     Bottom,
   }
 }

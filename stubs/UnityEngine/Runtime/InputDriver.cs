@@ -1,0 +1,204 @@
+// Stand-in for the mouse and keyboard: lines of standard input name a component type of an active object and one of its public
+// methods with its arguments ("FileMenu.ButtonOpen", "MetadataTab.InputFieldNameValueChanged My song"), which is what a button wired
+// to that method calls. While a file dialog is open (AwaitLine), the next line is its answer instead (an empty line cancels).
+//
+// Public entry points (namespace UnityEngine.Runtime):
+//   InputDriver.Execute(line)        run one line now (tests)
+//   InputDriver.AwaitLine(callback)  the file dialog stand-in asks for the next line; IsAwaitingLine tells whether one is asked for
+//   Engine.Run(reader) feeds lines through StartReading/Pump.
+using System;
+using System.Collections;
+using System.Collections.Concurrent;
+using System.Collections.Generic;
+using System.Globalization;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Threading;
+
+namespace UnityEngine.Runtime
+{
+  public static class InputDriver
+  {
+    private static readonly ConcurrentQueue<string> lines = new ConcurrentQueue<string>();
+    private static Action<string> awaiting;
+    private static volatile bool inputEnded;
+    private static Thread reader;
+    private static int framesSinceLine;
+    private static long coroutinesBeforeLine;
+    private static DateTime lineTime;
+
+    /// <summary>Frames a line's work is given at least before the next line is taken.</summary>
+    public static int MinFramesPerLine { get; set; } = 2;
+
+    /// <summary>Longest real time to wait for a line's coroutines to end before taking the next line.</summary>
+    public static double MaxSecondsPerLine { get; set; } = 10;
+
+    /// <summary>True once standard input has ended and every line was taken.</summary>
+    public static bool InputEnded => inputEnded && lines.IsEmpty;
+
+    /// <summary>True while a file dialog waits for its answer line.</summary>
+    public static bool IsAwaitingLine => awaiting != null;
+
+    /// <summary>The file dialog stand-in calls this: the next input line goes to the callback instead of to a component.</summary>
+    public static void AwaitLine(Action<string> callback) => awaiting = callback;
+
+    /// <summary>Withdraws the request made by AwaitLine.</summary>
+    public static void CancelAwait() => awaiting = null;
+
+    /// <summary>True when the last line's work is done: its coroutines ended (or the time ran out), or a dialog waits for a line.</summary>
+    public static bool Settled
+    {
+      get
+      {
+        if (awaiting != null) return true;
+        if (framesSinceLine < MinFramesPerLine) return false;
+        if ((DateTime.UtcNow - lineTime).TotalSeconds > MaxSecondsPerLine) return true;
+        return !Coroutines.Running.Any(c => c.Serial > coroutinesBeforeLine);
+      }
+    }
+
+    internal static void StartReading(TextReader input)
+    {
+      inputEnded = false;
+      reader = new Thread(() =>
+      {
+        try
+        {
+          string line;
+          while ((line = input.ReadLine()) != null) lines.Enqueue(line);
+        }
+        catch (Exception e)
+        {
+          Debug.LogException(e);
+        }
+        inputEnded = true;
+      }) { IsBackground = true, Name = "stdin" };
+      reader.Start();
+      framesSinceLine = MinFramesPerLine;
+    }
+
+    /// <summary>Called once per frame by Engine.Run: takes the next line when the previous one has settled. True if a line was taken.</summary>
+    internal static bool Pump()
+    {
+      framesSinceLine++;
+      if (!Settled) return false;
+      if (!lines.TryDequeue(out var line)) return false;
+      Execute(line);
+      return true;
+    }
+
+    /// <summary>Runs one input line: the answer of a waiting dialog, or a call of a public method of an active component.</summary>
+    public static void Execute(string line)
+    {
+      framesSinceLine = 0;
+      lineTime = DateTime.UtcNow;
+      coroutinesBeforeLine = Coroutines.StartedCount;
+      line = line ?? "";
+      if (awaiting != null)
+      {
+        var callback = awaiting;
+        awaiting = null;
+        callback(line.Trim());
+        return;
+      }
+      line = line.Trim();
+      if (line.Length == 0) return;
+      try
+      {
+        Call(line);
+      }
+      catch (TargetInvocationException e)
+      {
+        Debug.LogException(e.InnerException ?? e);
+      }
+      catch (Exception e)
+      {
+        Debug.LogError("Input: " + e.Message);
+      }
+    }
+
+    private static void Call(string line)
+    {
+      var space = line.IndexOf(' ');
+      var head = space < 0 ? line : line.Substring(0, space);
+      var rest = space < 0 ? "" : line.Substring(space + 1).Trim();
+      var dot = head.LastIndexOf('.');
+      if (dot <= 0) throw new ArgumentException("expected TypeName.Method, got '" + head + "'");
+      var typeName = head.Substring(0, dot);
+      var methodName = head.Substring(dot + 1);
+
+      var target = FindTarget(typeName);
+      if (target == null) throw new ArgumentException("no active component " + typeName);
+
+      var methods = target.GetType().GetMethods(BindingFlags.Instance | BindingFlags.Public).Where(m => m.Name == methodName).ToList();
+      if (methods.Count == 0) throw new ArgumentException(typeName + " has no public method " + methodName);
+
+      foreach (var method in methods.OrderByDescending(m => m.GetParameters().Length))
+      {
+        var parameters = method.GetParameters();
+        if (!TryConvert(rest, parameters, out var args)) continue;
+        var result = method.Invoke(target, args);
+        if (result is IEnumerator routine) target.StartCoroutine(routine);
+        return;
+      }
+      throw new ArgumentException("arguments '" + rest + "' do not fit " + typeName + "." + methodName);
+    }
+
+    private static MonoBehaviour FindTarget(string typeName)
+    {
+      foreach (var go in Engine.AllGameObjects())
+      {
+        if (!go.activeInHierarchy) continue;
+        foreach (var c in go.components)
+        {
+          if (!(c is MonoBehaviour mb) || c.destroyed) continue;
+          for (var t = c.GetType(); t != null && t != typeof(MonoBehaviour); t = t.BaseType)
+            if (t.Name == typeName || t.FullName == typeName) return mb;
+        }
+      }
+      return null;
+    }
+
+    /// <summary>Splits the argument text into as many parts as there are parameters (the last one takes the rest of the line) and converts each.</summary>
+    private static bool TryConvert(string rest, ParameterInfo[] parameters, out object[] args)
+    {
+      args = new object[parameters.Length];
+      if (parameters.Length == 0) return rest.Length == 0;
+      var parts = rest.Length == 0 ? new string[0] : rest.Split(new[] { ' ' }, parameters.Length, StringSplitOptions.RemoveEmptyEntries);
+      if (parameters.Length == 1 && parameters[0].ParameterType == typeof(string)) parts = new[] { rest };
+      if (parts.Length != parameters.Length) return false;
+      for (var i = 0; i < parameters.Length; i++)
+      {
+        if (!TryConvertOne(parts[i], parameters[i].ParameterType, out args[i])) return false;
+      }
+      return true;
+    }
+
+    private static bool TryConvertOne(string text, Type type, out object value)
+    {
+      value = null;
+      var inv = CultureInfo.InvariantCulture;
+      if (type == typeof(string)) { value = text; return true; }
+      if (type == typeof(int) && int.TryParse(text, NumberStyles.Integer, inv, out var i)) { value = i; return true; }
+      if (type == typeof(long) && long.TryParse(text, NumberStyles.Integer, inv, out var l)) { value = l; return true; }
+      if (type == typeof(float) && float.TryParse(text, NumberStyles.Float, inv, out var f)) { value = f; return true; }
+      if (type == typeof(double) && double.TryParse(text, NumberStyles.Float, inv, out var d)) { value = d; return true; }
+      if (type == typeof(bool) && bool.TryParse(text, out var b)) { value = b; return true; }
+      if (type.IsEnum)
+      {
+        try { value = Enum.Parse(type, text, true); return true; }
+        catch (ArgumentException) { return false; }
+      }
+      return false;
+    }
+
+    internal static void Reset()
+    {
+      while (lines.TryDequeue(out _)) { }
+      awaiting = null;
+      inputEnded = false;
+      framesSinceLine = 0;
+    }
+  }
+}
