@@ -72,7 +72,12 @@ namespace UnityEngine.Runtime
     /// <summary>Raised by Reset, so other stand-ins can forget their state too.</summary>
     public static event Action WorldReset;
 
-    /// <summary>Asks the loop to end (Application.Quit calls this).</summary>
+    static Engine()
+    {
+      Application.quitting += RequestQuit;
+    }
+
+    /// <summary>Asks the loop to end (Application.Quit calls this through Application.quitting).</summary>
     public static void RequestQuit() => quitRequested = true;
 
     // ---------------------------------------------------------------- world
