@@ -1,12 +1,16 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using Calrero.Data;
 using Component_DorderiaEditor;
 using Component_FileDialog;
 using Component_MnkEditor;
+using Component_SongPlayer;
 using Mnk.SongPackage;
+using NAudio.Midi;
 using Xunit;
+using KeySignature = Component_DorderiaEditor.KeySignature;
 
 namespace Tests
 {
@@ -129,6 +133,101 @@ namespace Tests
 
       Assert.False(isValid);
       Assert.StartsWith("The MusicXML file could not be read", results.Single().Content);
+    }
+
+    private static byte[] Export(MidiEventCollection events)
+    {
+      foreach (var track in events)
+        track.Add(new MetaEvent(MetaEventType.EndTrack, 0, track.Count == 0 ? 0 : track[track.Count - 1].AbsoluteTime));
+      using (var stream = new MemoryStream())
+      {
+        NAudio.Midi.MidiFile.Export(stream, events);
+        return stream.ToArray();
+      }
+    }
+
+    private static MidiTweaker Tweaker(byte[] bytes)
+    {
+      using (var stream = new MemoryStream(bytes))
+        return new MidiTweaker(stream);
+    }
+
+    private static MidiEventCollection Read(byte[] bytes)
+    {
+      using (var stream = new MemoryStream(bytes))
+        return new NAudio.Midi.MidiFile(stream, false).Events;
+    }
+
+    private static void AddNote(IList<MidiEvent> track, int channel, int note, long time)
+    {
+      var on = new NoteOnEvent(time, channel, note, 100, 240);
+      track.Add(on);
+      track.Add(on.OffEvent);
+    }
+
+    [Fact]
+    public void MidiTweakerEditsComeBackInSave()
+    {
+      var events = new MidiEventCollection(1, 480);
+      var conductor = events.AddTrack();
+      conductor.Add(new TempoEvent(600000, 0));
+      conductor.Add(new TimeSignatureEvent(0, 3, 2, 24, 8));
+      conductor.Add(new KeySignatureEvent(2, 0, 0));
+      conductor.Add(new TempoEvent(400000, 960));
+      var band = events.AddTrack();
+      band.Add(new PatchChangeEvent(0, 2, 25));
+      AddNote(band, 2, 60, 0);
+      AddNote(band, 10, 36, 0);
+      AddNote(band, 2, 120, 480);
+      var tweaker = Tweaker(Export(events));
+      tweaker.GetTimeSignature(out var numerator, out var denominator);
+      tweaker.GetKeySignature(out var sharpsFlats, out var majorMinor);
+      Assert.Equal((100, 3, 4, 2, 0), (tweaker.GetTempo(), numerator, denominator, sharpsFlats, majorMinor));
+
+      tweaker.SetTempo(90);
+      tweaker.SetTimeSignature(6, 8);
+      tweaker.SetKeySignature(-3, 1);
+      tweaker.SetCopyright("(c) test");
+      tweaker.TransposeChannel(2, 12);
+      tweaker.ChangeProgram(2, 40);
+      var saved = tweaker.Save();
+
+      var read = Read(saved);
+      Assert.Equal(new[] { 90, 150 }, read[0].OfType<TempoEvent>().Select(t => (int)Math.Round(t.Tempo)));
+      var time = read[0].OfType<TimeSignatureEvent>().Single();
+      Assert.Equal((6, 3), (time.Numerator, time.Denominator));
+      var key = read[0].OfType<KeySignatureEvent>().Single();
+      Assert.Equal((-3, 1), (key.SharpsFlats, key.MajorMinor));
+      Assert.Equal("(c) test", read[0].OfType<TextEvent>().Single(t => t.MetaEventType == MetaEventType.Copyright).Text);
+      var notes = read[1].OfType<NoteEvent>().Select(n => (n.Channel, n.NoteNumber, MidiEvent.IsNoteOn(n))).ToArray();
+      Assert.Equal(new[] { (2, 72, true), (10, 36, true), (2, 72, false), (10, 36, false), (2, 127, true), (2, 127, false) }, notes);
+      Assert.Equal(40, tweaker.Song.GetFirstProgramInChannel(2).Program);
+      Assert.Equal(90, Tweaker(saved).GetTempo());
+    }
+
+    [Fact]
+    public void MidiTweakerAddsWhatTheFileLacks()
+    {
+      var events = new MidiEventCollection(1, 480);
+      events.AddTrack();
+      AddNote(events.AddTrack(), 3, 60, 0);
+      var tweaker = Tweaker(Export(events));
+      tweaker.GetTimeSignature(out var numerator, out var denominator);
+      tweaker.GetKeySignature(out var sharpsFlats, out var majorMinor);
+      Assert.Equal((120, 4, 4, 0, 0), (tweaker.GetTempo(), numerator, denominator, sharpsFlats, majorMinor));
+
+      tweaker.SetTempo(75);
+      tweaker.SetTimeSignature(2, 2);
+      tweaker.SetKeySignature(1, 0);
+      tweaker.ChangeProgram(3, 19);
+
+      var song = Song.FromData(tweaker.Save(), null);
+      Assert.Equal(75, song.TempoAtStart);
+      Assert.Equal(19, song.GetFirstProgramInChannel(3).Program);
+      var read = Read(tweaker.Save());
+      Assert.Equal(0, read[1].OfType<PatchChangeEvent>().Single().AbsoluteTime);
+      Assert.Equal("2/2", read[0].OfType<TimeSignatureEvent>().Single().TimeSignature);
+      Assert.Equal("G major", KeySignature.GetName(read[0].OfType<KeySignatureEvent>().Single().SharpsFlats, 0));
     }
 
     [Fact]
