@@ -28,7 +28,7 @@ namespace Tests
     private static readonly byte[] OneNoteMidi =
     {
       0x4d, 0x54, 0x68, 0x64, 0, 0, 0, 6, 0, 0, 0, 1, 0x01, 0xe0,
-      0x4d, 0x54, 0x72, 0x6b, 0, 0, 0, 0x1b,
+      0x4d, 0x54, 0x72, 0x6b, 0, 0, 0, 0x1c,
       0, 0xff, 0x51, 3, 0x07, 0xa1, 0x20,
       0, 0xff, 0x58, 4, 4, 2, 24, 8,
       0, 0x90, 60, 100,
@@ -100,6 +100,18 @@ namespace Tests
 
       Assert.False(isValid);
       Assert.Equal("Notation", results.Single().Title);
+    }
+
+    [Fact]
+    public void UnreadableMidiIsInvalid()
+    {
+      var package = CompletePackage();
+      package.MidiBytes = OneNoteMidi.Take(20).ToArray();
+
+      var results = SongPackageValidator.Validate(package, Config(true), out var isValid);
+
+      Assert.False(isValid);
+      Assert.StartsWith("The MIDI file could not be read", results.Single().Content);
     }
 
     [Fact]

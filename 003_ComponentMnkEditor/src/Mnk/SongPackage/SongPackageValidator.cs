@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Xml.Linq;
 using Calrero.Data;
+using Component_SongPlayer;
 
 namespace Mnk.SongPackage {
     /// <summary>
@@ -36,6 +37,9 @@ namespace Mnk.SongPackage {
             if (songPackage.MidiBytes == null || songPackage.MidiBytes.Length == 0) {
                 results.Add(new SongPackageValidationResult(ValidationLevel.Error, "MIDI",
                     "The song has no MIDI file. Import one in the MIDI tab."));
+            } else if (!IsReadableMidi(songPackage.MidiBytes)) {
+                results.Add(new SongPackageValidationResult(ValidationLevel.Error, "MIDI",
+                    "The MIDI file could not be read. Import a standard MIDI file in the MIDI tab."));
             } else if (songPackage.SongData.ChannelsCount == 0) {
                 results.Add(new SongPackageValidationResult(ValidationLevel.Error, "Notation",
                     "No channel has a notation. Choose the notation of at least one channel in the MIDI tab."));
@@ -97,6 +101,15 @@ namespace Mnk.SongPackage {
                     return metaData.Language;
                 default:
                     return null;
+            }
+        }
+
+        private static bool IsReadableMidi(byte[] bytes) {
+            try {
+                Song.FromData(bytes, null);
+                return true;
+            } catch (Exception) {
+                return false;
             }
         }
 
