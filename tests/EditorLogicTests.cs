@@ -9,6 +9,8 @@ using Component_MnkEditor;
 using Component_SongPlayer;
 using Mnk.SongPackage;
 using NAudio.Midi;
+using UnityEngine;
+using UnityEngine.Runtime;
 using Xunit;
 using KeySignature = Component_DorderiaEditor.KeySignature;
 
@@ -255,18 +257,22 @@ namespace Tests
     }
   }
 
-  // The file dialog and MnkEditorFileDialog's blocker hook are static.
+  // The engine (input driver, file dialogs) and MnkEditorFileDialog's blocker hook are static.
   [Collection("Engine")]
   public class EditorFileDialogJobTests : IDisposable
   {
     private readonly string dir = Path.Combine(Path.GetTempPath(), "editor-dialog-" + Guid.NewGuid().ToString("N"));
 
-    public EditorFileDialogJobTests() { Directory.CreateDirectory(dir); }
+    public EditorFileDialogJobTests()
+    {
+      Engine.Reset();
+      Directory.CreateDirectory(dir);
+    }
 
     public void Dispose()
     {
       MnkEditorFileDialog.ChangeBlockerState = null;
-      while (FileDialog.Answer("")) { }
+      Engine.Reset();
       Directory.Delete(dir, true);
     }
 
@@ -275,16 +281,16 @@ namespace Tests
     {
       var source = Path.Combine(dir, "take 1.wav");
       File.WriteAllBytes(source, new byte[] { 1, 2, 3 });
-      var blocker = new System.Collections.Generic.List<bool>();
+      var blocker = new List<bool>();
       MnkEditorFileDialog.ChangeBlockerState = blocker.Add;
 
       ShareHelper.SaveRecording(source);
       Assert.Equal(new[] { true }, blocker);
-      Assert.True(FileDialog.Answer(Path.Combine(dir, "keep")));
+      InputDriver.Execute(Path.Combine(dir, "keep"));
 
       Assert.Equal(new byte[] { 1, 2, 3 }, File.ReadAllBytes(Path.Combine(dir, "keep.wav")));
       Assert.Equal(new[] { true, false }, blocker);
-      Assert.False(FileDialog.IsOpen);
+      Assert.False(InputDriver.IsAwaitingLine);
     }
 
     [Fact]
@@ -294,9 +300,28 @@ namespace Tests
       File.WriteAllBytes(source, new byte[] { 1 });
 
       ShareHelper.SaveRecording(source);
-      FileDialog.Answer("");
+      InputDriver.Execute("");
 
       Assert.Equal(new[] { source }, Directory.GetFiles(dir));
+    }
+
+    [Fact]
+    public void ArtworkIsLetterboxedInto256By256()
+    {
+      var wide = new Texture2D(200, 100, TextureFormat.RGBA32, false);
+      var white = new Color32[200 * 100];
+      for (var i = 0; i < white.Length; i++)
+        white[i] = new Color32(255, 255, 255, 255);
+      wide.SetPixels32(white);
+
+      var cover = new Texture2D(0, 0);
+      Assert.True(cover.LoadImage(TextureResizer.ResizeData(wide.EncodeToPNG(), 256, 256, 95)));
+
+      Assert.Equal((256, 256), (cover.width, cover.height));
+      // 200x100 fits as 256x128, with bars of 64 rows above and below.
+      Assert.True(cover.GetPixel(128, 10).r < 0.1f);
+      Assert.True(cover.GetPixel(128, 128).r > 0.9f);
+      Assert.True(cover.GetPixel(128, 245).r < 0.1f);
     }
   }
 }

@@ -1,15 +1,17 @@
-// Stand-in for the operating system's file dialogs (Component_FileDialog.FileDialog): a dialog is a prompt on standard output, answered by the next line of standard input.
+// Stand-in for the operating system's file dialogs (Component_FileDialog.FileDialog): a dialog is a prompt on standard output, answered by the next line of standard input (through the engine stand-in's input driver).
 using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using UnityEngine;
+using UnityEngine.Runtime;
 
 namespace Component_FileDialog
 {
   /// <summary>
   /// Each call opens a dialog and returns at once; the callback runs later, when the input driver
-  /// (or a test) passes the answer line to <see cref="Answer"/>. Dialogs opened together are
-  /// answered in order.
+  /// takes the next line of standard input as the answer (InputDriver.AwaitLine). Dialogs opened
+  /// together are answered in order, one line each.
   ///
   /// The answer line is the chosen path, relative paths taken from the starting directory (else
   /// the current one); an empty line cancels (null, or an empty array for OpenMultipleFiles).
@@ -21,10 +23,10 @@ namespace Component_FileDialog
     private static readonly object Gate = new object();
     private static readonly Queue<Action<string>> Open = new Queue<Action<string>>();
 
-    /// <summary>True while a dialog waits for its answer line.</summary>
-    public static bool IsOpen
+    static FileDialog()
     {
-      get { lock (Gate) return Open.Count > 0; }
+      // A reset world has no open dialogs (the driver forgets its request too).
+      Engine.WorldReset += () => { lock (Gate) Open.Clear(); };
     }
 
     public static void OpenSingleFile(string title, string startingDirectory, string[] extensions, string buttonName, Action<string> callback)
@@ -60,20 +62,21 @@ namespace Component_FileDialog
     }
 
     /// <summary>
-    /// Gives a line of input to the oldest open dialog, which closes and calls back. False (the
-    /// line is not taken) when no dialog is open.
+    /// The driver's next line closes the oldest open dialog, which calls back; a dialog still
+    /// open asks for the line after it.
     /// </summary>
-    public static bool Answer(string line)
+    private static void OnLine(string line)
     {
       Action<string> answer;
       lock (Gate)
       {
         if (Open.Count == 0)
-          return false;
+          return;
         answer = Open.Dequeue();
+        if (Open.Count > 0)
+          InputDriver.AwaitLine(OnLine);
       }
       answer(line.Trim().Trim('"'));
-      return true;
     }
 
     private static void Show(string kind, string title, string message, string startingDirectory, string defaultName,
@@ -90,8 +93,11 @@ namespace Component_FileDialog
       prompt += " [" + buttonName + "]: type the path" + (multiple ? "s separated by ';'" : "") + ", or an empty line to cancel";
 
       lock (Gate)
+      {
         Open.Enqueue(answer);
-      Console.Out.WriteLine(prompt);
+        InputDriver.AwaitLine(OnLine);
+      }
+      Debug.Log(prompt);
     }
 
     private static string Resolve(string startingDirectory, string path)
