@@ -46,9 +46,6 @@ namespace UnityEngine
 
     public int GetInstanceID() => instanceId;
 
-    /// <summary>True once Destroy has really taken effect (end of frame) or after DestroyImmediate.</summary>
-    internal bool IsDestroyed => destroyed;
-
     internal void ThrowIfDestroyed()
     {
       if (destroyed) throw new MissingReferenceException("The object of type '" + GetType().Name + "' has been destroyed but you are still trying to access it.");

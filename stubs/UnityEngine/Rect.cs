@@ -27,6 +27,15 @@ namespace UnityEngine
     public float xMax { get => Math.Max(x, x + width); set => width = value - x; }
     public float yMax { get => Math.Max(y, y + height); set => height = value - y; }
 
+    public static Rect MinMaxRect(float xmin, float ymin, float xmax, float ymax) => new Rect(xmin, ymin, xmax - xmin, ymax - ymin);
+
+    /// <summary>The point as fractions of the rectangle (0..1 on each axis, clamped).</summary>
+    public static Vector2 PointToNormalized(Rect rectangle, Vector2 point) =>
+      new Vector2(Mathf.InverseLerp(rectangle.x, rectangle.xMax, point.x), Mathf.InverseLerp(rectangle.y, rectangle.yMax, point.y));
+
+    public static Vector2 NormalizedToPoint(Rect rectangle, Vector2 normalizedRectCoordinates) =>
+      new Vector2(Mathf.Lerp(rectangle.x, rectangle.xMax, normalizedRectCoordinates.x), Mathf.Lerp(rectangle.y, rectangle.yMax, normalizedRectCoordinates.y));
+
     public bool Contains(Vector2 point) => point.x >= xMin && point.x < xMax && point.y >= yMin && point.y < yMax;
     public bool Contains(Vector3 point) => Contains((Vector2)point);
     public bool Overlaps(Rect other) => other.xMax > xMin && other.xMin < xMax && other.yMax > yMin && other.yMin < yMax;

@@ -37,6 +37,26 @@ namespace UnityEngine
     public static Vector2 Lerp(Vector2 a, Vector2 b, float t) { t = Mathf.Clamp01(t); return new Vector2(a.x + (b.x - a.x) * t, a.y + (b.y - a.y) * t); }
     public static Vector2 LerpUnclamped(Vector2 a, Vector2 b, float t) => new Vector2(a.x + (b.x - a.x) * t, a.y + (b.y - a.y) * t);
     public static Vector2 Scale(Vector2 a, Vector2 b) => new Vector2(a.x * b.x, a.y * b.y);
+    public void Scale(Vector2 scale) { x *= scale.x; y *= scale.y; }
+
+    /// <summary>Unsigned angle in degrees between the two directions.</summary>
+    public static float Angle(Vector2 from, Vector2 to)
+    {
+      var denominator = (float)Math.Sqrt(from.sqrMagnitude * to.sqrMagnitude);
+      if (denominator < 1E-15f) return 0f;
+      var dot = Mathf.Clamp(Dot(from, to) / denominator, -1f, 1f);
+      return (float)Math.Acos(dot) * Mathf.Rad2Deg;
+    }
+
+    /// <summary>Angle in degrees from one direction to the other, positive anticlockwise.</summary>
+    public static float SignedAngle(Vector2 from, Vector2 to)
+    {
+      var sign = Mathf.Sign(from.x * to.y - from.y * to.x);
+      return Angle(from, to) * sign;
+    }
+
+    public static Vector2 Perpendicular(Vector2 inDirection) => new Vector2(-inDirection.y, inDirection.x);
+    public static Vector2 ClampMagnitude(Vector2 vector, float maxLength) => vector.sqrMagnitude > maxLength * maxLength ? vector.normalized * maxLength : vector;
     public static Vector2 Min(Vector2 a, Vector2 b) => new Vector2(Mathf.Min(a.x, b.x), Mathf.Min(a.y, b.y));
     public static Vector2 Max(Vector2 a, Vector2 b) => new Vector2(Mathf.Max(a.x, b.x), Mathf.Max(a.y, b.y));
     public static Vector2 MoveTowards(Vector2 current, Vector2 target, float maxDistanceDelta)

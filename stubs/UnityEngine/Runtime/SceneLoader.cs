@@ -79,7 +79,7 @@ namespace UnityEngine.Runtime
         var type = f.FieldType;
         if (value == null)
         {
-          value = MakeValue(type, context, made);
+          value = MakeValue(type, context, made, f.Name);
           if (value == null) continue;
           f.SetValue(target, value);
         }
@@ -110,16 +110,16 @@ namespace UnityEngine.Runtime
       if (Serialization.IsSerializableClass(value.GetType())) FillObject(value, context, depth + 1, visited, receivers, made);
     }
 
-    private static object MakeValue(Type type, Component context, Action<GameObject> made)
+    private static object MakeValue(Type type, Component context, Action<GameObject> made, string fieldName)
     {
       if (type.IsArray) return Array.CreateInstance(type.GetElementType(), 0);
       if (Serialization.IsList(type)) return Activator.CreateInstance(type);
-      if (typeof(Object).IsAssignableFrom(type)) return MakeEngineObject(type, context, made);
+      if (typeof(Object).IsAssignableFrom(type)) return MakeEngineObject(type, context, made, fieldName);
       if (Serialization.IsSerializableClass(type)) return Serialization.CreateInstance(type);
       return null;
     }
 
-    private static object MakeEngineObject(Type type, Component context, Action<GameObject> made)
+    private static object MakeEngineObject(Type type, Component context, Action<GameObject> made, string fieldName)
     {
       var go = context.owner;
       if (typeof(ScriptableObject).IsAssignableFrom(type))
@@ -128,7 +128,7 @@ namespace UnityEngine.Runtime
       var isTransform = typeof(Transform).IsAssignableFrom(type);
       if (type == typeof(GameObject) || isTransform)
       {
-        var child = NewChild(go, context, type == typeof(RectTransform) || go.transform is RectTransform);
+        var child = NewChild(go, fieldName, type == typeof(RectTransform) || go.transform is RectTransform);
         made(child);
         return type == typeof(GameObject) ? (object)child : child.transform;
       }
@@ -145,7 +145,7 @@ namespace UnityEngine.Runtime
       }
       if (existing != null) return existing;
       if (type.IsAbstract) return null;
-      var holder = NewChild(go, context, go.transform is RectTransform || RequiresRect(type));
+      var holder = NewChild(go, fieldName, go.transform is RectTransform || RequiresRect(type));
       made(holder);
       return holder.AddComponent(type);
     }
@@ -153,9 +153,9 @@ namespace UnityEngine.Runtime
     private static bool RequiresRect(Type type) =>
       type.GetCustomAttributes<RequireComponent>(true).Any(r => r.Types.Contains(typeof(RectTransform)));
 
-    private static GameObject NewChild(GameObject parent, Component context, bool rect)
+    /// <summary>A new child object named after the field it fills.</summary>
+    private static GameObject NewChild(GameObject parent, string name, bool rect)
     {
-      var name = context.GetType().Name + " child";
       var child = rect ? new GameObject(name, typeof(RectTransform)) : new GameObject(name);
       if (child.sceneData != parent.sceneData)
       {

@@ -31,7 +31,7 @@ namespace UnityEngine.Runtime
 
     public static bool IsSerialized(FieldInfo f)
     {
-      if (f.IsStatic || f.IsLiteral || f.IsInitOnly || f.IsNotSerialized) return false;
+      if (f.IsStatic || f.IsLiteral || f.IsInitOnly || (f.Attributes & FieldAttributes.NotSerialized) != 0) return false;
       if (f.IsDefined(typeof(System.Runtime.CompilerServices.CompilerGeneratedAttribute), false)) return false;
       if (!f.IsPublic && !f.IsDefined(typeof(SerializeField), true)) return false;
       return IsSerializableType(f.FieldType, true);
