@@ -1,5 +1,6 @@
 // Stand-in for UnityEngine's attributes (metadata only, as the engine's serializer and inspector read them).
 using System;
+using System.Linq;
 
 namespace UnityEngine
 {
@@ -19,7 +20,7 @@ namespace UnityEngine
     public RequireComponent(Type requiredComponent) { m_Type0 = requiredComponent; }
     public RequireComponent(Type requiredComponent, Type requiredComponent2) { m_Type0 = requiredComponent; m_Type1 = requiredComponent2; }
     public RequireComponent(Type requiredComponent, Type requiredComponent2, Type requiredComponent3) { m_Type0 = requiredComponent; m_Type1 = requiredComponent2; m_Type2 = requiredComponent3; }
-    internal Type[] Types => new[] { m_Type0, m_Type1, m_Type2 };
+    internal Type[] Types => new[] { m_Type0, m_Type1, m_Type2 }.Where(t => t != null).ToArray();
   }
 
   [AttributeUsage(AttributeTargets.Class, Inherited = false)]

@@ -31,6 +31,7 @@ namespace UnityEngine
 
     private static bool NeedsRectTransform(Type type)
     {
+      if (type == null) return false;
       if (typeof(RectTransform).IsAssignableFrom(type)) return true;
       return type.GetCustomAttributes<RequireComponent>(true).Any(r => r.Types.Any(NeedsRectTransform));
     }

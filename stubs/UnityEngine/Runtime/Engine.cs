@@ -524,6 +524,7 @@ namespace UnityEngine.Runtime
       InputDriver.Reset();
       SceneManagement.SceneManager.Reset();
       UI.CanvasUpdateRegistry.Reset();
+      EventSystems.EventSystem.ResetAll();
       WorldReset?.Invoke();
     }
   }
