@@ -355,7 +355,7 @@ static float reverb_channel(Reverb *r, ReverbChannel *ch, float x)
     int i;
 
     ch->inputFilter += r->inputCoefficient * (x - ch->inputFilter);
-    x = ch->inputFilter * 0.015f; /* the combs add up: keep their sum near the input's level */
+    x = ch->inputFilter * 0.05f; /* the eight combs add up: this keeps the tail some 15-20 dB under its input */
 
     for (i = 0; i < COMBS; i++)
     {
