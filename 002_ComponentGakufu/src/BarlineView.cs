@@ -10,11 +10,11 @@ namespace Component_Gakufu {
         public readonly BarStyle BarStyle;
         public readonly bool HasDots;
 
-        public BarlineView(MusicFont musicFont, BarStyle barStyle, Repeat repeat, PartsData staves, bool onePiece) {
+        public BarlineView(MusicFont musicFont, BarStyle barStyle, Repeat repeat, PartsData staves, bool isSystemStart) {
             BarStyle = barStyle;
             HasDots = repeat != null;
 
-            if (onePiece) {
+            if (isSystemStart) {
                 float top = staves[0].Top;
                 float bottom = staves[staves.Count - 1].Bottom;
 

@@ -35,8 +35,8 @@ namespace Component_Gakufu
             Position position,
             AboveBelow? placement,
             int staffIndex,
-            float offsetX,
-            float? defaultY)
+            float offsetX = 0,
+            float? defaultY = null)
         {
             var pos = new Vector2(column.Position.x, 0);
             var unit = -musicFont.SpaceHeight / 10f;
@@ -160,9 +160,11 @@ namespace Component_Gakufu
         public void Add(Direction direction, Pedal pedal, MeasureColumnView column, int staffIndex)
         {
             // Pedals are recognised later from the Direction itself; this text only keeps the
-            // entry from matching other text checks.
+            // entry from matching other text checks, and the element name keeps it from being
+            // drawn as words when it is not drawn as a pedal.
             directionList.Add(new DirectionsInformation
             {
+                ElementName = "pedal",
                 Text = "ThisIsAPedal",
                 Position = pedal.Position,
                 Direction = direction,
@@ -220,16 +222,16 @@ namespace Component_Gakufu
                 var startX = wedge.StartWedge.Position.DefaultX;
                 var endX = wedge.EndWedge.Position.DefaultX;
 
-                // default-x is cleared so the position helper does not apply its note-relative
-                // offset; it is added back as a plain shift below, and this change stays on the
-                // shared wedge objects.
-                wedge.StartWedge.Position.DefaultX = null;
-                wedge.EndWedge.Position.DefaultX = null;
+                // default-x is left out of copies of the positions so the position helper does not
+                // apply its note-relative offset; it is added back as a plain shift below. The
+                // shared wedge objects keep it, so a reload lays the wedge out the same way.
+                var startWedgePosition = new Position { DefaultY = wedge.StartWedge.Position.DefaultY };
+                var endWedgePosition = new Position { DefaultY = wedge.EndWedge.Position.DefaultY };
 
                 var startPosition = CalculateDirectionViewPosition(musicFont, wedge.StartColumn,
-                    wedge.StartWedge.Position, wedge.Direction.Placement, wedge.StaffIndex, 0, height);
+                    startWedgePosition, wedge.Direction.Placement, wedge.StaffIndex, 0, height);
                 var endPosition = CalculateDirectionViewPosition(musicFont, wedge.EndColumn,
-                    wedge.EndWedge.Position, wedge.Direction.Placement, wedge.StaffIndex, 0, height);
+                    endWedgePosition, wedge.Direction.Placement, wedge.StaffIndex, 0, height);
 
                 var uint16 = musicFont.SpaceHeight / 10f;
 
@@ -354,9 +356,9 @@ namespace Component_Gakufu
             if (ExpressionView.IsExpression(text))
                 return new ExpressionView(musicFont, text);
 
-            // Plain words are the last fallback; other-direction text that matched nothing above
-            // is dropped.
-            if (directionsInformation.ElementName != "other-direction" && WordsView.IsWords(text))
+            // Plain words are the last fallback; other-direction text and pedals that matched
+            // nothing above are dropped.
+            if (directionsInformation.ElementName != "other-direction" && directionsInformation.ElementName != "pedal" && WordsView.IsWords(text))
             {
                 return new WordsView(musicFont, text, directionsInformation.Enclosure);
             }
@@ -369,7 +371,7 @@ namespace Component_Gakufu
             public Direction Direction;
             public string ElementName;
             public EnclosureShape? Enclosure;
-            public FontStyle? FontStyle;
+            public Component_MusicXml.FontStyle? FontStyle;
             public bool IsDynamic;
             public MeasureColumnView MeasureColumnView;
             public Position Position;

@@ -12,7 +12,7 @@ namespace Component_Gakufu
 
 		public readonly NoteView NoteView;
 
-		public LyricView(MusicFont musicFont, string text, NoteView noteView, Color? color) : base(musicFont.LyricFont, Padding + text + Padding, 0.45f)
+		public LyricView(MusicFont musicFont, string text, NoteView noteView, Color? color = null) : base(musicFont.LyricFont, Padding + text + Padding, 0.45f)
 		{
 			this.NoteView = noteView;
 			this.Color = color;

@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
+using Component_MusicXml;
 using Component_Vector;
 using UnityEngine;
 
@@ -109,7 +110,7 @@ namespace Component_Gakufu
                     // The mask starts out fully transparent.
                     var maskAnimation = new VectorSprite(maskSprite, position, Vector2.one, Vector2.zero)
                     {
-                        Color = Color.clear
+                        Color = UnityEngine.Color.clear
                     };
                     Items.Add(maskAnimation);
                 }

@@ -41,7 +41,7 @@ namespace Component_Gakufu {
 		int defaultDirection;
 
 		public static Color[]
-			VoiceColors = {Color.blue,Color.green, Color.yellow, Color.magenta};
+			VoiceColors = {UnityEngine.Color.blue,UnityEngine.Color.green, UnityEngine.Color.yellow, UnityEngine.Color.magenta};
 
 
 

@@ -212,7 +212,7 @@ namespace Component_Gakufu {
 
         public void HideFret() {
             if (circleSprite != null) {
-                circleSprite.Color = Color.clear;
+                circleSprite.Color = UnityEngine.Color.clear;
             }
 
             if (numberText!=null) {

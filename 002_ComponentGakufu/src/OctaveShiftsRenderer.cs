@@ -121,8 +121,8 @@ namespace Component_Gakufu
         }
 
         /// <summary>
-        /// Must run after layout, because positions come from the placed columns and measures. It
-        /// also rewrites the stored Start and End positions, so it is not idempotent.
+        /// Must run after layout, because positions come from the placed columns and measures. The
+        /// stored Start and End positions are only read, so a reload draws the same brackets.
         /// </summary>
         public void Render(MusicFont musicFont)
         {
@@ -144,24 +144,24 @@ namespace Component_Gakufu
                         lengthenedBy += (musicFont.SpaceHeight * 3);
                     }
                 }
-                // Clearing DefaultX makes both ends follow their columns instead of the file's x.
-                item.Start.Position.DefaultX = null;
-                item.End.Position.DefaultX = null;
-                // Moves DefaultY 16 units toward the staff on either side. Running Render again
-                // would move it another 16.
-                if (item.Start.Position.DefaultY != null)
+                // Copies without DefaultX make both ends follow their columns instead of the file's
+                // x; the shared positions are left as read, so a reload gives the same bracket.
+                MusicXml.Position start = new MusicXml.Position { DefaultY = item.Start.Position.DefaultY };
+                MusicXml.Position end = new MusicXml.Position { DefaultY = item.End.Position.DefaultY };
+                // Moves DefaultY 16 units toward the staff on either side.
+                if (start.DefaultY != null)
                 {
-                    if (item.Start.Position.DefaultY.Value > 0)
+                    if (start.DefaultY.Value > 0)
                     {
-                        item.Start.Position.DefaultY -= 16;
+                        start.DefaultY -= 16;
                     }
-                    else if (item.Start.Position.DefaultY.Value < 0)
+                    else if (start.DefaultY.Value < 0)
                     {
-                        item.Start.Position.DefaultY += 16;
+                        start.DefaultY += 16;
                     }
                 }
-                Vector2 startPosition = DirectionsRenderer.CalculateDirectionViewPosition(musicFont, item.StartColumn, item.Start.Position, null, item.StaffIndex);
-                Vector2 endPosition = DirectionsRenderer.CalculateDirectionViewPosition(musicFont, endColumn, item.End.Position, null, item.StaffIndex, lengthenedBy);
+                Vector2 startPosition = DirectionsRenderer.CalculateDirectionViewPosition(musicFont, item.StartColumn, start, null, item.StaffIndex);
+                Vector2 endPosition = DirectionsRenderer.CalculateDirectionViewPosition(musicFont, endColumn, end, null, item.StaffIndex, lengthenedBy);
                 startPosition.x -= 32;
                 endPosition.x -= 48;
                 // Within one measure the bracket is kept at least 96 units long.

@@ -168,7 +168,8 @@ namespace Component_Gakufu
 				}
 			}
 
-			// This runs after linking and replaces any right barline the last measure had.
+			// This runs after linking and replaces the last measure's right barline, unless it is a
+			// repeat.
 			EnsureFinalBarline();
 		}
 
@@ -178,8 +179,10 @@ namespace Component_Gakufu
 		private void EnsureFinalBarline()
 		{
 			var last = Measures.Count - 1;
-			// With no measures, last is -1 and this line throws.
-			Measures[last].Barlines.Right = new Barline(BarStyle.LightHeavy, RightLeftMiddle.Right);
+			// With no measures, last is -1 and this line throws. A final backward repeat keeps its
+			// barline, so its dots are not lost.
+			if (Measures[last].Barlines.Right == null || Measures[last].Barlines.Right.Repeat == null)
+				Measures[last].Barlines.Right = new Barline(BarStyle.LightHeavy, RightLeftMiddle.Right);
 		}
 	}
 }

@@ -12,7 +12,7 @@ namespace Component_Gakufu
         /// perpendicular toward the inside of the curve and pushed out by height times a factor
         /// from the span, so short slurs stay flat. direction is the sign of the bend.
         /// </summary>
-        public static VectorBezier CreateSlurView(Vector2 start, Vector2 end, int direction, float height, float thickness, IEnumerable<Vector2> collisionPoints)
+        public static VectorBezier CreateSlurView(Vector2 start, Vector2 end, int direction, float height, float thickness, IEnumerable<Vector2> collisionPoints = null)
         {
             Vector2 difference = end - start;
             float distance = difference.magnitude;

@@ -86,7 +86,7 @@ namespace Component_Vector
       return null;
     }
 
-    public float MeasureText(string text, float scale)
+    public float MeasureText(string text, float scale = 1.0f)
     {
       var width = default(float);
       var height = default(float);

@@ -8,5 +8,7 @@ namespace Component_Vector
     Top,
     Middle,
     Bottom,
+    // The name some callers use for Middle.
+    Center = Middle,
   }
 }
