@@ -27,7 +27,7 @@ namespace Component_Vector
     /// These overloads dereference sprite, unlike the extension methods, only when the sprite is
     /// null. GetSize handles null by returning zero.
     /// </summary>
-    public VectorSprite(Sprite sprite, Vector2 position = default(Vector2))
+    public VectorSprite(Sprite sprite, Vector2 position)
       : this(sprite, position, sprite.GetSize(), sprite.GetAnchor())
     {
     }

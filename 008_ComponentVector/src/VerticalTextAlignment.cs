@@ -9,7 +9,5 @@ namespace Component_Vector
     Middle,
     Center = Middle,
     Bottom,
-    // The name some callers use for Middle.
-    Center = Middle,
   }
 }
