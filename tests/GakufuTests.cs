@@ -196,14 +196,15 @@ public class GakufuTests
     [Fact]
     public void Reload_AfterATransposeKeepsTheTransposedNotesAndTheWedge()
     {
+        var fresh = NewScoreView();
+        fresh.Load(font, new ScoreData(Melody), 2);
+
         var view = NewScoreView();
         var data = new ScoreData(Melody);
         view.Load(font, data, 0);
         var line = view.Measures[0].Columns[0].Notes[0].FirstNotehead.Line;
-
         view.Load(font, data, 2);
         var transposed = view.Measures[0].Columns[0].Notes[0].FirstNotehead;
-        var wedge = view.Measures[0].VectorCanvas.Items.OfType<WedgeView>().Single().Items[0].Position;
         view.Reload();
         var reloaded = view.Measures[0].Columns[0].Notes[0].FirstNotehead;
 
@@ -211,8 +212,13 @@ public class GakufuTests
         Assert.Equal(line + 0.5f, transposed.Line);
         Assert.Equal(transposed.Line, reloaded.Line);
         Assert.Equal(1, reloaded.TransposedPitch.Alter);
-        // The reload starts from the same score data, so the wedge is drawn where it was.
-        Assert.Equal(wedge, view.Measures[0].VectorCanvas.Items.OfType<WedgeView>().Single().Items[0].Position);
+        // Loading again does not change the score data: the wedge keeps its offsets.
+        Assert.Equal(Wedge(fresh), Wedge(view));
+    }
+
+    static Vector2 Wedge(ScoreView view)
+    {
+        return view.Measures[0].VectorCanvas.Items.OfType<WedgeView>().Single().Items[0].Position;
     }
 
     [Fact]
