@@ -191,6 +191,10 @@ public class GakufuTests
 
         // The last measure ends with the final barline.
         Assert.Equal(BarStyle.LightHeavy, view.Measures[1].VectorCanvas.Items.OfType<BarlineView>().Single().BarStyle);
+
+        // The next frame turns the items into the measure's mesh.
+        Engine.Frame();
+        Assert.NotEmpty(first.GetComponent<CanvasRenderer>().GetMesh().vertices);
     }
 
     [Fact]

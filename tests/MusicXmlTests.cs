@@ -55,6 +55,7 @@ public class MusicXmlTests
         <pitch><step>B</step><alter>-1</alter><octave>4</octave></pitch>
         <duration>2</duration><voice>1</voice><type>half</type>
         <accidental parentheses=""yes"">flat</accidental>
+        <notations/>
       </note>
       <barline location=""right""><bar-style>light-heavy</bar-style><repeat direction=""backward""/></barline>
     </measure>
@@ -121,7 +122,8 @@ public class MusicXmlTests
         Assert.Equal(NoteTypeValue._2, notes[3].Type.Value);
         Assert.Equal(YesNo.Yes, notes[3].Accidental.Parentheses);
         // Marker lists are never null, so callers can loop without a check.
-        Assert.Empty(notes[3].Notations);
+        Assert.Empty(notes[3].Notations[0].Values);
+        Assert.Empty(notes[2].Dots);
         Assert.Empty(notes[3].Beams);
         Assert.Null(notes[3].Lyrics);
 

@@ -10,8 +10,9 @@ namespace Component_MusicXml
 
         public Notations(XElement root)
         {
-            // Children in document order; kinds without a class here map to null entries.
-            Values = XmlHelper.ElmListObj(root, Create, true);
+            // Children in document order; kinds without a class here map to null entries. Never
+            // null: an empty element gives no values, and callers loop without a check.
+            Values = XmlHelper.ElmListObj(root, Create, false);
         }
 
         private static object Create(XElement e)
@@ -139,7 +140,8 @@ namespace Component_MusicXml
 
         public Ornaments(XElement root)
         {
-            Values = XmlHelper.ElmListObj(root, Create, true);
+            // Never null, as for Notations.
+            Values = XmlHelper.ElmListObj(root, Create, false);
         }
 
         private static object Create(XElement e)
@@ -217,7 +219,8 @@ namespace Component_MusicXml
 
         public Technical(XElement root)
         {
-            Values = XmlHelper.ElmListObj(root, Create, true);
+            // Never null, as for Notations.
+            Values = XmlHelper.ElmListObj(root, Create, false);
         }
 
         /// <summary>

@@ -170,7 +170,7 @@ namespace GakufuAssets
 
     /// <summary>
     /// A font of blank glyphs glyphHeight high for printable ASCII, Latin-1 and the few symbols
-    /// the score writes (♯ ♭ Ψ Π and dashes): each glyph is 0.6 of its height wide (a space 0.3)
+    /// the score writes (♯ ♭ Ψ Π and dashes): each glyph is half its height wide (a space a quarter)
     /// with its baseline a fifth of the way up, and advances by its own width.
     /// </summary>
     public static VectorFont CreateVectorFont(Texture2D texture, float glyphHeight)
@@ -180,8 +180,8 @@ namespace GakufuAssets
       for (var c = '\u00a0'; c <= '\u00ff'; c++) characters.Add(c);
       characters.AddRange("♯♭ΨΠ‿–—‘’“”…");
 
-      var glyph = Sprite.Create(texture, new Rect(0, 0, glyphHeight * 0.6f, glyphHeight), new Vector2(0f, 0.2f));
-      var space = Sprite.Create(texture, new Rect(0, 0, glyphHeight * 0.3f, glyphHeight), new Vector2(0f, 0.2f));
+      var glyph = Sprite.Create(texture, new Rect(0, 0, glyphHeight * 0.5f, glyphHeight), new Vector2(0f, 0.2f));
+      var space = Sprite.Create(texture, new Rect(0, 0, glyphHeight * 0.25f, glyphHeight), new Vector2(0f, 0.2f));
       glyph.name = "glyph";
       space.name = "space";
 
