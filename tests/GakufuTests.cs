@@ -175,6 +175,7 @@ public class GakufuTests
         var first = view.Measures[0];
         Assert.Equal(new[] { 0, 2, 3, 4 }, first.Columns.Select(c => c.Tick));
         var notes = first.Columns.SelectMany(c => c.Notes).ToList();
+        Assert.Equal(4, notes.Sum(n => n.Noteheads.Count));
         Assert.All(notes, n => Assert.NotNull(n.Stem));
         Assert.Equal(2, first.LyricViews.Count);
         Assert.True(notes[1].Beamed);
