@@ -1,0 +1,74 @@
+// Stand-in for BestHTTP's HTTPManager: global settings and the main-thread delivery of finished requests.
+using System;
+using System.Collections.Concurrent;
+using System.Net;
+using System.Net.Http;
+
+namespace BestHTTP
+{
+    public static class HTTPManager
+    {
+        private static readonly ConcurrentQueue<Action> finished = new ConcurrentQueue<Action>();
+        private static readonly object clientLock = new object();
+        private static HttpClient client;
+        private static HttpClient cookieClient;
+
+        /// <summary>No response cache is kept by the stand-in; the flag is only held.</summary>
+        public static bool IsCachingDisabled { get; set; }
+
+        /// <summary>When true, cookies set by servers are kept and sent back.</summary>
+        public static bool IsCookiesEnabled { get; set; } = true;
+
+        public static TimeSpan RequestTimeout { get; set; } = TimeSpan.FromSeconds(60);
+
+        /// <summary>
+        /// Called when a request finishes on a worker thread; the engine's frame loop (or whoever
+        /// stands for the main thread) runs it from <see cref="OnUpdate"/>. Null means "queue here".
+        /// </summary>
+        public static Action<Action> MainThreadPoster { get; set; }
+
+        /// <summary>Number of finished requests whose callbacks have not run yet.</summary>
+        public static int PendingCallbacks => finished.Count;
+
+        /// <summary>Runs, on the calling thread, the callbacks of the requests finished so far.</summary>
+        public static void OnUpdate()
+        {
+            while (finished.TryDequeue(out var callback))
+            {
+                callback();
+            }
+        }
+
+        internal static void Post(Action callback)
+        {
+            var poster = MainThreadPoster;
+            if (poster != null)
+            {
+                poster(callback);
+            }
+            else
+            {
+                finished.Enqueue(callback);
+            }
+        }
+
+        internal static HttpClient GetClient()
+        {
+            lock (clientLock)
+            {
+                if (IsCookiesEnabled)
+                {
+                    return cookieClient ??= Create(new HttpClientHandler { UseCookies = true, CookieContainer = new CookieContainer() });
+                }
+
+                return client ??= Create(new HttpClientHandler { UseCookies = false });
+            }
+        }
+
+        private static HttpClient Create(HttpClientHandler handler)
+        {
+            handler.AllowAutoRedirect = true;
+            return new HttpClient(handler) { Timeout = System.Threading.Timeout.InfiniteTimeSpan };
+        }
+    }
+}
