@@ -176,7 +176,7 @@ namespace Component_Commerce
                                                                    result =>
                                                                    {
                                                                        Commerce.Instance.Waiting = false;
-                                                                       if (result == WebResults.TrackResult.SUCCESS)
+                                                                       if (result == WebResults.TrackResult.Success)
                                                                        {
                                                                            // Converts the numbers back to zero-based indexes
                                                                            // for MoveTrack, which then renumbers every track.
@@ -205,7 +205,7 @@ namespace Component_Commerce
                                                               result =>
                                                               {
                                                                   Commerce.Instance.Waiting = false;
-                                                                  if (result == WebResults.TrackResult.SUCCESS)
+                                                                  if (result == WebResults.TrackResult.Success)
                                                                   {
                                                                       // The server adds the empty track at the end, so the
                                                                       // local list appends a new empty slot to match.
@@ -229,7 +229,7 @@ namespace Component_Commerce
                                                      result =>
                                                      {
                                                          Commerce.Instance.Waiting = false;
-                                                         if (result == WebResults.TrackResult.SUCCESS)
+                                                         if (result == WebResults.TrackResult.Success)
                                                          {
                                                              ClearTrack(itemData);
                                                              CheckPublishedAlbumMessage();
@@ -424,7 +424,7 @@ namespace Component_Commerce
                                                      result =>
                                                      {
                                                          Commerce.Instance.Waiting = false;
-                                                         if (result == WebResults.TrackResult.SUCCESS)
+                                                         if (result == WebResults.TrackResult.Success)
                                                          {
                                                              // The local track is updated only when the server
                                                              // reports success.

@@ -197,7 +197,7 @@ namespace Component_Commerce
             if (!string.IsNullOrEmpty(currentContent.FileURL))
             {
                 // The first two characters of FileURL are dropped before requesting the file.
-                WebApi.GetMnkFile(currentContent.FileURL.Substring(2), (sucess, mnkFile) =>
+                WebApi.GetDorderiaFile(currentContent.FileURL.Substring(2), (sucess, mnkFile) =>
                 {
                     if (sucess)
                     {

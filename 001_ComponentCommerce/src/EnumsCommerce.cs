@@ -136,12 +136,3 @@ namespace Component_Commerce
         ANIMATOR
     }
 }
-
-public enum EnvironmentType
-{
-    Production,
-    Test,
-    RC,
-    PS,
-    Development
-}

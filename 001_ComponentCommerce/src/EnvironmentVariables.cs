@@ -19,6 +19,24 @@ public static class EnvironmentVariables
     /// </summary>
     public static EnvironmentType currentEnvironment => EnvironmentType.Production;
 
+    /// <summary>
+    /// Setting STUDIO_SERVER_URL: where the studio's server is (default http://127.0.0.1:5080). The
+    /// base addresses below keep their paths and take scheme, host and port from it.
+    /// </summary>
+    public static string ServerURL
+    {
+        get
+        {
+            var url = System.Environment.GetEnvironmentVariable("STUDIO_SERVER_URL");
+            return string.IsNullOrEmpty(url) ? "http://127.0.0.1:5080" : url.TrimEnd('/');
+        }
+    }
+
+    private static string WithServerHost(string url)
+    {
+        return ServerURL + new System.Uri(url).AbsolutePath.TrimEnd('/');
+    }
+
     private static readonly string Production_DalnodexURLBase = "http://api.vendor.example";
     private static readonly string Test_DalnodexURLBase = "http://api.test.vendor.example";
     private static readonly string RC_DalnodexURLBase = "http://api.rc.vendor.example";
@@ -32,15 +50,15 @@ public static class EnvironmentVariables
             switch (currentEnvironment)
             {
                 case EnvironmentType.Production:
-                    return Production_DalnodexURLBase;
+                    return WithServerHost(Production_DalnodexURLBase);
                 case EnvironmentType.Test:
-                    return Test_DalnodexURLBase;
+                    return WithServerHost(Test_DalnodexURLBase);
                 case EnvironmentType.RC:
-                    return RC_DalnodexURLBase;
+                    return WithServerHost(RC_DalnodexURLBase);
                 case EnvironmentType.PS:
-                    return PS_DalnodexURLBase;
+                    return WithServerHost(PS_DalnodexURLBase);
                 case EnvironmentType.Development:
-                    return Development_DalnodexURLBase;
+                    return WithServerHost(Development_DalnodexURLBase);
                 // Reached only by an EnvironmentType value outside the five listed, so a new enum
                 // member needs a case here and in URLBase or its base address is empty.
                 default:
@@ -62,15 +80,15 @@ public static class EnvironmentVariables
             switch (currentEnvironment)
             {
                 case EnvironmentType.Production:
-                    return Production_URLBase;
+                    return WithServerHost(Production_URLBase);
                 case EnvironmentType.Test:
-                    return Test_URLBase;
+                    return WithServerHost(Test_URLBase);
                 case EnvironmentType.RC:
-                    return RC_URLBase;
+                    return WithServerHost(RC_URLBase);
                 case EnvironmentType.PS:
-                    return PS_URLBase;
+                    return WithServerHost(PS_URLBase);
                 case EnvironmentType.Development:
-                    return Development_URLBase;
+                    return WithServerHost(Development_URLBase);
                 default:
                     return "";
             }

@@ -239,7 +239,7 @@ namespace Component_Commerce
         {
             // Build info is hidden in production and shown elsewhere as environment plus app
             // version.
-            if (EnvironmentVariables.currentEnvironment == EnvironmentVariables.Environment.PRODUCTION)
+            if (EnvironmentVariables.currentEnvironment == EnvironmentType.Production)
             {
                 environmentVersionBuildText.enabled = false;
             }

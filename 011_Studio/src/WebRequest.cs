@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using BestHTTP;
+using Component_Commerce;
 using LitJson;
 using UnityEngine;
 

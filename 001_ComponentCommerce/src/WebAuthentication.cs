@@ -7,7 +7,7 @@ using LitJson;
 using UnityEngine;
 using Object = UnityEngine.Object;
 
-namespace Studio
+namespace Component_Commerce
 {
     /// <inheritdoc />
     public static class WebAuthentication
