@@ -1,8 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Commerce_API;
-using ComponentCore;
 using JetBrains.Annotations;
 using UnityEngine;
 using UnityEngine.UI;

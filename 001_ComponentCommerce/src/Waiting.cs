@@ -1,6 +1,4 @@
-using DorderiaPlayer;
 using UnityEngine;
-using static DorderiaPlayer.DorderiaPlayerService;
 
 namespace Component_Commerce
 {
