@@ -148,7 +148,7 @@ namespace StudioServer
             });
         }
 
-        private static async Task<IResult> Answer(StudioStore store, HttpContext context, bool needsUser, Handler handler)
+        private static async Task Answer(StudioStore store, HttpContext context, bool needsUser, Handler handler)
         {
             var values = new Dictionary<string, string>();
             if (context.Request.HasFormContentType)
@@ -175,7 +175,8 @@ namespace StudioServer
                 reply = handler(caller, new Form(values), context);
             }
 
-            return Results.Text(store.Serialize(reply), "application/json");
+            context.Response.ContentType = "application/json; charset=utf-8";
+            await context.Response.WriteAsync(store.Serialize(reply));
         }
     }
 }
