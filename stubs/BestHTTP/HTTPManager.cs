@@ -12,6 +12,7 @@ namespace BestHTTP
         private static readonly object clientLock = new object();
         private static HttpClient client;
         private static HttpClient cookieClient;
+        private static bool hooked;
 
         /// <summary>No response cache is kept by the stand-in; the flag is only held.</summary>
         public static bool IsCachingDisabled { get; set; }
@@ -22,8 +23,8 @@ namespace BestHTTP
         public static TimeSpan RequestTimeout { get; set; } = TimeSpan.FromSeconds(60);
 
         /// <summary>
-        /// Called when a request finishes on a worker thread; the engine's frame loop (or whoever
-        /// stands for the main thread) runs it from <see cref="OnUpdate"/>. Null means "queue here".
+        /// Where a request finished on a worker thread hands its callback; null means the queue that
+        /// <see cref="OnUpdate"/> empties on the main thread (each frame, or a test's pump).
         /// </summary>
         public static Action<Action> MainThreadPoster { get; set; }
 
@@ -36,6 +37,19 @@ namespace BestHTTP
             while (finished.TryDequeue(out var callback))
             {
                 callback();
+            }
+        }
+
+        /// <summary>Delivers finished requests at the start of each frame of the engine's loop, as BestHTTP's updater does.</summary>
+        internal static void HookFrameLoop()
+        {
+            lock (clientLock)
+            {
+                if (!hooked)
+                {
+                    hooked = true;
+                    UnityEngine.Runtime.Engine.BeforeFrame += OnUpdate;
+                }
             }
         }
 

@@ -77,6 +77,7 @@ namespace BestHTTP
         public HTTPRequest Send()
         {
             State = HTTPRequestStates.Processing;
+            HTTPManager.HookFrameLoop();
             var message = BuildMessage();
             var client = HTTPManager.GetClient();
             Task.Run(async () =>
