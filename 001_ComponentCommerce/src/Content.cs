@@ -58,11 +58,11 @@ namespace Component_Commerce
 			get
 			{
 				var data = new Dictionary<string, object>();
-				foreach (var field in GetType().GetFields(BindingFlags.Public | BindingFlags.Instance))
+				foreach (var member in GetType().GetFields(BindingFlags.Public | BindingFlags.Instance))
 				{
-					if (field.IsDefined(typeof(TableFieldAttribute), true))
+					if (member.IsDefined(typeof(TableFieldAttribute), true))
 					{
-						data[field.Name] = field.GetValue(this);
+						data[member.Name] = member.GetValue(this);
 					}
 				}
 
