@@ -66,7 +66,7 @@ namespace UnityEngine
       if (rt.anchorMin != Vector2.zero) rt.anchorMin = Vector2.zero;
       if (rt.anchorMax != Vector2.zero) rt.anchorMax = Vector2.zero;
       if (rt.sizeDelta != size) rt.sizeDelta = size;
-      var position = Vector2.Scale(rt.pivot, size);
+      var position = Vector2.Scale(rt.pivot, new Vector2(Screen.width, Screen.height));
       if (rt.anchoredPosition != position) rt.anchoredPosition = position;
       if (rt.localScale != new Vector3(m_ScaleFactor, m_ScaleFactor, 1f)) rt.localScale = new Vector3(m_ScaleFactor, m_ScaleFactor, 1f);
     }

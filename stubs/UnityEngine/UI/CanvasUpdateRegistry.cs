@@ -14,8 +14,8 @@ namespace UnityEngine.UI
 
     public static CanvasUpdateRegistry instance => s_Instance;
 
-    /// <summary>What Graphic.SetLayoutDirty calls; the layout code (LayoutRebuilder) sets it to its MarkLayoutForRebuild.</summary>
-    public static Action<RectTransform> layoutDirtyHandler;
+    /// <summary>What Graphic.SetLayoutDirty calls: LayoutRebuilder.MarkLayoutForRebuild.</summary>
+    public static Action<RectTransform> layoutDirtyHandler = LayoutRebuilder.MarkLayoutForRebuild;
 
     internal static void MarkLayoutDirty(RectTransform rect)
     {
