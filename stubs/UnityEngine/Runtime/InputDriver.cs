@@ -1,6 +1,8 @@
 // Stand-in for the mouse and keyboard: lines of standard input name a component type of an active object and one of its public
 // methods with its arguments ("FileMenu.ButtonOpen", "MetadataTab.InputFieldNameValueChanged My song"), which is what a button wired
-// to that method calls. While a file dialog is open (AwaitLine), the next line is its answer instead (an empty line cancels).
+// to that method calls. "Click <object>" clicks an active object named by its name or a path of names ("Dialog/OK"): a left press,
+// release and click sent through the EventSystems as a mouse would send them (what a button wired in code, onClick.AddListener, needs).
+// While a file dialog is open (AwaitLine), the next line is its answer instead (an empty line cancels).
 //
 // Public entry points (namespace UnityEngine.Runtime):
 //   InputDriver.Execute(line)        run one line now (tests)
@@ -123,6 +125,11 @@ namespace UnityEngine.Runtime
       var space = line.IndexOf(' ');
       var head = space < 0 ? line : line.Substring(0, space);
       var rest = space < 0 ? "" : line.Substring(space + 1).Trim();
+      if (head == "Click")
+      {
+        Click(rest);
+        return;
+      }
       var dot = head.LastIndexOf('.');
       if (dot <= 0) throw new ArgumentException("expected TypeName.Method, got '" + head + "'");
       var typeName = head.Substring(0, dot);
@@ -143,6 +150,49 @@ namespace UnityEngine.Runtime
         return;
       }
       throw new ArgumentException("arguments '" + rest + "' do not fit " + typeName + "." + methodName);
+    }
+
+    /// <summary>A left click at the object's centre: the selection is dropped unless the object (or a parent) holds it, the press goes
+    /// to the nearest pointer-down handler up the hierarchy, then release, then the click when the pressed object is the click handler.</summary>
+    private static void Click(string path)
+    {
+      var target = FindObjectByPath(path);
+      if (target == null) throw new ArgumentException("no active object " + path);
+      var es = EventSystems.EventSystem.current;
+      var point = Vector2.zero;
+      if (target.transform is RectTransform rt) point = rt.TransformPoint(rt.rect.center);
+      var data = new EventSystems.PointerEventData(es)
+      {
+        button = EventSystems.PointerEventData.InputButton.Left,
+        position = point,
+        pressPosition = point,
+        clickCount = 1,
+        eligibleForClick = true,
+      };
+      if (es != null && EventSystems.ExecuteEvents.GetEventHandler<EventSystems.ISelectHandler>(target) != es.currentSelectedGameObject)
+        es.SetSelectedGameObject(null, data);
+      var clickHandler = EventSystems.ExecuteEvents.GetEventHandler<EventSystems.IPointerClickHandler>(target);
+      var pressed = EventSystems.ExecuteEvents.ExecuteHierarchy(target, data, EventSystems.ExecuteEvents.pointerDownHandler) ?? clickHandler;
+      if (pressed == null) throw new ArgumentException(path + " takes no clicks");
+      data.pointerPress = pressed;
+      EventSystems.ExecuteEvents.Execute(pressed, data, EventSystems.ExecuteEvents.pointerUpHandler);
+      if (pressed == clickHandler) EventSystems.ExecuteEvents.Execute(pressed, data, EventSystems.ExecuteEvents.pointerClickHandler);
+    }
+
+    /// <summary>The first active object whose name, and its parents' names, end the path ("Name" or "Parent/Name").</summary>
+    private static GameObject FindObjectByPath(string path)
+    {
+      var names = path.Split('/');
+      foreach (var go in Engine.AllGameObjects())
+      {
+        if (!go.activeInHierarchy) continue;
+        var t = go.transform;
+        var i = names.Length - 1;
+        for (; i >= 0 && t != null; i--, t = t.parent)
+          if (t.gameObject.name != names[i]) break;
+        if (i < 0) return go;
+      }
+      return null;
     }
 
     private static MonoBehaviour FindTarget(string typeName)

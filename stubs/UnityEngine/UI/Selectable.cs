@@ -63,7 +63,7 @@ namespace UnityEngine.UI
   }
 
   [DisallowMultipleComponent]
-  public class Selectable : UIBehaviour, ISelectHandler, IDeselectHandler
+  public class Selectable : UIBehaviour, IPointerDownHandler, ISelectHandler, IDeselectHandler
   {
     protected enum SelectionState { Normal = 0, Selected = 3, Disabled = 4 }
 
@@ -168,6 +168,14 @@ namespace UnityEngine.UI
       var es = EventSystem.current;
       if (es == null || es.alreadySelecting) return;
       es.SetSelectedGameObject(gameObject);
+    }
+
+    /// <summary>A left press selects it (when it can be navigated to).</summary>
+    public virtual void OnPointerDown(PointerEventData eventData)
+    {
+      if (eventData.button != PointerEventData.InputButton.Left) return;
+      if (IsInteractable() && m_Navigation.mode != Navigation.Mode.None && EventSystem.current != null)
+        EventSystem.current.SetSelectedGameObject(gameObject, eventData);
     }
 
     public virtual void OnSelect(BaseEventData eventData)
