@@ -1,5 +1,6 @@
 using System;
 using System.Linq;
+using Component_MnkEditor;
 using UnityEngine;
 using UnityEngine.UI;
 

@@ -1,4 +1,5 @@
 using Component_FileDialog;
+using Component_MnkEditor;
 using UnityEngine;
 using UnityEngine.UI;
 

@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using Component_MnkEditor;
 using UnityEngine;
 using UnityEngine.UI;
 using Component_SongPlayer;

@@ -3,6 +3,7 @@ using System.Collections;
 using System.Diagnostics;
 using System.IO;
 using System.Text;
+using Component_MnkEditor;
 using JetBrains.Annotations;
 using UnityEngine;
 using UnityEngine.UI;

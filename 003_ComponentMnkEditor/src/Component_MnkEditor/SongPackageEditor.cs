@@ -1,11 +1,13 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using Component_DorderiaEditor;
 using Component_MnkPlayer;
 using Component_MusicXml;
 using Component_Calrero;
 using Component_Zip;
 using EditorInterface;
+using Mnk.SongPackage;
 using JetBrains.Annotations;
 using Calrero.Data;
 using UnityEngine;
