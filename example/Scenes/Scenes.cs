@@ -5,6 +5,7 @@ namespace Example
   {
     public static void RegisterAll()
     {
+      MnkEditorScene.Register();
     }
   }
 }
