@@ -76,7 +76,15 @@ namespace Component_FileDialog
         if (Open.Count > 0)
           InputDriver.AwaitLine(OnLine);
       }
-      answer(line.Trim().Trim('"'));
+      // An exception of the callback is logged, as the engine logs one thrown by a handler, and the program goes on.
+      try
+      {
+        answer(line.Trim().Trim('"'));
+      }
+      catch (Exception e)
+      {
+        Debug.LogException(e);
+      }
     }
 
     private static void Show(string kind, string title, string message, string startingDirectory, string defaultName,

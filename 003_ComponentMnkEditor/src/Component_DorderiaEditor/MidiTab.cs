@@ -210,7 +210,7 @@ namespace Component_DorderiaEditor
 
                     File.WriteAllText(path, text);
                     // Opens the saved log with the system's default handler for .txt files.
-                    Process.Start(path);
+                    Process.Start(new ProcessStartInfo(path) { UseShellExecute = true });
                 });
 		}
 
