@@ -3,6 +3,7 @@ using Component_MnkPlayer;
 using Component_MusicView.Notation;
 using Calrero.Data;
 using UnityEngine;
+using Component_DorderiaPlayer;
 
 namespace Component_MnkEditor
 {

@@ -2,6 +2,7 @@ using Component_MnkPlayer;
 using Component_SongPlayer;
 using Calrero.Data;
 using UnityEngine;
+using Component_DorderiaPlayer;
 
 namespace Component_MnkEditor
 {

@@ -2,6 +2,7 @@ using System;
 using System.Collections;
 using UnityEngine;
 using UnityEngine.UI;
+using Component_MnkPlayer;
 
 namespace Component_DorderiaPlayer {
     /// <summary>
@@ -93,7 +94,7 @@ namespace Component_DorderiaPlayer {
             if (isHiding) {
                 gameObject.SetActive(false);
                 isHiding = false;
-                PlaybackEvents.Trigger(IsKaraokeHelp ? PlaybackEvents.Events.KaraokeHelpToggle : PlaybackEvents.Events.HelpToggle, false);
+                PlaybackEvents.Trigger(IsKaraokeHelp ? PlaybackEvents.Events.KaraokeHelpPopup : PlaybackEvents.Events.HelpPopup, false);
             }
         }
 
@@ -107,7 +108,7 @@ namespace Component_DorderiaPlayer {
             gameObject.SetActive(true);
 
             GetComponent<Animator>().Play("Open");
-            PlaybackEvents.Trigger(IsKaraokeHelp ? PlaybackEvents.Events.KaraokeHelpToggle : PlaybackEvents.Events.HelpToggle, true);
+            PlaybackEvents.Trigger(IsKaraokeHelp ? PlaybackEvents.Events.KaraokeHelpPopup : PlaybackEvents.Events.HelpPopup, true);
         }
 
         /// <summary>

@@ -1,6 +1,7 @@
 using System.Collections;
 using UnityEngine;
 using UnityEngine.UI;
+using Component_MnkPlayer;
 
 namespace Component_DorderiaPlayer {
     public class InfoPopup : MonoBehaviour {

@@ -1,6 +1,7 @@
 using System;
 using JetBrains.Annotations;
 using UnityEngine;
+using Component_MnkPlayer;
 
 namespace Component_DorderiaPlayer
 {

@@ -7,6 +7,7 @@ using Component_MusicView.Viewer;
 using JetBrains.Annotations;
 using Calrero.Data;
 using UnityEngine;
+using Component_MnkPlayer;
 
 namespace Component_DorderiaPlayer
 {
@@ -125,7 +126,7 @@ namespace Component_DorderiaPlayer
                         songChannels.AddRange(SongData.Channels);
                     }
 
-                    if(hasMusicXmlDrums)
+                    if(hasMusicXmlDrums && songChannels.All(c => c.ChannelNumber != SongData.DrumsChannel.ChannelNumber))
                     {
                         songChannels.Add(SongData.DrumsChannel.Clone());
                     }

@@ -9,6 +9,7 @@ using Component_MusicXml;
 using Calrero.Data;
 using JetBrains.Annotations;
 using UnityEngine;
+using Component_MnkPlayer;
 
 namespace Component_DorderiaPlayer
 {

@@ -1,5 +1,6 @@
 using JetBrains.Annotations;
 using UnityEngine;
+using Component_MnkPlayer;
 
 namespace Component_DorderiaPlayer {
 /// <summary>

@@ -1,5 +1,6 @@
 using UnityEngine;
 using UnityEngine.UI;
+using Component_MnkPlayer;
 
 namespace Component_DorderiaPlayer {
     public class SongInfoPopup : MonoBehaviour {

@@ -4,6 +4,7 @@ using Component_SongPlayer;
 using JetBrains.Annotations;
 using Calrero.Data;
 using UnityEngine;
+using Component_MnkPlayer;
 
 namespace Component_DorderiaPlayer
 {

@@ -7,6 +7,7 @@ using JetBrains.Annotations;
 using Calrero.Data;
 using UnityEngine;
 using UnityEngine.UI;
+using Component_MnkPlayer;
 
 namespace Component_DorderiaPlayer
 {

@@ -1,6 +1,7 @@
 using Component_SongPlayer;
 using UnityEngine;
 using UnityEngine.UI;
+using Component_MnkPlayer;
 
 namespace Component_DorderiaPlayer
 {

@@ -6,6 +6,7 @@ using JetBrains.Annotations;
 using Calrero.Data;
 using UnityEngine;
 using UnityEngine.UI;
+using Component_DorderiaPlayer;
 
 namespace Component_MnkPlayer {
 	/** <summary> ToggleButtons for channel selection </summary> */

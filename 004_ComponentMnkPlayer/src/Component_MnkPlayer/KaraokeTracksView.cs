@@ -1,6 +1,7 @@
 using System;
 using Component_Calrero;
 using UnityEngine;
+using Component_DorderiaPlayer;
 
 namespace Component_MnkPlayer
 {
@@ -107,12 +108,12 @@ namespace Component_MnkPlayer
             initialized = true;
         }
 
-        public void SetBackingTrack(int layerIndex, float startOffsetInSeconds, float fillAmount)
+        public void SetBackingTrack(int layerIndex, float startOffsetInSeconds = 0f, float fillAmount = 1f)
         {
             backingTrack.Set(mixer, layerIndex, startOffsetInSeconds, fillAmount);
         }
 
-        public void SetVoiceTrack(int layerIndex, float startOffsetInSeconds, float fillAmount)
+        public void SetVoiceTrack(int layerIndex, float startOffsetInSeconds = 0f, float fillAmount = 1f)
         {
             voiceTrack.Set(mixer, layerIndex, startOffsetInSeconds, fillAmount);
         }

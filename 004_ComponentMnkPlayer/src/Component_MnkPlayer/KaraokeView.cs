@@ -8,6 +8,7 @@ using Component_Gakufu;
 using Component_Calrero;
 using Component_SongPlayer;
 using System.IO;
+using Component_DorderiaPlayer;
 
 namespace Component_MnkPlayer
 {

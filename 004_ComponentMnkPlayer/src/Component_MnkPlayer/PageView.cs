@@ -13,6 +13,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using Debug=UnityEngine.Debug;
 using CalreroSong=Component_SongPlayer.Song;
+using Component_DorderiaPlayer;
 
 namespace Component_MnkPlayer {
 
