@@ -187,6 +187,13 @@ namespace Component_MusicView.Songs
 				// Bar length in ticks, e.g. 480 ticks per beat in 6/8 gives (int)(480 * 0.5) * 6 =
 				// 1440.
 				int sizeTicks = (int)(this.TicksPerBeat * (4f / timeSignature.Denominator)) * timeSignature.Numerator;
+				// A signature that gives no bar length (numerator 0) would never advance the tick;
+				// like the song's own timing it falls back to 4/4.
+				if (sizeTicks <= 0)
+				{
+					timeSignature = TimeSignature.Default;
+					sizeTicks = System.Math.Max(1, this.TicksPerBeat * 4);
+				}
 				// A bar starting inside a range keeps that range's signature even if it runs past
 				// the range end, so the next range may begin mid-bar.
 				while (this.timeSignatureRanges[currentTimeSignatureIndex].Contains(currentTick))
