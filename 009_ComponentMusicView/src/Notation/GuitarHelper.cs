@@ -25,7 +25,7 @@ namespace Component_MusicView.Notation
 		/// by octaves into the playable range. Gives -1 and -1 when no string fits or the fret
 		/// exceeds maxFret.
 		/// </summary>
-		public static void NoteToFretboard(int[] tuning, int note, int maxFret, out int guitarString, out int guitarFret, bool wrapOutOfRange)
+		public static void NoteToFretboard(int[] tuning, int note, int maxFret, out int guitarString, out int guitarFret, bool wrapOutOfRange = false)
 		{
 			if (wrapOutOfRange)
 			{

@@ -141,7 +141,7 @@ namespace Component_MusicView.Notation
             chords.Add(musicNotationChord);
         }
 
-        public IEnumerator GetEnumerator()
+        public IEnumerator<MusicNotationChord> GetEnumerator()
         {
             return chords.GetEnumerator();
         }
