@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
+using Component_MusicXml;
 using Component_Vector;
 using UnityEngine;
 
