@@ -493,7 +493,8 @@ namespace Component_MusicView.Notation
 				return;
 			}
 
-			var measureChords = chords[chordsMeasureIndex];
+			// A copy, so the chord carried over below is not written into the song's chord table.
+			var measureChords = new List<string>(chords[chordsMeasureIndex]);
 			var subdivisionCount = midiSongMeasure.TimeSignature.Numerator;
 			var subdivisions = new bool[subdivisionCount];
 			for (var i = 0; i < subdivisionCount; ++i)
@@ -526,7 +527,7 @@ namespace Component_MusicView.Notation
 				}
 
 				chordName = GuitarHelper.TransposeChord(chordName, transpose, preferFlats);
-				if (!showRepeatedChords && chordName == previousHarmonyChord)
+				if (!showRepeatedChords && measureChords[i] == previousHarmonyChord)
 				{
 					continue;
 				}
@@ -541,7 +542,8 @@ namespace Component_MusicView.Notation
 				var index = Mathf.Clamp(Mathf.RoundToInt(harmony.Displacement * subdivisionCount), 0, subdivisionCount - 1);
 				subdivisions[index] = true;
 
-				previousHarmonyChord = chordName;
+				// Kept as written, since a chord carried into the next measure is transposed there.
+				previousHarmonyChord = measureChords[i];
 			}
 
 			chordSubdivisions = Mathf.Max(MusicNotationHelper.CalculateSubdivisions(subdivisions), 1);
