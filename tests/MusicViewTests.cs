@@ -163,8 +163,7 @@ namespace Tests
       notation.AddScores(1, new ScoreData(@"<score-partwise><part-list><score-part id=""P1""/></part-list><part id=""P1"">
         <measure number=""1""><attributes><divisions>1</divisions><time><beats>4</beats><beat-type>4</beat-type></time></attributes>
           <note><pitch><step>C</step><octave>4</octave></pitch><duration>2</duration><voice>1</voice><type>half</type><lyric><text>la</text></lyric></note>
-          <note><pitch><step>C</step><octave>4</octave></pitch><duration>2</duration><voice>1</voice><type>half</type><lyric><text>di</text></lyric></note>
-          <barline location=""right""><bar-style>light-heavy</bar-style></barline></measure>
+          <note><pitch><step>C</step><octave>4</octave></pitch><duration>2</duration><voice>1</voice><type>half</type><lyric><text>di</text></lyric></note></measure>
         </part></score-partwise>"));
       Assert.Equal(new[] { ("la", 0f), ("di", 0.5f) }, notation.GetLyrics(-1, 1, 0).Select(l => (l.Text, l.Displacement)));
       Assert.Equal(new[] { "one", "two" }, notation.GetMidiLyrics(-1, 0).Select(l => l.Text));
