@@ -15,6 +15,13 @@ namespace Component_MusicView.Viewer {
 	public class MusicView : MonoBehaviour, IPointerClickHandler, IDragHandler, IBeginDragHandler, IEndDragHandler, IInitializePotentialDragHandler, IPointerDownHandler, IPointerUpHandler {
 		private static float[] ZoomLevels = new[] {1.25f, 1.5f, 1.75f};
 
+		/// <summary>
+		/// Beats per measure that a driver without a song of its own reports for the cursor.
+		/// </summary>
+		public static class CursorCorrection {
+			public const int Karaoke = 4;
+		}
+
 		public int Channel {
 			get { return channel; }
 		}
@@ -336,7 +343,7 @@ namespace Component_MusicView.Viewer {
 			var measureIndex = measureNumber - 1;
 			var count = measures.Count;
 
-			if (count <= 0 || (measureIndex < 0 && measureIndex >= count)) {
+			if (count <= 0 || (measureIndex < 0 || measureIndex >= count)) {
 				return null;
 			}
 

@@ -642,9 +642,7 @@ namespace Component_MusicView.Viewer
             {
                 if (Mathf.Approximately(i - (int)i, 0.0f))
                 {
-                    // height / 4 equals 15 px only when the measure's rect is 60 px high; below
-                    // the staff this uses the rect height rather than CalculatePositionY.
-                    float y = i * (height / 4f);
+                    float y = CalculatePositionY(i);
 
                     commands.Add(RenderCommand.DrawLineH(rect.min + new Vector2(x - lineWidth / 2f, y), lineWidth, 2f, noteColor, musicView.ScoreSprites.Blank));
                 }
@@ -934,9 +932,7 @@ namespace Component_MusicView.Viewer
             var linePosTripletMarker = groupStemDirection * 20f;
 
             Vector2 size1 = CalculateNoteSize(x0);
-            // Both sizes come from the first chord, so the last chord's head width is never used
-            // for the end point.
-            Vector2 size2 = CalculateNoteSize(x0);
+            Vector2 size2 = CalculateNoteSize(x1);
 
             var yMax = CalculatePositionY(5f);
             var yMin = CalculatePositionY(-1f);
