@@ -1,7 +1,9 @@
+using Component_DorderiaEditor;
 using Component_MnkPlayer;
 using Component_SongPlayer;
 using Calrero.Data;
 using UnityEngine;
+using Component_DorderiaPlayer;
 
 namespace Component_MnkEditor
 {
