@@ -9,8 +9,8 @@
 //     Blocker (shown while a file dialog is open)
 //   EventSystem
 //
-//   prefab SongPackageEditor: TabMenu (a ToggleButton prototype), Pages (MetadataTab "metadata", MidiTab "midi", ValidateTab "validate"),
-//   MessageBox, Blocker.
+//   prefab SongPackageEditor: TabMenu (a ToggleButton prototype), Pages (MetadataTab "metadata", MidiTab "midi", PreviewTab "preview"
+//   with the player's prefab of PlayerScene.cs, ValidateTab "validate"), MessageBox, Blocker.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -82,7 +82,8 @@ namespace Example
 
       var pages = Child(root, "Pages");
       BuildMetadataTab(pages);
-      BuildMidiTab(pages, editor);
+      BuildMidiTab(pages);
+      BuildPreviewTab(pages);
       BuildValidateTab(pages);
 
       Set(editor, "messageBox", BuildMessageBox(root));
@@ -137,7 +138,7 @@ namespace Example
       Button(go, "Delete Artwork", tab, "ButtonDeleteArtwork");
     }
 
-    private static void BuildMidiTab(GameObject pages, SongPackageEditor editor)
+    private static void BuildMidiTab(GameObject pages)
     {
       var tab = Page<MidiTab>(pages, "MidiTab", "midi");
       var go = tab.gameObject;
@@ -222,6 +223,23 @@ namespace Example
         Set(item, score ? "scoreSelector" : "tabSelector", selector);
       }
       return item;
+    }
+
+    private static void BuildPreviewTab(GameObject pages)
+    {
+      var tab = Page<PreviewTab>(pages, "PreviewTab", "preview");
+      var go = tab.gameObject;
+      // Active, unlike the other pages: Initialize makes and initializes the player in it, which looks up its parts among the
+      // active children.
+      go.SetActive(true);
+      Set(tab, "songPackagePlayerPrefab", PlayerScene.Prefab());
+      Set(tab, "songPackagePlayerContainer", Child(go, "Player").transform);
+      Set(tab, "themeColor", new Color(0.91f, 0.36f, 0.18f, 1f));
+      var voices = Child(go, "UsedVoices").AddComponent<UsedVoicesLabel>();
+      // Shown once a song is loaded.
+      voices.gameObject.SetActive(false);
+      Set(voices, "label", voices.gameObject.AddComponent<Text>());
+      Set(tab, "usedVoicesLabel", voices);
     }
 
     private static void BuildValidateTab(GameObject pages)
