@@ -30,7 +30,7 @@ namespace Example
       Add<Sounds>(root.transform, "Sounds");
 
       var font = PlaceholderFonts.CreateMusicFont();
-      var icons = Enumerable.Range(0, IconCount).Select(i => Icon("Icon" + i)).ToArray();
+      var icons = Enumerable.Range(0, IconCount).Select(i => Placeholder("Icon" + i)).ToArray();
 
       var musicViewContainer = Node(root.transform, "MusicViewContainer");
       var playbackView = PlaybackView(root.transform, icons);
@@ -228,6 +228,8 @@ namespace Example
       var waveform = Add<Waveform>(bounds, "Waveform");
       Stretch(waveform.transform);
       Set(waveform, "bounds", bounds);
+      waveform.WaveformSprite = Placeholder("Waveform");
+      waveform.BlankSprite = Placeholder("Blank");
       waveform.Seek = new Knob.FloatUnityEvent();
       waveform.Seek.AddPersistentListener(item, nameof(KaraokeTracksViewItem.OnWaveformSeek));
       Set(item, "waveformContainer", container);
@@ -409,7 +411,7 @@ namespace Example
       return button;
     }
 
-    private static Sprite Icon(string name)
+    private static Sprite Placeholder(string name)
     {
       var sprite = Sprite.Create(new Texture2D(64, 64), new Rect(0f, 0f, 64f, 64f), new Vector2(0.5f, 0.5f));
       sprite.name = name;
