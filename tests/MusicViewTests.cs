@@ -18,8 +18,10 @@ using Midi = NAudio.Midi;
 namespace Tests
 {
   /// <summary>
-  /// Part 009: MIDI bytes (made here) -> Song -> MidiSong -> MusicNotationSong.
+  /// Part 009: MIDI bytes (made here) -> Song -> MidiSong -> MusicNotationSong. In the engine's
+  /// collection because building measures goes through static buffers of MusicNotationMeasure.
   /// </summary>
+  [Collection("Engine")]
   public class MusicNotationTests
   {
     public static MusicNotationSong Notation(params (int, Midi.MidiEvent)[] events)
