@@ -44,6 +44,7 @@ namespace Tests
         info.ArgumentList.Add(argument);
       info.Environment["UNITY_PERSISTENT_DATA_PATH"] = Path.Combine(dir, "data");
       info.Environment["UNITY_PRODUCT_NAME"] = "Mnk Editor";
+      info.Environment.Remove("UNITY_STREAMING_ASSETS_PATH");
       using (var process = Process.Start(info))
       {
         var errors = process.StandardError.ReadToEndAsync();
