@@ -13,10 +13,13 @@ using Xunit;
 public class GakufuTests
 {
     // Piano (two staves, two flats, lyrics, swing, a final repeat), clarinet in Bb an octave
-    // lower, and a guitar tab with a tuning and a capo.
+    // lower, and a guitar tab with a tuning and a capo; the last two bracketed.
     const string ThreeParts = @"<score-partwise>
   <part-list>
-    <score-part id=""P1""/><score-part id=""P2""/><score-part id=""P3""/>
+    <score-part id=""P1""/>
+    <part-group type=""start"" number=""1""><group-symbol>bracket</group-symbol></part-group>
+    <score-part id=""P2""/><score-part id=""P3""/>
+    <part-group type=""stop"" number=""1""/>
   </part-list>
   <part id=""P1"">
     <measure number=""1"">
@@ -150,6 +153,11 @@ public class GakufuTests
         Assert.Equal(-14, clarinet.Transposes.Get(1, 0));
         Assert.Null(clarinet.Measures[1].Barlines.Right.Repeat);
         Assert.Equal(BarStyle.LightHeavy, clarinet.Measures[1].Barlines.Right.BarStyle);
+
+        // The bracket starts below both staves of the ungrouped piano.
+        var all = new ScoreData(ThreeParts);
+        Assert.Equal(2, all.Staves.BraceGroups.Single().Offset);
+        Assert.Equal(new[] { false, false, true, true }, Enumerable.Range(0, 4).Select(i => all.Staves[i].IsBracketed));
     }
 
     [Fact]

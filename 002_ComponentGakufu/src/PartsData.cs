@@ -217,10 +217,10 @@ namespace Component_Gakufu
 				{
 					foreach (var part in partGroup.Parts)
 					{
-						// Ungrouped entries advance by the number of parts in the entry, not by
-						// their staff count, while the grouped branch counts staves.
-						if (parts.FirstOrDefault(p => p.Id == part.Id) != null)
-							startIndex += partGroup.Parts.Count;
+						// Ungrouped entries advance by their staff count, as the grouped branch does.
+						var p = parts.FirstOrDefault(p2 => p2.Id == part.Id);
+						if (p != null)
+							startIndex += p.Count;
 					}
 
 					continue;
