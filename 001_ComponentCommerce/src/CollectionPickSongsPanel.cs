@@ -2,9 +2,7 @@ using System;
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
-using Component_MnkPlayer;
 using System.Linq;
-using static Component_Commerce.CollectionsTab;
 
 namespace Component_Commerce
 {

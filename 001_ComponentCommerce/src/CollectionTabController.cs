@@ -1,9 +1,7 @@
 using System;
-using Component_Player;
 using Component_Commerce;
 using UnityEngine;
 using UnityEngine.UI;
-using Component_Util;
 
 namespace Component_Commerce
 {

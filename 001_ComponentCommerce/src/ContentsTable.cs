@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Component_MnkEditor;
-using Component_MnkPlayer;
 using JetBrains.Annotations;
 using UnityEngine;
 using UnityEngine.UI;

@@ -1,4 +1,3 @@
-using EnhancedScrollerDemos.SuperSimpleDemo;
 using System;
 using UnityEngine;
 using UnityEngine.EventSystems;

@@ -7,6 +7,11 @@ namespace Component_Commerce
     {
         public Action<T> onRequestChangeToOtherPanel;
 
+        /// <summary>
+        /// The sub-panels' message boxes are of the default type: the message centred.
+        /// </summary>
+        protected bool acceptDefaultPopupType = true;
+
         #region Unity methods
 
         public T GetSubPanelType()

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using ComponentCore;
 using UnityEngine;
 using Debug = System.Diagnostics.Debug;
 

@@ -4,7 +4,6 @@ using UnityEngine;
 using UnityEngine.UI;
 
 using System.Collections;
-using DordeRia.Http;
 
 
 

@@ -45,6 +45,9 @@ namespace Component_Commerce
         public static string ReorderTracks => Base + "/tracks/reorder";
         public static string TracksGetAll => Base + "/tracks/album/{0}";
 
+        // teachers' classes: the tree (GET), a new node (POST), a node's values (PUT), a node removed (DELETE)
+        public static string Classes => Base + "/classes";
+
         // terms, notifications, stats, help
         public static string TermsGet => Base + "/terms";
         public static string TermsAcceptPost => Base + "/terms/accept";
