@@ -67,8 +67,11 @@ namespace Component_Commerce {
 			base.OnWillShow();
 
 			SetSource(Commerce.Instance.Session.Sales);
+			Commerce.Instance.Waiting = true;
+			Commerce.Instance.Session.TryUpdateStats(Commerce.Instance.Session.User.email, success => {
 			Commerce.Instance.Waiting = false;
 			SetSource(Commerce.Instance.Session.Sales);
+			});
 		}
 
 		#endregion
