@@ -1,5 +1,5 @@
 // Stand-in for UnityEngine.Resources and TextAsset: Resources.Load reads the file Resources/<path>.<ext> under the resources folder
-// (setting UNITY_RESOURCES_PATH, else ./Resources): a ScriptableObject type from a .json (or .asset) file holding its serialized
+// (setting UNITY_RESOURCES_PATH, else Resources beside the program): a ScriptableObject type from a .json (or .asset) file holding its serialized
 // fields as JsonUtility writes them, a TextAsset from any file, a Texture2D from a .png/.jpg.
 using System;
 using System.IO;
@@ -29,13 +29,13 @@ namespace UnityEngine
 
   public static class Resources
   {
-    /// <summary>UNITY_RESOURCES_PATH, else ./Resources.</summary>
+    /// <summary>UNITY_RESOURCES_PATH, else the Resources folder beside the program (its build copies the repo's Resources/ there).</summary>
     public static string folder
     {
       get
       {
         var value = Environment.GetEnvironmentVariable("UNITY_RESOURCES_PATH");
-        return string.IsNullOrEmpty(value) ? Path.Combine(Directory.GetCurrentDirectory(), "Resources") : value;
+        return string.IsNullOrEmpty(value) ? Path.Combine(AppContext.BaseDirectory, "Resources") : value;
       }
     }
 

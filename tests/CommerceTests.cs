@@ -1,0 +1,158 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Threading;
+using Component_Commerce;
+using Example;
+using UnityEngine;
+using UnityEngine.Runtime;
+using UnityEngine.SceneManagement;
+using UnityEngine.UI;
+using Xunit;
+using static Tests.StudioServerFixture;
+
+namespace Tests
+{
+  /// <summary>
+  /// 001's screens as the scenes hold them (CommerceMain, CommerceLogin, CommerceHome), booted by Commerce and driven the way their
+  /// buttons are, against the studio server stand-in.
+  /// </summary>
+  [Collection("Engine")]
+  public class CommerceTests : IDisposable
+  {
+    private const string Password = "secret1";
+    private readonly string dir = Path.Combine(Path.GetTempPath(), "commerce-" + Guid.NewGuid().ToString("N"));
+
+    public CommerceTests()
+    {
+      var _ = Store;
+      Engine.Reset();
+      Directory.CreateDirectory(dir);
+      Environment.SetEnvironmentVariable("UNITY_PERSISTENT_DATA_PATH", dir);
+      CommerceScenes.Register();
+    }
+
+    public void Dispose()
+    {
+      Engine.Reset();
+      SceneBuilders.Clear();
+      Environment.SetEnvironmentVariable("UNITY_PERSISTENT_DATA_PATH", null);
+      Directory.Delete(dir, true);
+    }
+
+    // ------------------------------------------------------------------ helpers
+
+    /// <summary>Runs frames (letting the server's answers in) until the condition holds.</summary>
+    private static void Until(Func<bool> condition, double seconds = 10)
+    {
+      var watch = Stopwatch.StartNew();
+      while (!condition())
+      {
+        if (watch.Elapsed.TotalSeconds > seconds) throw new TimeoutException("The screens did not get there");
+        Engine.Frame();
+        Thread.Sleep(1);
+      }
+    }
+
+    /// <summary>Runs frames until no request is waited for.</summary>
+    private static void Settle() => Until(() => !Waiting);
+
+    private static bool Waiting => In<Waiting>().gameObject.activeSelf;
+
+    /// <summary>The component of that type in the loaded scenes, shown or not.</summary>
+    private static T In<T>() where T : Component =>
+      Enumerable.Range(0, SceneManager.sceneCount).Select(SceneManager.GetSceneAt)
+        .SelectMany(s => s.GetRootGameObjects()).Select(g => g.GetComponentInChildren<T>(true)).FirstOrDefault(c => c != null);
+
+    private static T Field<T>(object target, string name)
+    {
+      for (var t = target.GetType(); t != null; t = t.BaseType)
+      {
+        var field = t.GetField(name, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly);
+        if (field != null) return (T)field.GetValue(target);
+      }
+      throw new MissingFieldException(target.GetType().Name, name);
+    }
+
+    private static void Boot()
+    {
+      SceneManager.LoadSceneImmediate(CommerceScenes.Main);
+      Until(() => Shown<LoginTab>() && !In<SplashScreen>().gameObject.activeSelf);
+    }
+
+    private static bool Shown<T>() where T : Component => In<T>() is T c && c.gameObject.activeInHierarchy;
+
+    private static MessageBox Box => In<MessageBox>();
+
+    private static string BoxMessage => Field<Text>(Box, "contentLabel").text;
+
+    private static string Error(InputFieldWithError field) =>
+      Field<GameObject>(field, "warning").activeSelf ? Field<Text>(field, "errorLabel").text : null;
+
+    private static void LogIn(string email, string password)
+    {
+      var tab = In<LoginTab>();
+      Field<InputFieldWithError>(tab, "emailInputField").Text = email;
+      Field<InputFieldWithError>(tab, "passwordInputField").Text = password;
+      tab.ButtonLogin();
+      Settle();
+    }
+
+    private static StudioServer.Account Producer(bool teacher = false, bool trusted = false) =>
+      Store.AddAccount(UniqueEmail(), Password, "Asha Rao", approved: true, teacher: teacher, trusted: trusted);
+
+    /// <summary>Boots and logs a new approved producer in; the home screen shows.</summary>
+    private static StudioServer.Account Home(bool teacher = false, bool trusted = false)
+    {
+      var account = Producer(teacher, trusted);
+      Boot();
+      LogIn(account.Email, Password);
+      Assert.True(Shown<HomeController>());
+      return account;
+    }
+
+    // ------------------------------------------------------------------ boot and login
+
+    [Fact]
+    public void BootThemesTheSplashAndReachesTheLoginScreen()
+    {
+      Boot();
+
+      Assert.Equal("STUDIO", In<SplashScreen>().GetComponentInChildren<Text>(true).text);
+      Assert.False(In<SplashScreen>().gameObject.activeSelf);
+      Assert.False(In<HomeController>().gameObject.activeSelf);
+      Assert.Equal(LoginController.Tabs.Login, In<LoginController>().CurrentTabId);
+      Assert.False(Commerce.HasSession);
+    }
+
+    [Fact]
+    public void LoginChecksTheFieldsBeforeAskingTheServer()
+    {
+      Boot();
+      var tab = In<LoginTab>();
+      var email = Field<InputFieldWithError>(tab, "emailInputField");
+
+      LogIn("", Password);
+      Assert.Equal(StringTable.EmailAddressRequiredError, Error(email));
+      LogIn("not-an-email", Password);
+      Assert.Equal(StringTable.InvalidEmailAddressError, Error(email));
+      LogIn(Producer().Email, "wrong-password");
+      Assert.Equal(StringTable.YourUsernameOrPasswordIsIncorrectError, Error(Field<InputFieldWithError>(tab, "passwordInputField")));
+      Assert.False(Shown<HomeController>());
+    }
+
+    [Fact]
+    public void GoodLoginReachesHomeAndIsRemembered()
+    {
+      var account = Home();
+
+      Assert.Equal(HomeController.RequestsKey, In<HomeController>().CurrentTabId);
+      Assert.Equal(account.Email, Commerce.Instance.Session.User.email);
+      Assert.False(Shown<LoginController>());
+      Assert.Equal(account.Email, PlayerPrefs.GetString("Email"));
+    }
+  }
+}
