@@ -154,5 +154,50 @@ namespace Tests
       Assert.False(Shown<LoginController>());
       Assert.Equal(account.Email, PlayerPrefs.GetString("Email"));
     }
+
+    // ------------------------------------------------------------------ registration
+
+    [Fact]
+    public void RegistrationChecksItsFieldsThenSendsTheForm()
+    {
+      Boot();
+      var email = UniqueEmail();
+      Field<InputFieldWithError>(In<LoginTab>(), "emailInputField").Text = email;
+      In<LoginTab>().ButtonRegister();
+      Settle();
+      Assert.Equal(LoginController.Tabs.Register, In<LoginController>().CurrentTabId);
+
+      var tab = In<RegisterTab>();
+      InputFieldWithError Input(string name) => Field<InputFieldWithError>(tab, name);
+      Input("lastNameInputField").Text = "Kumar";
+      Input("passwordInputField").Text = Password;
+      Input("repeatPasswordInputField").Text = Password;
+      tab.ButtonSubmit(null);
+      Settle();
+      // Nothing is sent while a field is missing: the first name, the address, the country's area code.
+      Assert.True(Field<GameObject>(Input("nameInputField"), "warning").activeSelf);
+      Assert.True(Field<GameObject>(Input("Address1InputField"), "warning").activeSelf);
+      Assert.False(Field<GameObject>(Input("lastNameInputField"), "warning").activeSelf);
+      Assert.DoesNotContain(Store.Accounts, a => a.Email == email);
+
+      Input("nameInputField").Text = "Ravi";
+      Input("Address1InputField").Text = "1 Main Road";
+      Input("cityInputField").Text = "Pune";
+      Input("stateAddressInputField").Text = "MH";
+      Input("zipCodeInputField").Text = "411001";
+      Input("phoneNumberInputField").Text = "9876543210";
+      var country = Field<Dropdown>(Field<AddressRegistrationField>(tab, "addressRegistration"), "countryDropdown");
+      country.value = country.options.FindIndex(o => o.text == "India");
+      Field<Toggle>(tab, "IsApplyingForTeacher").isOn = true;
+      var sent = new List<bool>();
+      tab.ButtonSubmit(sent.Add);
+      Settle();
+
+      Assert.Equal(new[] { true }, sent);
+      Assert.Equal(LoginController.Tabs.Pending, In<LoginController>().CurrentTabId);
+      var account = Store.Accounts.Single(a => a.Email == email);
+      Assert.Equal(("IN", "+919876543210", "1"), (account.Registration["countryCode"], account.Registration["phoneNumber"], account.Registration["flg_teacher"]));
+      Assert.False(account.Approved);
+    }
   }
 }

@@ -91,6 +91,17 @@ namespace Example
       Add<RegisterTab>(root.transform, "RegisterTab").Own();
       Add<CongratsTab>(root.transform, "CongratsTab").Own();
       Add<PendingTab>(root.transform, "PendingTab").Own();
+      HideWarnings(root);
+    }
+
+    /// <summary>The fields' warning marks and error texts start hidden.</summary>
+    private static void HideWarnings(GameObject root)
+    {
+      foreach (var field in root.GetComponentsInChildren<InputFieldWithError>(true))
+      {
+        ((GameObject)Get(field, "warning")).SetActive(false);
+        ((Text)Get(field, "errorLabel")).gameObject.SetActive(false);
+      }
     }
 
     // ------------------------------------------------------------------ CommerceHome
@@ -196,6 +207,7 @@ namespace Example
       foreach (var field in new[] { "newPasswordInputField1", "newPasswordInputField2" })
         ((InputField)Get(profile, field)).onValueChanged.AddPersistentListener(profile, passwordChanged.Name);
       ((InputFieldWithError)Get(profile, "currentPasswordInputField")).InputField.onValueChanged.AddPersistentListener(profile, passwordChanged.Name);
+      HideWarnings(root);
     }
 
     private static HomeNavigator Navigator(Transform parent)

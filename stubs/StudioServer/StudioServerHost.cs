@@ -132,6 +132,11 @@ namespace StudioServer
             User("POST", "/tracks/reorder", (u, f, c) => store.ReorderTrack(u, f));
             User("GET", "/tracks/album/{id}", (u, f, c) => store.ListTracks(u, R(c, "id")));
 
+            User("GET", "/classes", (u, f, c) => store.ListClasses(u));
+            User("POST", "/classes", (u, f, c) => store.AddClassNode(u, f));
+            User("PUT", "/classes", (u, f, c) => store.UpdateClassNode(u, f));
+            User("DELETE", "/classes", (u, f, c) => store.DeleteClassNode(u, f));
+
             User("POST", "/terms/accept", (u, f, c) => store.AcceptTerms(u, f));
             Open("GET", "/terms", (f, c) => store.Terms());
             Open("GET", "/help", (f, c) => store.Help());

@@ -78,6 +78,14 @@ namespace StudioServer
         public DateTime Added;
     }
 
+    /// <summary>A node of a teacher's classes: a class, module, topic or lesson (ParentId 0 for a class).</summary>
+    public sealed class ClassNode
+    {
+        public int Id, OwnerId, ParentId, NumOrder, Difficulty, SongId;
+        public string NodeType = "", Title = "", Description = "", VideoURL = "", PreRequiredId = "0", Cover = "";
+        public bool Active, Public;
+    }
+
     public sealed class Notification
     {
         public int Id, UserId;
@@ -102,6 +110,7 @@ namespace StudioServer
         public readonly List<BuyerRequest> Requests = new List<BuyerRequest>();
         public readonly List<Album> Albums = new List<Album>();
         public readonly List<Notification> Notifications = new List<Notification>();
+        public readonly List<ClassNode> ClassNodes = new List<ClassNode>();
         public readonly List<string> Genres = new List<string>();
         public readonly List<string> Languages = new List<string>();
         public readonly List<string> Tags = new List<string>();
@@ -894,6 +903,117 @@ namespace StudioServer
             if (order > album.Tracks.Count) return Reply.Error(Codes.PositionGreaterThanMax);
             index = order - 1;
             return null;
+        }
+
+        // ------------------------------------------------------------------ teachers' classes
+
+        private static readonly string[] NodeTypes = { "Class", "Module", "Topic", "Lesson" };
+
+        /// <summary>The caller's classes, each with its modules, topics and lessons under "childList".</summary>
+        public Reply ListClasses(Account caller)
+        {
+            lock (gate)
+            {
+                if (!caller.Teacher) return Reply.Error(Codes.ProducerNotAllowed);
+                return Reply.Ok(ClassNodes.Where(n => n.OwnerId == caller.Id && n.ParentId == 0).Select(n => (object)NodeJson(n)).ToList());
+            }
+        }
+
+        /// <summary>A new node under parentId (a class has none); answers its id.</summary>
+        public Reply AddClassNode(Account caller, Form form)
+        {
+            lock (gate)
+            {
+                if (!caller.Teacher) return Reply.Error(Codes.ProducerNotAllowed);
+                var level = Array.IndexOf(NodeTypes, form["nodeType"]);
+                if (level < 0) return Reply.Error(Codes.NoResultsFound);
+                var parentId = 0;
+                if (level > 0)
+                {
+                    var parent = ClassNodes.FirstOrDefault(n => Str(n.Id) == form["parentId"] && n.OwnerId == caller.Id);
+                    if (parent == null || parent.NodeType != NodeTypes[level - 1]) return Reply.Error(Codes.NoResultsFound);
+                    parentId = parent.Id;
+                }
+
+                var node = new ClassNode { Id = NewId(), OwnerId = caller.Id, ParentId = parentId, NodeType = NodeTypes[level] };
+                var error = ReadNode(node, form);
+                if (error != null) return error;
+                ClassNodes.Add(node);
+                return Reply.Ok(new Dictionary<string, object> { ["id"] = Str(node.Id) });
+            }
+        }
+
+        public Reply UpdateClassNode(Account caller, Form form)
+        {
+            lock (gate)
+            {
+                var node = ClassNodes.FirstOrDefault(n => Str(n.Id) == form["id"] && n.OwnerId == caller.Id);
+                if (node == null) return Reply.Error(Codes.NoResultsFound);
+                return ReadNode(node, form) ?? Reply.Ok();
+            }
+        }
+
+        /// <summary>Removes the node and everything under it.</summary>
+        public Reply DeleteClassNode(Account caller, Form form)
+        {
+            lock (gate)
+            {
+                var node = ClassNodes.FirstOrDefault(n => Str(n.Id) == form["id"] && n.OwnerId == caller.Id);
+                if (node == null) return Reply.Error(Codes.NoResultsFound);
+                var removed = new List<ClassNode> { node };
+                for (var i = 0; i < removed.Count; i++) removed.AddRange(ClassNodes.Where(n => n.ParentId == removed[i].Id));
+                ClassNodes.RemoveAll(removed.Contains);
+                return Reply.Ok();
+            }
+        }
+
+        private Reply ReadNode(ClassNode node, Form form)
+        {
+            if (!int.TryParse(form["num_order"], out var order) || !int.TryParse(form["difficulty"], out var difficulty))
+            {
+                return Reply.Error(Codes.PositionOrderInvalid);
+            }
+
+            var songId = 0;
+            if (node.NodeType == "Lesson" && form["song_id"].Length > 0 && !int.TryParse(form["song_id"], out songId))
+            {
+                return Reply.Error(Codes.SongIdInvalid);
+            }
+
+            node.Title = form["title"];
+            node.Description = form["description"];
+            node.VideoURL = form["videoURL"];
+            node.NumOrder = order;
+            node.Difficulty = difficulty;
+            node.PreRequiredId = form["preRequiredId"];
+            node.Active = form["flg_active"] == "1";
+            if (node.NodeType == "Class")
+            {
+                node.Public = form["flg_public"] == "1";
+                node.Cover = form["cover_img"];
+            }
+
+            node.SongId = songId;
+            return null;
+        }
+
+        private Dictionary<string, object> NodeJson(ClassNode n)
+        {
+            var json = new Dictionary<string, object>
+            {
+                ["id"] = Str(n.Id), ["title"] = n.Title, ["description"] = n.Description, ["num_order"] = Str(n.NumOrder),
+                ["videoURL"] = n.VideoURL, ["flg_active"] = n.Active ? "1" : "0", ["difficulty"] = Str(n.Difficulty),
+                ["preRequiredId"] = n.PreRequiredId,
+                ["childList"] = ClassNodes.Where(c => c.ParentId == n.Id).Select(c => (object)NodeJson(c)).ToList()
+            };
+            if (n.NodeType == "Class")
+            {
+                json["flg_public"] = n.Public ? "1" : "0";
+                json["cover_img"] = n.Cover;
+            }
+
+            if (n.NodeType == "Lesson") json["song_id"] = Str(n.SongId);
+            return json;
         }
 
         // ------------------------------------------------------------------ notifications, terms, help, stats
