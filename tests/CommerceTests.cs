@@ -114,6 +114,52 @@ namespace Tests
       return account;
     }
 
+    private static readonly List<string> Genres = new List<string> { "Pop", "Rock", "Jazz" };
+    private static readonly List<string> Languages = new List<string> { "English", "Hindi" };
+
+    /// <summary>What the host (011's StudioController) hands the screens: the genre and language lists.</summary>
+    private static void HostHooks()
+    {
+      Commerce.Instance.OnRequestData = (type, callback) => callback(type == DataRequestType.GENRES ? Genres : Languages);
+    }
+
+    private static int nextContentId = 1_000_000;
+
+    /// <summary>A content of the producer's that the server holds, in that state (0 working .. 3 expired).</summary>
+    private static StudioServer.ContentItem Content(StudioServer.Account owner, string name, int status, bool lesson = false) =>
+      Store.Locked(() =>
+      {
+        var content = new StudioServer.ContentItem
+        {
+          Id = Interlocked.Increment(ref nextContentId), OwnerId = owner.Id, SongName = name, MusicDirector = "Some Director",
+          Status = status, Lesson = lesson, Updated = Store.Now
+        };
+        Store.Contents.Add(content);
+        return content;
+      });
+
+    private static void GoTo(string tab)
+    {
+      In<HomeController>().ChangeTabCheckingSave(tab);
+      Settle();
+    }
+
+    /// <summary>The rows a panel's list shows, in order, split where a table's header or empty message starts.</summary>
+    private static List<List<object>> Tables(Component panel)
+    {
+      var tables = new List<List<object>>();
+      foreach (Transform cell in panel.GetComponentInChildren<StudioScrollController>().GetEnhancedScroller().ScrollRect.content)
+      {
+        if (!cell.gameObject.activeSelf) continue;
+        if (cell.GetComponent<TableViewHeader>() != null || cell.GetComponent<TableViewMessage>() != null) tables.Add(new List<object>());
+        else if (cell.GetComponent<TableViewItem>() is TableViewItem row) tables.Last().Add(Field<object>(row, "itemData"));
+      }
+      return tables;
+    }
+
+    private static TableViewItem Row(Component panel, Func<object, bool> match) =>
+      panel.GetComponentsInChildren<TableViewItem>().First(r => match(Field<object>(r, "itemData")));
+
     // ------------------------------------------------------------------ boot and login
 
     [Fact]
@@ -198,6 +244,69 @@ namespace Tests
       var account = Store.Accounts.Single(a => a.Email == email);
       Assert.Equal(("IN", "+919876543210", "1"), (account.Registration["countryCode"], account.Registration["phoneNumber"], account.Registration["flg_teacher"]));
       Assert.False(account.Approved);
+    }
+
+    // ------------------------------------------------------------------ contents
+
+    [Fact]
+    public void RequestsTabAcceptsARequestAndOpensItForEditing()
+    {
+      var request = Store.AddRequest("Song " + Guid.NewGuid().ToString("N"), "Some Director", "English", 1000, DateTime.UtcNow.AddDays(-1));
+      Home();
+      HostHooks();
+      Settle();
+
+      Row(In<RequestsTab>(), data => (data as Request)?.Id == request.Id).ButtonSelect();
+      Assert.Equal(StringTable.RequestAcceptMessage, BoxMessage);
+      Box.ButtonYes();
+      Until(() => In<HomeController>().CurrentTabId == HomeController.EditKey);
+
+      Assert.Equal(request.SongName, Commerce.Instance.Session.CurrentContent.Name);
+      Assert.Equal(request.TakenByContent, Commerce.Instance.Session.CurrentContent.Id);
+      Assert.True(Shown<ContentEditTab>());
+    }
+
+    [Fact]
+    public void ContentsListGroupsTheContentsByState()
+    {
+      var account = Home();
+      Content(account, "Working song", 0);
+      Content(account, "Song in review", 1);
+      Content(account, "Approved song", 2);
+      Content(account, "Expired song", 3);
+      GoTo(HomeController.ContentsKey);
+
+      var tables = Tables(In<ContentsSelectionPanel>());
+      Assert.Equal(new[] { "Working song" }, tables[0].Cast<Content>().Select(c => c.Name));
+      Assert.Equal(new[] { "Song in review" }, tables[1].Cast<Content>().Select(c => c.Name));
+      Assert.Equal(new[] { "Approved song" }, tables[2].Cast<Content>().Select(c => c.Name));
+      // No albums yet: both album tables show their empty message.
+      Assert.Equal(5, tables.Count);
+      Assert.Empty(tables[3]);
+    }
+
+    [Fact]
+    public void NewSongRequestNeedsAnAlbumOrMovieAndCreatesTheSong()
+    {
+      var account = Home();
+      GoTo(HomeController.ContentsKey);
+      In<ContentsSelectionPanel>().ButtonAddNewSong();
+      var panel = In<NewContentPanel>();
+      Assert.True(Shown<NewContentPanel>());
+
+      var name = "New song " + Guid.NewGuid().ToString("N");
+      Field<InputField>(panel, "contentNameInputField").text = name;
+      Field<InputField>(panel, "contentMusicDirectorInputField").text = "A. R. Director";
+      Assert.False(Field<Button>(panel, "submitButton").interactable);
+      Field<InputField>(panel, "contentMovieNameInputField").text = "The Movie";
+      Assert.True(Field<Button>(panel, "submitButton").interactable);
+      panel.TryToCreateNewContent();
+      Settle();
+
+      var content = Store.Contents.Single(c => c.SongName == name);
+      Assert.Equal((account.Id, "The Movie", 0, false), (content.OwnerId, content.MovieName, content.Status, content.Lesson));
+      Assert.True(Shown<ContentsSelectionPanel>());
+      Assert.Equal("\"" + name + "\" created", Field<Text>(Box, "titleLabel").text);
     }
   }
 }
