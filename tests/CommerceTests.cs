@@ -157,6 +157,21 @@ namespace Tests
       return tables;
     }
 
+    /// <summary>Types into the field the way a user does: focus, text, focus lost (onEndEdit).</summary>
+    private static void Type(InputField field, string text)
+    {
+      field.ActivateInputField();
+      Engine.Frame();
+      field.text = text;
+      field.DeactivateInputField();
+    }
+
+    private static void Click(Button button)
+    {
+      Assert.True(button.interactable && button.gameObject.activeInHierarchy, button.name + " can't be pressed");
+      button.onClick.Invoke();
+    }
+
     private static TableViewItem Row(Component panel, Func<object, bool> match) =>
       panel.GetComponentsInChildren<TableViewItem>().First(r => match(Field<object>(r, "itemData")));
 
@@ -307,6 +322,62 @@ namespace Tests
       Assert.Equal((account.Id, "The Movie", 0, false), (content.OwnerId, content.MovieName, content.Status, content.Lesson));
       Assert.True(Shown<ContentsSelectionPanel>());
       Assert.Equal("\"" + name + "\" created", Field<Text>(Box, "titleLabel").text);
+    }
+
+    // ------------------------------------------------------------------ albums
+
+    [Fact]
+    public void AlbumIsCreatedGivenTracksUpdatedAndPublished()
+    {
+      var account = Home();
+      HostHooks();
+      var song = Content(account, "Approved song", 2);
+      GoTo(HomeController.ContentsKey);
+      In<ContentsSelectionPanel>().ButtonGotoCollectionsScreen();
+      var editor = In<CollectionTabController>();
+      var metadata = In<CollectionMetadataTab>();
+      Assert.True(Shown<CollectionMetadataTab>());
+
+      // New album: its metadata, saved when the tracks are first opened.
+      Type(Field<InputField>(metadata, "albumNameInputField"), "First Cut");
+      Type(Field<InputField>(metadata, "directorInputField"), "The Band");
+      Type(Field<InputField>(metadata, "yearInputField"), "2020");
+      Field<Dropdown>(metadata, "genreDropdown").value = Genres.IndexOf("Rock");
+      Click(Field<Button>(editor, "tracksMenuEntryButton"));
+      Settle();
+      var album = Store.Albums.Single(a => a.OwnerId == account.Id);
+      Assert.Equal(("First Cut", "The Band", "Rock", "2020"), (album.Name, album.Artist, album.Genre, album.Year));
+
+      // A track, and the approved song chosen for it.
+      var tracks = In<CollectionTracksTab>();
+      Click(Field<Button>(Field<CollectionTracksController>(tracks, "tracksController"), "addNewTrack"));
+      Settle();
+      tracks.GetComponentsInChildren<TrackDataItem>().Single().ChooseTrackButton();
+      Settle();
+      Row(In<CollectionPickSongsPanel>(), data => (data as Content)?.Id == song.Id).ButtonSelect();
+      Settle();
+      Assert.Equal(song.Id, album.Tracks.Single().SongId);
+      Assert.True(Shown<CollectionAddTracksPanel>());
+
+      // The name changed and saved.
+      Click(Field<Button>(editor, "metadataMenuEntryButton"));
+      Type(Field<InputField>(metadata, "albumNameInputField"), "Final Cut");
+      Click(Field<Button>(editor, "updateMetadataButton"));
+      Settle();
+      Assert.Equal("Your album has been saved.", BoxMessage);
+      Box.ButtonYes();
+      Assert.Equal("Final Cut", album.Name);
+
+      // Published: the album goes on sale and the contents list shows it published.
+      Click(Field<Button>(editor, "publishAlbumButton"));
+      Box.ButtonYes();
+      Until(() => Box.gameObject.activeSelf);
+      Assert.Equal("Your album was published successfully.", BoxMessage);
+      Box.ButtonYes();
+      Settle();
+      Assert.NotNull(album.StageId);
+      Assert.Equal(HomeController.ContentsKey, In<HomeController>().CurrentTabId);
+      Assert.Equal(new[] { "Final Cut" }, Tables(In<ContentsSelectionPanel>())[4].Cast<Collection>().Select(c => c.Name));
     }
   }
 }

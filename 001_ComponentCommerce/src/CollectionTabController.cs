@@ -69,7 +69,7 @@ namespace Component_Commerce
         {
             base.Initialize();
 
-            saveUpdateButtonText = updateMetadataButton.GetComponentInChildren<Text>();
+            saveUpdateButtonText = updateMetadataButton.GetComponentInChildren<Text>(true);
 
             deleteAlbumButton.onClick.RemoveAllListeners();
             publishAlbumButton.onClick.RemoveAllListeners();
@@ -325,8 +325,8 @@ namespace Component_Commerce
 
         private void UpdateButtonVisibility() {
             //color sub tab indicator
-            metadataMenuEntryButton.GetComponentInChildren<Text>().color = currentSubPanel == TabSubPanelCollectionState.METADATA_PANEL ? colorOff: colorOn;
-            tracksMenuEntryButton.GetComponentInChildren<Text>().color = currentSubPanel == TabSubPanelCollectionState.TRACKS_PANEL ? colorOff : colorOn;
+            metadataMenuEntryButton.GetComponentInChildren<Text>(true).color = currentSubPanel == TabSubPanelCollectionState.METADATA_PANEL ? colorOff: colorOn;
+            tracksMenuEntryButton.GetComponentInChildren<Text>(true).color = currentSubPanel == TabSubPanelCollectionState.TRACKS_PANEL ? colorOff : colorOn;
 
             if (CurrentCollection != null)
             {
