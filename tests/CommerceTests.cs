@@ -379,5 +379,81 @@ namespace Tests
       Assert.Equal(HomeController.ContentsKey, In<HomeController>().CurrentTabId);
       Assert.Equal(new[] { "Final Cut" }, Tables(In<ContentsSelectionPanel>())[4].Cast<Collection>().Select(c => c.Name));
     }
+
+    // ------------------------------------------------------------------ notifications, stats, profile
+
+    [Fact]
+    public void NotificationsAreShownAndMarkedRead()
+    {
+      var account = Producer();
+      Store.Locked(() =>
+      {
+        Store.Notifications.Add(new StudioServer.Notification
+        {
+          Id = Interlocked.Increment(ref nextContentId), UserId = account.Id, Message = "Your song was approved.", Added = Store.Now.AddMinutes(1)
+        });
+        return 0;
+      });
+      Boot();
+      LogIn(account.Email, Password);
+      // The polling started at login finds them unread.
+      var unread = Field<GameObject>(In<HomeNavigator>(), "unreadMessages");
+      Until(() => unread.activeSelf);
+
+      GoTo(HomeController.NotificationsKey);
+      Until(() => Store.Notifications.Where(n => n.UserId == account.Id).All(n => n.Read));
+
+      var shown = In<NotificationsTab>().GetComponentsInChildren<NotificationItem>().Select(item => Field<NotificationData>(item, "notification").Message);
+      Assert.Equal(new[] { "Your song was approved.", "Welcome to the studio, Asha Rao!" }, shown);
+      Assert.False(unread.activeSelf);
+    }
+
+    [Fact]
+    public void StatsShowTheSalesTheServerCounts()
+    {
+      var account = Home();
+      var hit = Content(account, "Hit", 2);
+      Store.Locked(() => hit.Bought = 4);
+      Store.Locked(() => hit.Borrowed = 10);
+      GoTo(HomeController.StatsKey);
+
+      var stats = In<StatsTab>();
+      var month = Field<TableDataGroup>(stats, "monthTable").GetViewElementsList().Select(e => e.Data).OfType<SalesGraph.SalesMonth>().Single();
+      Assert.Equal((10, 4, 2.5), (month.Demos, month.Purchases, month.Revenue));
+      Assert.Equal("this month", Field<Text>(stats, "monthLabel").text);
+      var bars = Field<SalesWidgetItem[]>(In<SalesWidget>(), "items").Select(item => Field<Image>(item, "image").fillAmount).ToArray();
+      Assert.Equal(1f, bars[DateTime.UtcNow.Month - 1]);
+      Assert.Equal(11, bars.Count(b => b == 0f));
+    }
+
+    [Fact]
+    public void ProfileChangesThePasswordAndLogsOut()
+    {
+      var account = Home();
+      GoTo(HomeController.ProfileKey);
+      var profile = In<ProfileTab>();
+      var current = Field<InputFieldWithError>(profile, "currentPasswordInputField");
+      var button = Field<Button>(profile, "changePasswordButton");
+
+      current.Text = "wrong-password";
+      Field<InputField>(profile, "newPasswordInputField1").text = "newsecret";
+      Assert.False(button.interactable);
+      Field<InputField>(profile, "newPasswordInputField2").text = "newsecret";
+      Click(button);
+      Settle();
+      Assert.True(Field<GameObject>(current, "warning").activeSelf);
+      Assert.Equal(Password, account.Password);
+
+      current.Text = Password;
+      Click(button);
+      Settle();
+      Assert.Equal("Your password has been successfully changed", BoxMessage);
+      Assert.Equal("newsecret", account.Password);
+
+      profile.ButtonLogOut();
+      Box.ButtonYes();
+      Assert.True(Shown<LoginTab>());
+      Assert.False(Commerce.HasSession);
+    }
   }
 }

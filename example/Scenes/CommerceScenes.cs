@@ -59,6 +59,7 @@ namespace Example
       Set(commerce, "messageBox", MessageBox(root.transform));
       Set(commerce, "session", session);
       Set(commerce, "splashscreen", splash);
+      Wire(terms, "buttonAccept", nameof(TermsPopup.ButtonAgree));
       Set(commerce, "termsPopup", terms);
       Set(commerce, "waiting", Add<Waiting>(root.transform, "Waiting"));
     }
@@ -89,8 +90,12 @@ namespace Example
       var login = Add<LoginTab>(root.transform, "LoginTab");
       Own(login);
       Add<RegisterTab>(root.transform, "RegisterTab").Own();
-      Add<CongratsTab>(root.transform, "CongratsTab").Own();
-      Add<PendingTab>(root.transform, "PendingTab").Own();
+      var congrats = Add<CongratsTab>(root.transform, "CongratsTab");
+      Own(congrats);
+      Wire(congrats, "continueButton", nameof(CongratsTab.ButtonContinue));
+      var pending = Add<PendingTab>(root.transform, "PendingTab");
+      Own(pending);
+      Wire(pending, "okButton", nameof(PendingTab.ButtonOK));
       HideWarnings(root);
     }
 
@@ -142,6 +147,7 @@ namespace Example
       Set(newContent, "contentMovieLabel", Label(newContent.transform, "MovieLabel", "Movie"));
       Set(newContent, "labelInfo", Label(newContent.transform, "Info", "** fill the album or the movie"));
       Own(newContent);
+      Wire(newContent, "submitButton", nameof(NewContentPanel.TryToCreateNewContent));
       var similar = SubPanel<SimilarContentsPanel, ContentsTab.TabSubPanelState>(contents.transform, "Similar", ContentsTab.TabSubPanelState.SIMILAR_CONTENT_PANEL);
       ScrollController(similar.gameObject);
       Set(similar, "similarRequestsGroup", Table(similar.transform, "Similar requests", TableAdapterType.SimilarRequests));
@@ -150,6 +156,8 @@ namespace Example
       var edit = Add<EditTab>(root.transform, HomeController.EditKey);
       var contentEdit = SubPanel<ContentEditTab, EditTab.TabSubPanelState>(edit.transform, "ContentEdit", EditTab.TabSubPanelState.CONTENT_EDITION_PANEL);
       Own(contentEdit);
+      Wire(contentEdit, "submitButton", nameof(ContentEditTab.SubmitEditingContent));
+      Wire(contentEdit, "saveButton", nameof(ContentEditTab.SaveCurrentEdition));
       var collectionEdit = SubPanel<CollectionEditTab, EditTab.TabSubPanelState>(edit.transform, "CollectionEdit", EditTab.TabSubPanelState.COLLECTION_EDITION_PANEL);
       var collection = CollectionEditor(collectionEdit.transform);
       Set(collectionEdit, "collectionContent", collection.gameObject);
@@ -188,6 +196,8 @@ namespace Example
       month.GetComponentInChildren<Button>(true).onClick.AddPersistentListener(month, nameof(SalesWidgetItem.ButtonClicked));
       Set(salesWidget, "itemPrototype", month);
       Own(salesWidget);
+      Wire(salesWidget, "previousYearButton", nameof(SalesWidget.ButtonPreviousYear));
+      Wire(salesWidget, "nextYearButton", nameof(SalesWidget.ButtonNextYear));
       Set(stats, "salesWidget", salesWidget);
       Own(stats);
 
@@ -203,6 +213,7 @@ namespace Example
       // Profile
       var profile = Add<ProfileTab>(root.transform, HomeController.ProfileKey);
       Own(profile);
+      Wire(profile, "changePasswordButton", nameof(ProfileTab.ButtonChangePassword));
       var passwordChanged = profile.GetType().GetMethod(nameof(ProfileTab.InputFieldAnyPasswordChanged));
       foreach (var field in new[] { "newPasswordInputField1", "newPasswordInputField2" })
         ((InputField)Get(profile, field)).onValueChanged.AddPersistentListener(profile, passwordChanged.Name);
@@ -319,6 +330,7 @@ namespace Example
       thumbnail.name = "logo256";
       Set(editor, "defaultThumbnail", thumbnail);
       Own(editor);
+      Wire(editor, "deleteButton", nameof(Component_Commerce.ClassesEditor.DeleteNode));
       return editor;
     }
 
@@ -503,6 +515,10 @@ namespace Example
       }
       throw new MissingFieldException(type.Name, name);
     }
+
+    /// <summary>The button a field points at calls that method of the component when pressed (set in the Inspector).</summary>
+    private static void Wire(Component target, string buttonField, string method) =>
+      ((Button)Get(target, buttonField)).onClick.AddPersistentListener(target, method);
 
     private static void Set(object target, string name, object value) => Field(target.GetType(), name).SetValue(target, value);
 
