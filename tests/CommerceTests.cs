@@ -455,5 +455,59 @@ namespace Tests
       Assert.True(Shown<LoginTab>());
       Assert.False(Commerce.HasSession);
     }
+
+    // ------------------------------------------------------------------ classes (teachers)
+
+    /// <summary>The rows of the class tree, top to bottom.</summary>
+    private static TreeButtonData[] TreeRows() =>
+      In<TreeClassController>().GetComponentsInChildren<TreeButtonData>().OrderBy(r => r.transform.GetSiblingIndex()).ToArray();
+
+    private static TreeButtonData CreateRow(ClassNodeType type) => TreeRows().First(r => r.IsAddButton && r.CurrentTreeObject.nodeType == type);
+
+    private static TreeButtonData NodeRow(string id) => TreeRows().Single(r => !r.IsAddButton && r.CurrentTreeObject.id == id);
+
+    private static List<StudioServer.ClassNode> Nodes(StudioServer.Account teacher, string type) =>
+      Store.Locked(() => Store.ClassNodes.Where(n => n.OwnerId == teacher.Id && n.NodeType == type).OrderBy(n => n.NumOrder).ToList());
+
+    [Fact]
+    public void ClassesTreeIsCreatedEditedAndReordered()
+    {
+      var teacher = Home(teacher: true);
+      Assert.Equal(HomeController.ClassesKey, In<HomeController>().CurrentTabId);
+      Settle();
+      Assert.Single(TreeRows());
+
+      // A class, then two modules in it, each made from its "create" row.
+      CreateRow(ClassNodeType.Class).ButtonSelect();
+      Settle();
+      var theClass = Nodes(teacher, "Class").Single();
+      CreateRow(ClassNodeType.Module).ButtonSelect();
+      Settle();
+      CreateRow(ClassNodeType.Module).ButtonSelect();
+      Settle();
+      var modules = Nodes(teacher, "Module");
+      Assert.Equal(new[] { 1, 2 }, modules.Select(m => m.NumOrder));
+      Assert.All(modules, m => Assert.Equal(theClass.Id, m.ParentId));
+      Assert.Equal(new[] { "Class", "Module", "+Topic", "Module", "+Topic", "+Module", "+Class" },
+        TreeRows().Select(r => (r.IsAddButton ? "+" : "") + r.CurrentTreeObject.nodeType));
+
+      // The second module opened in the editor, renamed and moved first.
+      var first = modules[0].Id.ToString();
+      var second = modules[1].Id.ToString();
+      NodeRow(first).ButtonSelect();
+      NodeRow(second).ButtonSelect();
+      var editor = In<TreeEditor>().GetComponentsInChildren<ClassesEditor>().Single();
+      Assert.Equal(second, editor.currentNode.id);
+      Type(Field<InputField>(editor, "nameInputfield"), "Second module");
+      Until(() => modules[1].Title == "Second module");
+      Type(Field<InputField>(editor, "orderField"), "1");
+      Settle();
+
+      Assert.Equal(new[] { (second, 1), (first, 2) }, Nodes(teacher, "Module").Select(m => (m.Id.ToString(), m.NumOrder)));
+      var moduleRows = TreeRows().Where(r => !r.IsAddButton && r.CurrentTreeObject.nodeType == ClassNodeType.Module).ToArray();
+      Assert.Equal(new[] { second, first }, moduleRows.Select(r => r.CurrentTreeObject.id));
+      Assert.Equal("Second module", Field<Text>(moduleRows[0], "label").text);
+      Assert.Equal(ClassesEditorStatusDisplay.SavedText, Field<Text>(In<ClassesEditorStatusDisplay>(), "statusLabel").text);
+    }
   }
 }
