@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
+using Component_MnkPlayer;
 using System.Linq;
 
 namespace Component_Commerce

@@ -1,88 +1,60 @@
-// Stand-in for UnityEngine.Resources and TextAsset: Resources.Load reads the file Resources/<path>.<ext> under the resources folder
-// (setting UNITY_RESOURCES_PATH, else Resources beside the program): a ScriptableObject type from a .json (or .asset) file holding its serialized
-// fields as JsonUtility writes them, a TextAsset from any file, a Texture2D from a .png/.jpg.
+// Stand-in for UnityEngine.Resources: Load reads the file Resources/<path>.<extension> under a folder that is a setting
+// (UNITY_RESOURCES_PATH, else ./Resources): text files and WAV as in asset bundles, and a ScriptableObject type from
+// the JSON of a ".json" or ".asset" file (JsonUtility).
 using System;
 using System.IO;
 using System.Linq;
-using System.Text;
 
 namespace UnityEngine
 {
-  public class TextAsset : Object
-  {
-    private readonly byte[] data;
-
-    public TextAsset() : this("") { }
-
-    public TextAsset(string text) { data = Encoding.UTF8.GetBytes(text ?? ""); }
-
-    internal TextAsset(byte[] bytes) { data = bytes ?? new byte[0]; }
-
-    public string text => Encoding.UTF8.GetString(data);
-
-    public byte[] bytes => (byte[])data.Clone();
-
-    public long dataSize => data.Length;
-
-    public override string ToString() => text;
-  }
-
   public static class Resources
   {
-    /// <summary>UNITY_RESOURCES_PATH, else the Resources folder beside the program (its build copies the repo's Resources/ there).</summary>
-    public static string folder
+    private static string Folder
     {
       get
       {
         var value = Environment.GetEnvironmentVariable("UNITY_RESOURCES_PATH");
-        return string.IsNullOrEmpty(value) ? Path.Combine(AppContext.BaseDirectory, "Resources") : value;
+        return string.IsNullOrEmpty(value) ? Path.Combine(Directory.GetCurrentDirectory(), "Resources") : value;
       }
     }
 
-    public static T Load<T>(string path) where T : Object => (T)Load(path, typeof(T));
+    public static T Load<T>(string path) where T : Object => Load(path, typeof(T)) as T;
 
-    public static Object Load(string path) => Load(path, typeof(Object));
-
-    /// <summary>The asset at Resources/path (no extension) of the asked type, or null.</summary>
-    public static Object Load(string path, Type systemTypeInstance)
+    public static Object Load(string path, Type type)
     {
-      if (string.IsNullOrEmpty(path)) return null;
-      var full = Path.Combine(folder, path.Replace('\\', '/'));
+      var full = Path.Combine(Folder, path.Replace('/', Path.DirectorySeparatorChar));
       var directory = Path.GetDirectoryName(full);
       if (!Directory.Exists(directory)) return null;
-      var name = Path.GetFileName(full);
-      var files = Directory.GetFiles(directory)
-        .Where(f => Path.GetFileNameWithoutExtension(f) == name && !f.EndsWith(".meta", StringComparison.Ordinal))
-        .OrderBy(f => f, StringComparer.Ordinal);
-      foreach (var file in files)
+
+      foreach (var file in Directory.GetFiles(directory, Path.GetFileName(full) + ".*").OrderBy(f => f, StringComparer.Ordinal))
       {
-        var asset = Read(file, systemTypeInstance);
-        if (asset != null)
+        if (file.EndsWith(".meta", StringComparison.Ordinal)) continue;
+        var extension = Path.GetExtension(file).ToLowerInvariant();
+        if (typeof(ScriptableObject).IsAssignableFrom(type) && (extension == ".json" || extension == ".asset"))
         {
-          asset.name = name;
+          var asset = ScriptableObject.CreateInstance(type);
+          JsonUtility.FromJsonOverwrite(File.ReadAllText(file), asset);
+          asset.name = Path.GetFileNameWithoutExtension(file);
           return asset;
         }
+        var made = AssetBundle.CreateAsset(file, File.ReadAllBytes(file), type);
+        if (made != null) return made;
       }
       return null;
     }
 
-    private static Object Read(string file, Type type)
+    public static ResourceRequest LoadAsync<T>(string path) where T : Object
     {
-      var ext = Path.GetExtension(file).ToLowerInvariant();
-      if (typeof(ScriptableObject).IsAssignableFrom(type) && type != typeof(ScriptableObject) && (ext == ".json" || ext == ".asset"))
-      {
-        var so = ScriptableObject.CreateInstance(type);
-        if (so == null) return null;
-        JsonUtility.FromJsonOverwrite(File.ReadAllText(file), so);
-        return so;
-      }
-      if ((type == typeof(Texture2D) || type == typeof(Texture)) && (ext == ".png" || ext == ".jpg" || ext == ".jpeg"))
-      {
-        var texture = new Texture2D(2, 2);
-        return texture.LoadImage(File.ReadAllBytes(file)) ? texture : null;
-      }
-      if (type == typeof(TextAsset) || type == typeof(Object)) return new TextAsset(File.ReadAllBytes(file));
-      return null;
+      var request = new ResourceRequest(Load(path, typeof(T)));
+      request.Finish();
+      return request;
     }
+  }
+
+  public class ResourceRequest : AsyncOperation
+  {
+    internal ResourceRequest(Object asset) { this.asset = asset; }
+
+    public Object asset { get; }
   }
 }
