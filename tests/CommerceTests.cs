@@ -101,13 +101,13 @@ namespace Tests
       Settle();
     }
 
-    private static StudioServer.Account Producer(bool teacher = false, bool trusted = false) =>
-      Store.AddAccount(UniqueEmail(), Password, "Asha Rao", approved: true, teacher: teacher, trusted: trusted);
+    private static StudioServer.Account Producer(bool teacher = false) =>
+      Store.AddAccount(UniqueEmail(), Password, "Asha Rao", approved: true, teacher: teacher);
 
     /// <summary>Boots and logs a new approved producer in; the home screen shows.</summary>
-    private static StudioServer.Account Home(bool teacher = false, bool trusted = false)
+    private static StudioServer.Account Home(bool teacher = false)
     {
-      var account = Producer(teacher, trusted);
+      var account = Producer(teacher);
       Boot();
       LogIn(account.Email, Password);
       Assert.True(Shown<HomeController>());
@@ -126,13 +126,13 @@ namespace Tests
     private static int nextContentId = 1_000_000;
 
     /// <summary>A content of the producer's that the server holds, in that state (0 working .. 3 expired).</summary>
-    private static StudioServer.ContentItem Content(StudioServer.Account owner, string name, int status, bool lesson = false) =>
+    private static StudioServer.ContentItem Content(StudioServer.Account owner, string name, int status) =>
       Store.Locked(() =>
       {
         var content = new StudioServer.ContentItem
         {
           Id = Interlocked.Increment(ref nextContentId), OwnerId = owner.Id, SongName = name, MusicDirector = "Some Director",
-          Status = status, Lesson = lesson, Updated = Store.Now
+          Status = status, Updated = Store.Now
         };
         Store.Contents.Add(content);
         return content;
@@ -298,6 +298,8 @@ namespace Tests
       // No albums yet: both album tables show their empty message.
       Assert.Equal(5, tables.Count);
       Assert.Empty(tables[3]);
+      // The title's token is themed from CommerceVariables.
+      Assert.Equal("Your songs", In<ContentsTab>().GetComponentInChildren<Text>().text);
     }
 
     [Fact]
