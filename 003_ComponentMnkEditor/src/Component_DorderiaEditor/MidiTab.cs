@@ -3,6 +3,7 @@ using System.Collections;
 using System.Diagnostics;
 using System.IO;
 using System.Text;
+using Component_MnkEditor;
 using JetBrains.Annotations;
 using UnityEngine;
 using UnityEngine.UI;
@@ -209,7 +210,7 @@ namespace Component_DorderiaEditor
 
                     File.WriteAllText(path, text);
                     // Opens the saved log with the system's default handler for .txt files.
-                    Process.Start(path);
+                    Process.Start(new ProcessStartInfo(path) { UseShellExecute = true });
                 });
 		}
 
