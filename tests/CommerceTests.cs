@@ -5,7 +5,11 @@ using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Threading;
+using Calrero.Data;
 using Component_Commerce;
+using SongPackageEditor = Component_MnkEditor.SongPackageEditor;
+using Component_Zip;
+using Midi = NAudio.Midi;
 using Example;
 using UnityEngine;
 using UnityEngine.Runtime;
@@ -85,7 +89,7 @@ namespace Tests
 
     private static bool Shown<T>() where T : Component => In<T>() is T c && c.gameObject.activeInHierarchy;
 
-    private static MessageBox Box => In<MessageBox>();
+    private static Component_Commerce.MessageBox Box => In<Component_Commerce.MessageBox>();
 
     private static string BoxMessage => Field<Text>(Box, "contentLabel").text;
 
@@ -324,6 +328,80 @@ namespace Tests
       Assert.Equal((account.Id, "The Movie", 0, false), (content.OwnerId, content.MovieName, content.Status, content.Lesson));
       Assert.True(Shown<ContentsSelectionPanel>());
       Assert.Equal("\"" + name + "\" created", Field<Text>(Box, "titleLabel").text);
+    }
+
+    /// <summary>What the host (011's StudioController) does when the screens ask for the editor: 003's SongPackageEditor made from
+    /// its prefab under the given parent, registered, initialized and reporting its changes.</summary>
+    private static void EditorHook()
+    {
+      var prefab = (SongPackageEditor)typeof(MnkEditorScene).GetMethod("BuildSongPackageEditor", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, null);
+      // As the loader leaves a prefab that a scene holds.
+      SceneLoader.FillAndDeserialize(prefab.GetComponentsInChildren<Transform>(true).Select(t => t.gameObject).ToList());
+      Commerce.Instance.OnRequestInitializeEditor = parent =>
+      {
+        var editor = UnityEngine.Object.Instantiate(prefab);
+        editor.transform.SetParent(parent, false);
+        Commerce.Instance.RegisterCommerce(editor, editor.gameObject);
+        editor.Initialize();
+        editor.Changed += Commerce.Instance.EditorChanged;
+      };
+    }
+
+    private static readonly byte[] SongMidi = MidiBytes.Make(480, (0, new Midi.TempoEvent(500000, 0)), MidiBytes.Note(0, 1, 60, 480));
+
+    private SongPackage Package(byte[] bytes)
+    {
+      var path = Path.Combine(dir, Guid.NewGuid().ToString("N") + ".mnk");
+      File.WriteAllBytes(path, bytes);
+      return SongPackage.Open(new ZipReader(path, dir));
+    }
+
+    [Fact]
+    public void SongEditDownloadsTheSongThenSavesUploadsAndSubmitsIt()
+    {
+      var account = Home();
+      HostHooks();
+      EditorHook();
+      var content = Content(account, "Tum Hi Ho", 0);
+      var package = SongPackage.Create();
+      package.MetaData.SongName = "Tum Hi Ho";
+      package.MetaData.MusicDirector = "Mithoon";
+      package.CoverBytes = new Texture2D(4, 4).EncodeToJPG();
+      package.MidiBytes = SongMidi;
+      package.SongData.ChannelsAdd(new SongData.Channel(1, "Voice"));
+      var original = Path.Combine(dir, "original.mnk");
+      package.Save(new ZipWriter(original));
+      Store.Locked(() => content.File = File.ReadAllBytes(original));
+
+      GoTo(HomeController.ContentsKey);
+      Row(In<ContentsSelectionPanel>(), data => (data as Content)?.Id == content.Id).ButtonSelect();
+      Settle();
+      // The editor the host made holds the package downloaded from the server.
+      var editor = (SongPackageEditor)Commerce.Instance.Editor;
+      Assert.Equal("Mithoon", editor.SongPackage.MetaData.MusicDirector);
+      Assert.True(File.Exists(Path.Combine(dir, "Contents", content.Id + ".mnk")));
+
+      // An edit, saved: the package goes back to the server.
+      editor.GetComponentInChildren<Component_DorderiaEditor.MetadataTab>().InputFieldLyricistValueChanged("Irshad Kamil");
+      Engine.Frame();
+      var tab = In<ContentEditTab>();
+      Assert.True(tab.HasEditionToSave());
+      tab.SaveCurrentEdition();
+      Box.ButtonYes();
+      Until(() => Box.gameObject.activeSelf);
+      Box.ButtonYes();
+      Assert.Equal("Irshad Kamil", Package(content.File).MetaData.Lyricist);
+      Assert.False(tab.HasEditionToSave());
+
+      // Submitted: checked by the editor, uploaded and sent for review.
+      tab.SubmitEditingContent();
+      Box.ButtonYes();
+      Until(() => Box.gameObject.activeSelf);
+      Assert.Equal("Thanks! Your submission will be reviewed shortly!", BoxMessage);
+      Assert.Equal(1, content.Status);
+      Box.ButtonYes();
+      Settle();
+      Assert.Equal(HomeController.ContentsKey, In<HomeController>().CurrentTabId);
     }
 
     // ------------------------------------------------------------------ albums
