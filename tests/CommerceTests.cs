@@ -186,7 +186,7 @@ namespace Tests
     {
       Boot();
 
-      Assert.Equal("STUDIO", In<SplashScreen>().GetComponentInChildren<Text>(true).text);
+      Assert.Equal("Studio", In<SplashScreen>().GetComponentInChildren<Text>(true).text);
       Assert.False(In<SplashScreen>().gameObject.activeSelf);
       Assert.False(In<HomeController>().gameObject.activeSelf);
       Assert.Equal(LoginController.Tabs.Login, In<LoginController>().CurrentTabId);

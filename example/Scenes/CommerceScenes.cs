@@ -8,7 +8,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
 using Component_Commerce;
-using Component_Commerce.Backstage;
 using EnhancedUI.EnhancedScroller;
 using UnityEngine;
 using UnityEngine.EventSystems;
@@ -41,7 +40,7 @@ namespace Example
 
       var splash = Add<SplashScreen>(root.transform, "Splash");
       splash.Duration = 1f;
-      Theme(Label(splash.transform, "Title", "STUDIO"), CommerceVariableKey.PROJECT_NAME);
+      Theme(Label(splash.transform, "Title", "Project name"), CommerceVariableKey.PROJECT_NAME);
 
       var session = Add<SessionController>(root.transform, "Session");
       Set(session, "model", None<Model>());
