@@ -161,6 +161,17 @@ namespace Tests
     }
 
     [Fact]
+    public void TagsToggledInTheSongDetailsComeBackAfterSaveAndOpen()
+    {
+      // The scene's default tags are made into toggles while the editor is still hidden (Initialize).
+      Type("FileMenu.ButtonNew", "Click Tags/Romantic", "Click Tags/Party", "Click Tags/Dance", "Click Tags/Party",
+        "FileMenu.ButtonSaveAs", At("song"), "FileMenu.ButtonClose", "FileMenu.ButtonOpen", At("song.mnk"));
+
+      Assert.Equal(new[] { "Romantic", "Dance" }, Editor.SongPackage.MetaData.Tags);
+      Assert.Equal((1f, 0.25f), (Widget<CanvasGroup>("Tags/Dance").alpha, Widget<CanvasGroup>("Tags/Party").alpha));
+    }
+
+    [Fact]
     public void ValidateListsWhatAPackageLacksAndPassesACompleteOne()
     {
       Type("FileMenu.ButtonNew", "Click validate");

@@ -33,10 +33,10 @@ namespace Example
   {
     public const string Name = "MnkEditor";
 
-    // Inspector values of the StringListAssets: the last option of each dropdown is its catch-all. No default tags: the tag widgets
-    // are made while the editor is still hidden (SongPackageEditor.Initialize), where they cannot find their labels.
+    // Inspector values of the StringListAssets: the last option of each dropdown is its catch-all.
     private static readonly string[] Genres = { "Bollywood", "Classical", "Devotional", "Folk", "Ghazal", "Pop", "Rock", "Other" };
     private static readonly string[] Languages = { "Hindi", "English", "Bengali", "Marathi", "Punjabi", "Tamil", "Telugu", "Other" };
+    private static readonly string[] Tags = { "Romantic", "Sad", "Party", "Dance", "Wedding" };
     private static readonly string[] TimeSignatureNumerators = { "1", "2", "3", "4", "5", "6", "7", "8", "9", "10", "11", "12" };
     private static readonly string[] TimeSignatureDenominators = { "1", "2", "4", "8", "16" };
     private static readonly string[] Notations = { "None", "Voice", "Guitar", "Bass", "Keys", "VoiceS", "VoiceA", "VoiceT", "VoiceB" };
@@ -90,7 +90,7 @@ namespace Example
       Set(editor, "blocker", Child(root, "Blocker"));
       Set(editor, "defaultGenres", List(Genres));
       Set(editor, "defaultLanguages", List(Languages));
-      Set(editor, "defaultTags", List());
+      Set(editor, "defaultTags", List(Tags));
       return editor;
     }
 
