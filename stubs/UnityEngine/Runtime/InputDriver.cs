@@ -2,6 +2,8 @@
 // methods with its arguments ("FileMenu.ButtonOpen", "MetadataTab.InputFieldNameValueChanged My song"), which is what a button wired
 // to that method calls. "Click <object>" clicks an active object named by its name or a path of names ("Dialog/OK"): a left press,
 // release and click sent through the EventSystems as a mouse would send them (what a button wired in code, onClick.AddListener, needs).
+// "Type <object> = <text>" types into that input field and presses Return; "Choose <object> = <option>" picks a dropdown's option
+// (by its text or its index) as the mouse would.
 // While a file dialog is open (AwaitLine), the next line is its answer instead (an empty line cancels).
 //
 // Public entry points (namespace UnityEngine.Runtime):
@@ -130,6 +132,17 @@ namespace UnityEngine.Runtime
         Click(rest);
         return;
       }
+      if (head == "Type" || head == "Choose")
+      {
+        var eq = rest.IndexOf(" =", StringComparison.Ordinal);
+        var path = eq < 0 ? rest : rest.Substring(0, eq).Trim();
+        var text = eq < 0 ? "" : rest.Substring(eq + 2).Trim();
+        var go = FindObjectByPath(path);
+        if (go == null) throw new ArgumentException("no active object " + path);
+        if (head == "Type") (go.GetComponent<UI.InputField>() ?? throw new ArgumentException(path + " is no input field")).TypeAndSubmit(text);
+        else Choose(go.GetComponent<UI.Dropdown>() ?? throw new ArgumentException(path + " is no dropdown"), text);
+        return;
+      }
       var dot = head.LastIndexOf('.');
       if (dot <= 0) throw new ArgumentException("expected TypeName.Method, got '" + head + "'");
       var typeName = head.Substring(0, dot);
@@ -177,6 +190,14 @@ namespace UnityEngine.Runtime
       data.pointerPress = pressed;
       EventSystems.ExecuteEvents.Execute(pressed, data, EventSystems.ExecuteEvents.pointerUpHandler);
       if (pressed == clickHandler) EventSystems.ExecuteEvents.Execute(pressed, data, EventSystems.ExecuteEvents.pointerClickHandler);
+    }
+
+    private static void Choose(UI.Dropdown dropdown, string option)
+    {
+      var index = dropdown.options.FindIndex(o => o.text == option);
+      if (index < 0 && !int.TryParse(option, NumberStyles.Integer, CultureInfo.InvariantCulture, out index))
+        throw new ArgumentException("no option " + option);
+      dropdown.value = index;
     }
 
     /// <summary>The first active object whose name, and its parents' names, end the path ("Name" or "Parent/Name").</summary>

@@ -139,6 +139,14 @@ namespace UnityEngine.UI
       UpdateLabel();
     }
 
+    /// <summary>What the keyboard does for the input driver's "Type" line: focus, the typed text in place of the old, then Return.</summary>
+    internal void TypeAndSubmit(string input)
+    {
+      ActivateInputFieldInternal();
+      text = input;
+      DeactivateInputField();
+    }
+
     /// <summary>Drops the focus and reports the text through onEndEdit.</summary>
     public void DeactivateInputField()
     {
