@@ -41,7 +41,7 @@ namespace Studio
                 ImageManager.Instance.GetImageFromUrlAsByte(value, (loadedImage) =>
                 {
                     // Scaled to 256 x 256 with quality 95 before being stored in the table field.
-                    albumArt = Component_DorderiaEditor.TextureResizer.ResizeData(loadedImage, 256, 256, 95);
+                    albumArt = Component_MnkEditor.TextureResizer.ResizeData(loadedImage, 256, 256, 95);
                 });
             }
         }

@@ -4,7 +4,7 @@ using System.Collections.Generic;
 using System.Linq;
 using BestHTTP;
 using Component_Commerce;
-using Component_DorderiaEditor;
+using Component_MnkEditor;
 using LitJson;
 using UnityEngine;
 using UnityEngine.SceneManagement;
@@ -172,9 +172,9 @@ namespace Studio
                 {
                     // The first successful list wins; a later response updates the editor but
                     // never replaces the cached copy.
-                    if (!cachedData.ContainsKey(DataRequestType.Genres))
+                    if (!cachedData.ContainsKey(DataRequestType.GENRES))
                     {
-                        cachedData.Add(DataRequestType.Genres, listOfGenres.ToList());
+                        cachedData.Add(DataRequestType.GENRES, listOfGenres.ToList());
                     }
 
                     if (songPackagedEditor != null)
@@ -201,9 +201,9 @@ namespace Studio
                 {
                     // The first successful list wins; later responses never replace the cached
                     // copy.
-                    if (!cachedData.ContainsKey(DataRequestType.Languages))
+                    if (!cachedData.ContainsKey(DataRequestType.LANGUAGES))
                     {
-                        cachedData.Add(DataRequestType.Languages, listOfLanguagues.ToList());
+                        cachedData.Add(DataRequestType.LANGUAGES, listOfLanguagues.ToList());
                     }
 
                     if (songPackagedEditor != null)
@@ -231,9 +231,9 @@ namespace Studio
                 {
                     // The first successful list wins; later responses never replace the cached
                     // copy.
-                    if (!cachedData.ContainsKey(DataRequestType.Tags))
+                    if (!cachedData.ContainsKey(DataRequestType.TAGS))
                     {
-                        cachedData.Add(DataRequestType.Tags, listOfTags.ToList());
+                        cachedData.Add(DataRequestType.TAGS, listOfTags.ToList());
                     }
 
                     if (songPackagedEditor != null)
