@@ -1,3 +1,4 @@
+using Component_DorderiaEditor;
 using Component_MnkPlayer;
 using Component_SongPlayer;
 using Calrero.Data;
