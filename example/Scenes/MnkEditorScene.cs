@@ -43,7 +43,7 @@ namespace Example
 
     public static void Register() => SceneBuilders.Register(Name, Build);
 
-    private static void Build()
+    public static void Build()
     {
       new GameObject("EventSystem", typeof(EventSystem), typeof(StandaloneInputModule));
 
@@ -72,7 +72,7 @@ namespace Example
 
     // ------------------------------------------------------------------ the SongPackageEditor prefab
 
-    private static SongPackageEditor BuildSongPackageEditor()
+    public static SongPackageEditor BuildSongPackageEditor()
     {
       var root = Engine.NewPrefab("SongPackageEditor", typeof(RectTransform));
       var editor = root.AddComponent<SongPackageEditor>();
