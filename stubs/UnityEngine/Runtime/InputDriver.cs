@@ -2,6 +2,7 @@
 // methods with its arguments ("FileMenu.ButtonOpen", "MetadataTab.InputFieldNameValueChanged My song"), which is what a button wired
 // to that method calls. "Click <object>" clicks an active object named by its name or a path of names ("Dialog/OK"): a left press,
 // release and click sent through the EventSystems as a mouse would send them (what a button wired in code, onClick.AddListener, needs).
+// "Type <text>" types the text into the input field that has the focus (clicked before), at its caret.
 // While a file dialog is open (AwaitLine), the next line is its answer instead (an empty line cancels).
 //
 // Public entry points (namespace UnityEngine.Runtime):
@@ -130,6 +131,11 @@ namespace UnityEngine.Runtime
         Click(rest);
         return;
       }
+      if (head == "Type")
+      {
+        Type(rest);
+        return;
+      }
       var dot = head.LastIndexOf('.');
       if (dot <= 0) throw new ArgumentException("expected TypeName.Method, got '" + head + "'");
       var typeName = head.Substring(0, dot);
@@ -177,6 +183,15 @@ namespace UnityEngine.Runtime
       data.pointerPress = pressed;
       EventSystems.ExecuteEvents.Execute(pressed, data, EventSystems.ExecuteEvents.pointerUpHandler);
       if (pressed == clickHandler) EventSystems.ExecuteEvents.Execute(pressed, data, EventSystems.ExecuteEvents.pointerClickHandler);
+    }
+
+    /// <summary>Keys typed into the input field that has the focus (a Click on it gives it).</summary>
+    private static void Type(string keys)
+    {
+      var selected = EventSystems.EventSystem.current?.currentSelectedGameObject;
+      var field = selected == null ? null : selected.GetComponent<UI.InputField>();
+      if (field == null || !field.isFocused) throw new ArgumentException("no input field has the focus");
+      field.TypeKeys(keys);
     }
 
     /// <summary>The first active object whose name, and its parents' names, end the path ("Name" or "Parent/Name").</summary>

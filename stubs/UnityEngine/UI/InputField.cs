@@ -1,7 +1,7 @@
 // Stand-in for UnityEngine.UI.InputField: holds its text (setting it from code fires onValueChanged when it changes) and shows it in
 // its textComponent (masked for passwords); ActivateInputField focuses it on the next LateUpdate (selecting it in the EventSystem),
-// and losing the focus (deselect, DeactivateInputField, disable) fires onEndEdit with the text. No keyboard is attached, so the
-// selected field's OnUpdateSelected only takes the event.
+// and losing the focus (deselect, DeactivateInputField, disable) fires onEndEdit with the text. The keyboard is the input driver's "Type" line
+// (TypeKeys): keys go in at the caret of the focused field; the selected field's OnUpdateSelected only takes the event.
 using System;
 using UnityEngine.Events;
 using UnityEngine.EventSystems;
@@ -53,6 +53,19 @@ namespace UnityEngine.UI
       ClampPositions();
       if (sendCallback) m_OnValueChanged.Invoke(m_Text);
       UpdateLabel();
+    }
+
+    /// <summary>Keystrokes (the input driver's "Type" line): each character goes in at the caret, replacing the selected text, and
+    /// fires onValueChanged as a key press does.</summary>
+    internal void TypeKeys(string keys)
+    {
+      foreach (var key in keys)
+      {
+        var start = Math.Min(m_CaretPosition, m_CaretSelectPosition);
+        var end = Math.Max(m_CaretPosition, m_CaretSelectPosition);
+        SetText(m_Text.Substring(0, start) + key + m_Text.Substring(end), true);
+        m_CaretPosition = m_CaretSelectPosition = Math.Min(start + 1, m_Text.Length);
+      }
     }
 
     public Text textComponent { get => m_TextComponent; set { m_TextComponent = value; UpdateLabel(); } }
