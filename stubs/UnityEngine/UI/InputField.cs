@@ -148,7 +148,8 @@ namespace UnityEngine.UI
       if (es == null) return;
       if (es.currentSelectedGameObject != gameObject) es.SetSelectedGameObject(gameObject);
       m_AllowInput = true;
-      m_CaretPosition = m_CaretSelectPosition = m_Text.Length;
+      // Focusing selects the whole text (Unity's onFocusSelectAll), so keys typed next replace it.
+      SelectAll();
       UpdateLabel();
     }
 
