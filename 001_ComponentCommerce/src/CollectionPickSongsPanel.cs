@@ -4,7 +4,6 @@ using UnityEngine;
 using UnityEngine.UI;
 using Component_MnkPlayer;
 using System.Linq;
-using static Component_Commerce.CollectionsTab;
 
 namespace Component_Commerce
 {

@@ -1,9 +1,7 @@
 using System;
-using Component_Player;
 using Component_Commerce;
 using UnityEngine;
 using UnityEngine.UI;
-using Component_Util;
 
 namespace Component_Commerce
 {
@@ -71,7 +69,7 @@ namespace Component_Commerce
         {
             base.Initialize();
 
-            saveUpdateButtonText = updateMetadataButton.GetComponentInChildren<Text>();
+            saveUpdateButtonText = updateMetadataButton.GetComponentInChildren<Text>(true);
 
             deleteAlbumButton.onClick.RemoveAllListeners();
             publishAlbumButton.onClick.RemoveAllListeners();
@@ -327,8 +325,8 @@ namespace Component_Commerce
 
         private void UpdateButtonVisibility() {
             //color sub tab indicator
-            metadataMenuEntryButton.GetComponentInChildren<Text>().color = currentSubPanel == TabSubPanelCollectionState.METADATA_PANEL ? colorOff: colorOn;
-            tracksMenuEntryButton.GetComponentInChildren<Text>().color = currentSubPanel == TabSubPanelCollectionState.TRACKS_PANEL ? colorOff : colorOn;
+            metadataMenuEntryButton.GetComponentInChildren<Text>(true).color = currentSubPanel == TabSubPanelCollectionState.METADATA_PANEL ? colorOff: colorOn;
+            tracksMenuEntryButton.GetComponentInChildren<Text>(true).color = currentSubPanel == TabSubPanelCollectionState.TRACKS_PANEL ? colorOff : colorOn;
 
             if (CurrentCollection != null)
             {

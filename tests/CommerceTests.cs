@@ -1,0 +1,515 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Threading;
+using Component_Commerce;
+using Example;
+using UnityEngine;
+using UnityEngine.Runtime;
+using UnityEngine.SceneManagement;
+using UnityEngine.UI;
+using Xunit;
+using static Tests.StudioServerFixture;
+
+namespace Tests
+{
+  /// <summary>
+  /// 001's screens as the scenes hold them (CommerceMain, CommerceLogin, CommerceHome), booted by Commerce and driven the way their
+  /// buttons are, against the studio server stand-in.
+  /// </summary>
+  [Collection("Engine")]
+  public class CommerceTests : IDisposable
+  {
+    private const string Password = "secret1";
+    private readonly string dir = Path.Combine(Path.GetTempPath(), "commerce-" + Guid.NewGuid().ToString("N"));
+
+    public CommerceTests()
+    {
+      var _ = Store;
+      Engine.Reset();
+      Directory.CreateDirectory(dir);
+      Environment.SetEnvironmentVariable("UNITY_PERSISTENT_DATA_PATH", dir);
+      CommerceScenes.Register();
+    }
+
+    public void Dispose()
+    {
+      Engine.Reset();
+      SceneBuilders.Clear();
+      Environment.SetEnvironmentVariable("UNITY_PERSISTENT_DATA_PATH", null);
+      Directory.Delete(dir, true);
+    }
+
+    // ------------------------------------------------------------------ helpers
+
+    /// <summary>Runs frames (letting the server's answers in) until the condition holds.</summary>
+    private static void Until(Func<bool> condition, double seconds = 10)
+    {
+      var watch = Stopwatch.StartNew();
+      while (!condition())
+      {
+        if (watch.Elapsed.TotalSeconds > seconds) throw new TimeoutException("The screens did not get there");
+        Engine.Frame();
+        Thread.Sleep(1);
+      }
+    }
+
+    /// <summary>Runs frames until no request is waited for.</summary>
+    private static void Settle() => Until(() => !Waiting);
+
+    private static bool Waiting => In<Waiting>().gameObject.activeSelf;
+
+    /// <summary>The component of that type in the loaded scenes, shown or not.</summary>
+    private static T In<T>() where T : Component =>
+      Enumerable.Range(0, SceneManager.sceneCount).Select(SceneManager.GetSceneAt)
+        .SelectMany(s => s.GetRootGameObjects()).Select(g => g.GetComponentInChildren<T>(true)).FirstOrDefault(c => c != null);
+
+    private static T Field<T>(object target, string name)
+    {
+      for (var t = target.GetType(); t != null; t = t.BaseType)
+      {
+        var field = t.GetField(name, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly);
+        if (field != null) return (T)field.GetValue(target);
+      }
+      throw new MissingFieldException(target.GetType().Name, name);
+    }
+
+    private static void Boot()
+    {
+      SceneManager.LoadSceneImmediate(CommerceScenes.Main);
+      Until(() => Shown<LoginTab>() && !In<SplashScreen>().gameObject.activeSelf);
+    }
+
+    private static bool Shown<T>() where T : Component => In<T>() is T c && c.gameObject.activeInHierarchy;
+
+    private static MessageBox Box => In<MessageBox>();
+
+    private static string BoxMessage => Field<Text>(Box, "contentLabel").text;
+
+    private static string Error(InputFieldWithError field) =>
+      Field<GameObject>(field, "warning").activeSelf ? Field<Text>(field, "errorLabel").text : null;
+
+    private static void LogIn(string email, string password)
+    {
+      var tab = In<LoginTab>();
+      Field<InputFieldWithError>(tab, "emailInputField").Text = email;
+      Field<InputFieldWithError>(tab, "passwordInputField").Text = password;
+      tab.ButtonLogin();
+      Settle();
+    }
+
+    private static StudioServer.Account Producer(bool teacher = false) =>
+      Store.AddAccount(UniqueEmail(), Password, "Asha Rao", approved: true, teacher: teacher);
+
+    /// <summary>Boots and logs a new approved producer in; the home screen shows.</summary>
+    private static StudioServer.Account Home(bool teacher = false)
+    {
+      var account = Producer(teacher);
+      Boot();
+      LogIn(account.Email, Password);
+      Assert.True(Shown<HomeController>());
+      return account;
+    }
+
+    private static readonly List<string> Genres = new List<string> { "Pop", "Rock", "Jazz" };
+    private static readonly List<string> Languages = new List<string> { "English", "Hindi" };
+
+    /// <summary>What the host (011's StudioController) hands the screens: the genre and language lists.</summary>
+    private static void HostHooks()
+    {
+      Commerce.Instance.OnRequestData = (type, callback) => callback(type == DataRequestType.GENRES ? Genres : Languages);
+    }
+
+    private static int nextContentId = 1_000_000;
+
+    /// <summary>A content of the producer's that the server holds, in that state (0 working .. 3 expired).</summary>
+    private static StudioServer.ContentItem Content(StudioServer.Account owner, string name, int status) =>
+      Store.Locked(() =>
+      {
+        var content = new StudioServer.ContentItem
+        {
+          Id = Interlocked.Increment(ref nextContentId), OwnerId = owner.Id, SongName = name, MusicDirector = "Some Director",
+          Status = status, Updated = Store.Now
+        };
+        Store.Contents.Add(content);
+        return content;
+      });
+
+    private static void GoTo(string tab)
+    {
+      In<HomeController>().ChangeTabCheckingSave(tab);
+      Settle();
+    }
+
+    /// <summary>The rows a panel's list shows, in order, split where a table's header or empty message starts.</summary>
+    private static List<List<object>> Tables(Component panel)
+    {
+      var tables = new List<List<object>>();
+      foreach (Transform cell in panel.GetComponentInChildren<StudioScrollController>().GetEnhancedScroller().ScrollRect.content)
+      {
+        if (!cell.gameObject.activeSelf) continue;
+        if (cell.GetComponent<TableViewHeader>() != null || cell.GetComponent<TableViewMessage>() != null) tables.Add(new List<object>());
+        else if (cell.GetComponent<TableViewItem>() is TableViewItem row) tables.Last().Add(Field<object>(row, "itemData"));
+      }
+      return tables;
+    }
+
+    /// <summary>Types into the field the way a user does: focus, text, focus lost (onEndEdit).</summary>
+    private static void Type(InputField field, string text)
+    {
+      field.ActivateInputField();
+      Engine.Frame();
+      field.text = text;
+      field.DeactivateInputField();
+    }
+
+    private static void Click(Button button)
+    {
+      Assert.True(button.interactable && button.gameObject.activeInHierarchy, button.name + " can't be pressed");
+      button.onClick.Invoke();
+    }
+
+    private static TableViewItem Row(Component panel, Func<object, bool> match) =>
+      panel.GetComponentsInChildren<TableViewItem>().First(r => match(Field<object>(r, "itemData")));
+
+    // ------------------------------------------------------------------ boot and login
+
+    [Fact]
+    public void BootThemesTheSplashAndReachesTheLoginScreen()
+    {
+      Boot();
+
+      Assert.Equal("STUDIO", In<SplashScreen>().GetComponentInChildren<Text>(true).text);
+      Assert.False(In<SplashScreen>().gameObject.activeSelf);
+      Assert.False(In<HomeController>().gameObject.activeSelf);
+      Assert.Equal(LoginController.Tabs.Login, In<LoginController>().CurrentTabId);
+      Assert.False(Commerce.HasSession);
+    }
+
+    [Fact]
+    public void LoginChecksTheFieldsBeforeAskingTheServer()
+    {
+      Boot();
+      var tab = In<LoginTab>();
+      var email = Field<InputFieldWithError>(tab, "emailInputField");
+
+      LogIn("", Password);
+      Assert.Equal(StringTable.EmailAddressRequiredError, Error(email));
+      LogIn("not-an-email", Password);
+      Assert.Equal(StringTable.InvalidEmailAddressError, Error(email));
+      LogIn(Producer().Email, "wrong-password");
+      Assert.Equal(StringTable.YourUsernameOrPasswordIsIncorrectError, Error(Field<InputFieldWithError>(tab, "passwordInputField")));
+      Assert.False(Shown<HomeController>());
+    }
+
+    [Fact]
+    public void GoodLoginReachesHomeAndIsRemembered()
+    {
+      var account = Home();
+
+      Assert.Equal(HomeController.RequestsKey, In<HomeController>().CurrentTabId);
+      Assert.Equal(account.Email, Commerce.Instance.Session.User.email);
+      Assert.False(Shown<LoginController>());
+      Assert.Equal(account.Email, PlayerPrefs.GetString("Email"));
+    }
+
+    // ------------------------------------------------------------------ registration
+
+    [Fact]
+    public void RegistrationChecksItsFieldsThenSendsTheForm()
+    {
+      Boot();
+      var email = UniqueEmail();
+      Field<InputFieldWithError>(In<LoginTab>(), "emailInputField").Text = email;
+      In<LoginTab>().ButtonRegister();
+      Settle();
+      Assert.Equal(LoginController.Tabs.Register, In<LoginController>().CurrentTabId);
+
+      var tab = In<RegisterTab>();
+      InputFieldWithError Input(string name) => Field<InputFieldWithError>(tab, name);
+      Input("lastNameInputField").Text = "Kumar";
+      Input("passwordInputField").Text = Password;
+      Input("repeatPasswordInputField").Text = Password;
+      tab.ButtonSubmit(null);
+      Settle();
+      // Nothing is sent while a field is missing: the first name, the address, the country's area code.
+      Assert.True(Field<GameObject>(Input("nameInputField"), "warning").activeSelf);
+      Assert.True(Field<GameObject>(Input("Address1InputField"), "warning").activeSelf);
+      Assert.False(Field<GameObject>(Input("lastNameInputField"), "warning").activeSelf);
+      Assert.DoesNotContain(Store.Accounts, a => a.Email == email);
+
+      Input("nameInputField").Text = "Ravi";
+      Input("Address1InputField").Text = "1 Main Road";
+      Input("cityInputField").Text = "Pune";
+      Input("stateAddressInputField").Text = "MH";
+      Input("zipCodeInputField").Text = "411001";
+      Input("phoneNumberInputField").Text = "9876543210";
+      var country = Field<Dropdown>(Field<AddressRegistrationField>(tab, "addressRegistration"), "countryDropdown");
+      country.value = country.options.FindIndex(o => o.text == "India");
+      Field<Toggle>(tab, "IsApplyingForTeacher").isOn = true;
+      var sent = new List<bool>();
+      tab.ButtonSubmit(sent.Add);
+      Settle();
+
+      Assert.Equal(new[] { true }, sent);
+      Assert.Equal(LoginController.Tabs.Pending, In<LoginController>().CurrentTabId);
+      var account = Store.Accounts.Single(a => a.Email == email);
+      Assert.Equal(("IN", "+919876543210", "1"), (account.Registration["countryCode"], account.Registration["phoneNumber"], account.Registration["flg_teacher"]));
+      Assert.False(account.Approved);
+    }
+
+    // ------------------------------------------------------------------ contents
+
+    [Fact]
+    public void RequestsTabAcceptsARequestAndOpensItForEditing()
+    {
+      var request = Store.AddRequest("Song " + Guid.NewGuid().ToString("N"), "Some Director", "English", 1000, DateTime.UtcNow.AddDays(-1));
+      Home();
+      HostHooks();
+      Settle();
+
+      Row(In<RequestsTab>(), data => (data as Request)?.Id == request.Id).ButtonSelect();
+      Assert.Equal(StringTable.RequestAcceptMessage, BoxMessage);
+      Box.ButtonYes();
+      Until(() => In<HomeController>().CurrentTabId == HomeController.EditKey);
+
+      Assert.Equal(request.SongName, Commerce.Instance.Session.CurrentContent.Name);
+      Assert.Equal(request.TakenByContent, Commerce.Instance.Session.CurrentContent.Id);
+      Assert.True(Shown<ContentEditTab>());
+    }
+
+    [Fact]
+    public void ContentsListGroupsTheContentsByState()
+    {
+      var account = Home();
+      Content(account, "Working song", 0);
+      Content(account, "Song in review", 1);
+      Content(account, "Approved song", 2);
+      Content(account, "Expired song", 3);
+      GoTo(HomeController.ContentsKey);
+
+      var tables = Tables(In<ContentsSelectionPanel>());
+      Assert.Equal(new[] { "Working song" }, tables[0].Cast<Content>().Select(c => c.Name));
+      Assert.Equal(new[] { "Song in review" }, tables[1].Cast<Content>().Select(c => c.Name));
+      Assert.Equal(new[] { "Approved song" }, tables[2].Cast<Content>().Select(c => c.Name));
+      // No albums yet: both album tables show their empty message.
+      Assert.Equal(5, tables.Count);
+      Assert.Empty(tables[3]);
+      // The title's token is themed from CommerceVariables.
+      Assert.Equal("Your songs", In<ContentsTab>().GetComponentInChildren<Text>().text);
+    }
+
+    [Fact]
+    public void NewSongRequestNeedsAnAlbumOrMovieAndCreatesTheSong()
+    {
+      var account = Home();
+      GoTo(HomeController.ContentsKey);
+      In<ContentsSelectionPanel>().ButtonAddNewSong();
+      var panel = In<NewContentPanel>();
+      Assert.True(Shown<NewContentPanel>());
+
+      var name = "New song " + Guid.NewGuid().ToString("N");
+      Field<InputField>(panel, "contentNameInputField").text = name;
+      Field<InputField>(panel, "contentMusicDirectorInputField").text = "A. R. Director";
+      Assert.False(Field<Button>(panel, "submitButton").interactable);
+      Field<InputField>(panel, "contentMovieNameInputField").text = "The Movie";
+      Assert.True(Field<Button>(panel, "submitButton").interactable);
+      panel.TryToCreateNewContent();
+      Settle();
+
+      var content = Store.Contents.Single(c => c.SongName == name);
+      Assert.Equal((account.Id, "The Movie", 0, false), (content.OwnerId, content.MovieName, content.Status, content.Lesson));
+      Assert.True(Shown<ContentsSelectionPanel>());
+      Assert.Equal("\"" + name + "\" created", Field<Text>(Box, "titleLabel").text);
+    }
+
+    // ------------------------------------------------------------------ albums
+
+    [Fact]
+    public void AlbumIsCreatedGivenTracksUpdatedAndPublished()
+    {
+      var account = Home();
+      HostHooks();
+      var song = Content(account, "Approved song", 2);
+      GoTo(HomeController.ContentsKey);
+      In<ContentsSelectionPanel>().ButtonGotoCollectionsScreen();
+      var editor = In<CollectionTabController>();
+      var metadata = In<CollectionMetadataTab>();
+      Assert.True(Shown<CollectionMetadataTab>());
+
+      // New album: its metadata, saved when the tracks are first opened.
+      Type(Field<InputField>(metadata, "albumNameInputField"), "First Cut");
+      Type(Field<InputField>(metadata, "directorInputField"), "The Band");
+      Type(Field<InputField>(metadata, "yearInputField"), "2020");
+      Field<Dropdown>(metadata, "genreDropdown").value = Genres.IndexOf("Rock");
+      Click(Field<Button>(editor, "tracksMenuEntryButton"));
+      Settle();
+      var album = Store.Albums.Single(a => a.OwnerId == account.Id);
+      Assert.Equal(("First Cut", "The Band", "Rock", "2020"), (album.Name, album.Artist, album.Genre, album.Year));
+
+      // A track, and the approved song chosen for it.
+      var tracks = In<CollectionTracksTab>();
+      Click(Field<Button>(Field<CollectionTracksController>(tracks, "tracksController"), "addNewTrack"));
+      Settle();
+      tracks.GetComponentsInChildren<TrackDataItem>().Single().ChooseTrackButton();
+      Settle();
+      Row(In<CollectionPickSongsPanel>(), data => (data as Content)?.Id == song.Id).ButtonSelect();
+      Settle();
+      Assert.Equal(song.Id, album.Tracks.Single().SongId);
+      Assert.True(Shown<CollectionAddTracksPanel>());
+
+      // The name changed and saved.
+      Click(Field<Button>(editor, "metadataMenuEntryButton"));
+      Type(Field<InputField>(metadata, "albumNameInputField"), "Final Cut");
+      Click(Field<Button>(editor, "updateMetadataButton"));
+      Settle();
+      Assert.Equal("Your album has been saved.", BoxMessage);
+      Box.ButtonYes();
+      Assert.Equal("Final Cut", album.Name);
+
+      // Published: the album goes on sale and the contents list shows it published.
+      Click(Field<Button>(editor, "publishAlbumButton"));
+      Box.ButtonYes();
+      Until(() => Box.gameObject.activeSelf);
+      Assert.Equal("Your album was published successfully.", BoxMessage);
+      Box.ButtonYes();
+      Settle();
+      Assert.NotNull(album.StageId);
+      Assert.Equal(HomeController.ContentsKey, In<HomeController>().CurrentTabId);
+      Assert.Equal(new[] { "Final Cut" }, Tables(In<ContentsSelectionPanel>())[4].Cast<Collection>().Select(c => c.Name));
+    }
+
+    // ------------------------------------------------------------------ notifications, stats, profile
+
+    [Fact]
+    public void NotificationsAreShownAndMarkedRead()
+    {
+      var account = Producer();
+      Store.Locked(() =>
+      {
+        Store.Notifications.Add(new StudioServer.Notification
+        {
+          Id = Interlocked.Increment(ref nextContentId), UserId = account.Id, Message = "Your song was approved.", Added = Store.Now.AddMinutes(1)
+        });
+        return 0;
+      });
+      Boot();
+      LogIn(account.Email, Password);
+      // The polling started at login finds them unread.
+      var unread = Field<GameObject>(In<HomeNavigator>(), "unreadMessages");
+      Until(() => unread.activeSelf);
+
+      GoTo(HomeController.NotificationsKey);
+      Until(() => Store.Notifications.Where(n => n.UserId == account.Id).All(n => n.Read));
+
+      var shown = In<NotificationsTab>().GetComponentsInChildren<NotificationItem>().Select(item => Field<NotificationData>(item, "notification").Message);
+      Assert.Equal(new[] { "Your song was approved.", "Welcome to the studio, Asha Rao!" }, shown);
+      Assert.False(unread.activeSelf);
+    }
+
+    [Fact]
+    public void StatsShowTheSalesTheServerCounts()
+    {
+      var account = Home();
+      var hit = Content(account, "Hit", 2);
+      Store.Locked(() => hit.Bought = 4);
+      Store.Locked(() => hit.Borrowed = 10);
+      GoTo(HomeController.StatsKey);
+
+      var stats = In<StatsTab>();
+      var month = Field<TableDataGroup>(stats, "monthTable").GetViewElementsList().Select(e => e.Data).OfType<SalesGraph.SalesMonth>().Single();
+      Assert.Equal((10, 4, 2.5), (month.Demos, month.Purchases, month.Revenue));
+      Assert.Equal("this month", Field<Text>(stats, "monthLabel").text);
+      var bars = Field<SalesWidgetItem[]>(In<SalesWidget>(), "items").Select(item => Field<Image>(item, "image").fillAmount).ToArray();
+      Assert.Equal(1f, bars[DateTime.UtcNow.Month - 1]);
+      Assert.Equal(11, bars.Count(b => b == 0f));
+    }
+
+    [Fact]
+    public void ProfileChangesThePasswordAndLogsOut()
+    {
+      var account = Home();
+      GoTo(HomeController.ProfileKey);
+      var profile = In<ProfileTab>();
+      var current = Field<InputFieldWithError>(profile, "currentPasswordInputField");
+      var button = Field<Button>(profile, "changePasswordButton");
+
+      current.Text = "wrong-password";
+      Field<InputField>(profile, "newPasswordInputField1").text = "newsecret";
+      Assert.False(button.interactable);
+      Field<InputField>(profile, "newPasswordInputField2").text = "newsecret";
+      Click(button);
+      Settle();
+      Assert.True(Field<GameObject>(current, "warning").activeSelf);
+      Assert.Equal(Password, account.Password);
+
+      current.Text = Password;
+      Click(button);
+      Settle();
+      Assert.Equal("Your password has been successfully changed", BoxMessage);
+      Assert.Equal("newsecret", account.Password);
+
+      profile.ButtonLogOut();
+      Box.ButtonYes();
+      Assert.True(Shown<LoginTab>());
+      Assert.False(Commerce.HasSession);
+    }
+
+    // ------------------------------------------------------------------ classes (teachers)
+
+    /// <summary>The rows of the class tree, top to bottom.</summary>
+    private static TreeButtonData[] TreeRows() =>
+      In<TreeClassController>().GetComponentsInChildren<TreeButtonData>().OrderBy(r => r.transform.GetSiblingIndex()).ToArray();
+
+    private static TreeButtonData CreateRow(ClassNodeType type) => TreeRows().First(r => r.IsAddButton && r.CurrentTreeObject.nodeType == type);
+
+    private static TreeButtonData NodeRow(string id) => TreeRows().Single(r => !r.IsAddButton && r.CurrentTreeObject.id == id);
+
+    private static List<StudioServer.ClassNode> Nodes(StudioServer.Account teacher, string type) =>
+      Store.Locked(() => Store.ClassNodes.Where(n => n.OwnerId == teacher.Id && n.NodeType == type).OrderBy(n => n.NumOrder).ToList());
+
+    [Fact]
+    public void ClassesTreeIsCreatedEditedAndReordered()
+    {
+      var teacher = Home(teacher: true);
+      Assert.Equal(HomeController.ClassesKey, In<HomeController>().CurrentTabId);
+      Settle();
+      Assert.Single(TreeRows());
+
+      // A class, then two modules in it, each made from its "create" row.
+      CreateRow(ClassNodeType.Class).ButtonSelect();
+      Settle();
+      var theClass = Nodes(teacher, "Class").Single();
+      CreateRow(ClassNodeType.Module).ButtonSelect();
+      Settle();
+      CreateRow(ClassNodeType.Module).ButtonSelect();
+      Settle();
+      var modules = Nodes(teacher, "Module");
+      Assert.Equal(new[] { 1, 2 }, modules.Select(m => m.NumOrder));
+      Assert.All(modules, m => Assert.Equal(theClass.Id, m.ParentId));
+      Assert.Equal(new[] { "Class", "Module", "+Topic", "Module", "+Topic", "+Module", "+Class" },
+        TreeRows().Select(r => (r.IsAddButton ? "+" : "") + r.CurrentTreeObject.nodeType));
+
+      // The second module opened in the editor, renamed and moved first.
+      var first = modules[0].Id.ToString();
+      var second = modules[1].Id.ToString();
+      NodeRow(first).ButtonSelect();
+      NodeRow(second).ButtonSelect();
+      var editor = In<TreeEditor>().GetComponentsInChildren<ClassesEditor>().Single();
+      Assert.Equal(second, editor.currentNode.id);
+      Type(Field<InputField>(editor, "nameInputfield"), "Second module");
+      Until(() => modules[1].Title == "Second module");
+      Type(Field<InputField>(editor, "orderField"), "1");
+      Settle();
+
+      Assert.Equal(new[] { (second, 1), (first, 2) }, Nodes(teacher, "Module").Select(m => (m.Id.ToString(), m.NumOrder)));
+      var moduleRows = TreeRows().Where(r => !r.IsAddButton && r.CurrentTreeObject.nodeType == ClassNodeType.Module).ToArray();
+      Assert.Equal(new[] { second, first }, moduleRows.Select(r => r.CurrentTreeObject.id));
+      Assert.Equal("Second module", Field<Text>(moduleRows[0], "label").text);
+      Assert.Equal(ClassesEditorStatusDisplay.SavedText, Field<Text>(In<ClassesEditorStatusDisplay>(), "statusLabel").text);
+    }
+  }
+}
