@@ -6,6 +6,7 @@ namespace Example
     public static void RegisterAll()
     {
       MnkEditorScene.Register();
+      CommerceScenes.Register();
       StudioScene.Register();
     }
   }

@@ -1,8 +1,10 @@
-// Stand-in for BestHTTP's HTTPManager: global settings and the main-thread delivery of finished requests.
+// Stand-in for BestHTTP's HTTPManager: global settings, the main-thread delivery of finished requests and the count of requests
+// under way (the input driver waits for them before taking the next line).
 using System;
 using System.Collections.Concurrent;
 using System.Net;
 using System.Net.Http;
+using System.Threading;
 
 namespace BestHTTP
 {
@@ -28,6 +30,11 @@ namespace BestHTTP
         /// </summary>
         public static Action<Action> MainThreadPoster { get; set; }
 
+        private static int requestsUnderWay;
+
+        /// <summary>Number of requests sent whose callbacks have not run yet.</summary>
+        public static int RequestsUnderWay => Volatile.Read(ref requestsUnderWay);
+
         /// <summary>Number of finished requests whose callbacks have not run yet.</summary>
         public static int PendingCallbacks => finished.Count;
 
@@ -49,9 +56,15 @@ namespace BestHTTP
                 {
                     hooked = true;
                     UnityEngine.Runtime.Engine.BeforeFrame += OnUpdate;
+                    // A line of input that sent a request is done once the answer's callback has run.
+                    UnityEngine.Runtime.InputDriver.AddPendingWork(() => RequestsUnderWay > 0);
                 }
             }
         }
+
+        internal static void Sent() => Interlocked.Increment(ref requestsUnderWay);
+
+        internal static void Answered() => Interlocked.Decrement(ref requestsUnderWay);
 
         internal static void Post(Action callback)
         {

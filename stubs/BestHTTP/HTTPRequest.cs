@@ -80,6 +80,7 @@ namespace BestHTTP
             HTTPManager.HookFrameLoop();
             var message = BuildMessage();
             var client = HTTPManager.GetClient();
+            HTTPManager.Sent();
             Task.Run(async () =>
             {
                 using var cancel = new CancellationTokenSource(Timeout);
@@ -111,7 +112,17 @@ namespace BestHTTP
                     message.Dispose();
                 }
 
-                HTTPManager.Post(() => Callback?.Invoke(this, Response));
+                HTTPManager.Post(() =>
+                {
+                    try
+                    {
+                        Callback?.Invoke(this, Response);
+                    }
+                    finally
+                    {
+                        HTTPManager.Answered();
+                    }
+                });
             });
 
             return this;

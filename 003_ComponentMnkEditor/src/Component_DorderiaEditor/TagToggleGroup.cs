@@ -75,11 +75,11 @@ namespace Component_DorderiaEditor
                 // match tags, so renaming a widget breaks its highlight.
                 widget.name = option;
                 widget.SetActive(true);
-                widget.GetComponentInChildren<Text>().text = option;
+                widget.GetComponentInChildren<Text>(true).text = option;
                 // Captured per widget so each button toggles its own option.
                 var copy = option;
 
-                widget.GetComponentInChildren<Button>().onClick.AddListener
+                widget.GetComponentInChildren<Button>(true).onClick.AddListener
                 (
                     () =>
                     {
@@ -127,7 +127,7 @@ namespace Component_DorderiaEditor
             {
                 var tag = widget.name;
                 var hasTag = tags.Contains(tag);
-                widget.GetComponentInChildren<CanvasGroup>().alpha = hasTag ? 1f : 0.25f;
+                widget.GetComponentInChildren<CanvasGroup>(true).alpha = hasTag ? 1f : 0.25f;
             }
         }
     }

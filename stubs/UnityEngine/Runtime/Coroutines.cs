@@ -104,6 +104,9 @@ namespace UnityEngine
       }
     }
 
+    /// <summary>True while it waits for a WaitForSeconds that ends more than that many seconds from now.</summary>
+    internal bool SleepsLongerThan(float seconds) => waitingFor is WaitForSeconds && resumeTime - Time.time > seconds;
+
     /// <summary>Runs the routine on to its next yield and records what it waits for.</summary>
     internal void Step()
     {

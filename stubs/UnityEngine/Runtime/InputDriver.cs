@@ -7,6 +7,7 @@
 //
 // Public entry points (namespace UnityEngine.Runtime):
 //   InputDriver.Execute(line)        run one line now (tests)
+//   InputDriver.Pump(), Settled      the loop's per-frame step and its "last line done" test (tests that drive lines as the loop does)
 //   InputDriver.AwaitLine(callback)  the file dialog stand-in asks for the next line; IsAwaitingLine tells whether one is asked for
 //   Engine.Run(reader) feeds lines through StartReading/Pump.
 using System;
@@ -49,7 +50,18 @@ namespace UnityEngine.Runtime
     /// <summary>Withdraws the request made by AwaitLine.</summary>
     public static void CancelAwait() => awaiting = null;
 
-    /// <summary>True when the last line's work is done: its coroutines ended (or the time ran out), or a dialog waits for a line.</summary>
+    /// <summary>Work of other stand-ins that a line may have started (e.g. web requests under way), which the next line waits for.</summary>
+    private static readonly List<Func<bool>> pendingWork = new List<Func<bool>>();
+
+    /// <summary>Registers a check that tells whether a stand-in still has work under way (true: the next line waits).</summary>
+    public static void AddPendingWork(Func<bool> pending)
+    {
+      lock (pendingWork) pendingWork.Add(pending);
+    }
+
+    /// <summary>True when the last line's work is done: its coroutines ended (those asleep for longer than a line may take are
+    /// background timers and don't count) and no stand-in has work under way, or the time ran out, or a dialog waits for a line.
+    /// The program's start counts as a line.</summary>
     public static bool Settled
     {
       get
@@ -57,7 +69,8 @@ namespace UnityEngine.Runtime
         if (awaiting != null) return true;
         if (framesSinceLine < MinFramesPerLine) return false;
         if ((DateTime.UtcNow - lineTime).TotalSeconds > MaxSecondsPerLine) return true;
-        return !Coroutines.Running.Any(c => c.Serial > coroutinesBeforeLine);
+        lock (pendingWork) if (pendingWork.Any(p => p())) return false;
+        return !Coroutines.Running.Any(c => c.Serial > coroutinesBeforeLine && !c.SleepsLongerThan((float)MaxSecondsPerLine));
       }
     }
 
@@ -78,11 +91,14 @@ namespace UnityEngine.Runtime
         inputEnded = true;
       }) { IsBackground = true, Name = "stdin" };
       reader.Start();
-      framesSinceLine = MinFramesPerLine;
+      framesSinceLine = 0;
+      lineTime = DateTime.UtcNow;
+      coroutinesBeforeLine = Coroutines.StartedCount;
     }
 
-    /// <summary>Called once per frame by Engine.Run: takes the next line when the previous one has settled. True if a line was taken.</summary>
-    internal static bool Pump()
+    /// <summary>Called once per frame by Engine.Run (and by tests that drive lines the same way): takes the next line when the previous one
+    /// has settled. True if a line was taken.</summary>
+    public static bool Pump()
     {
       framesSinceLine++;
       if (!Settled) return false;

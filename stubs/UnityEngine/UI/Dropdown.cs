@@ -1,5 +1,6 @@
 // Stand-in for UnityEngine.UI.Dropdown: a list of options and the chosen index; setting value from code clamps it to the options,
-// shows the option in captionText and fires onValueChanged when it changes. Show/Hide only keep whether the list is open.
+// shows the option in captionText and fires onValueChanged when it changes. Show opens the list of options (a click on an item chooses
+// it), Hide closes it.
 using System;
 using System.Collections.Generic;
 using UnityEngine.Events;
@@ -37,6 +38,7 @@ namespace UnityEngine.UI
     [SerializeField] private DropdownEvent m_OnValueChanged = new DropdownEvent();
 
     [NonSerialized] private bool expanded;
+    [NonSerialized] private GameObject list;
 
     protected Dropdown() { }
 
@@ -91,13 +93,37 @@ namespace UnityEngine.UI
       RefreshShownValue();
     }
 
+    /// <summary>Opens the list as Unity's dropdown does: a "Dropdown List" child holding one toggle per option, named "Item 0: text",
+    /// "Item 1: text" ..., whose click chooses that option and closes the list.</summary>
     public void Show()
     {
       if (!IsActive() || !IsInteractable() || expanded) return;
       expanded = true;
+      list = new GameObject("Dropdown List", typeof(RectTransform));
+      list.transform.SetParent(transform, false);
+      for (var i = 0; i < options.Count; i++)
+      {
+        var item = new GameObject("Item " + i + (options[i].text != null ? ": " + options[i].text : ""), typeof(RectTransform));
+        item.transform.SetParent(list.transform, false);
+        var toggle = item.AddComponent<Toggle>();
+        toggle.isOn = i == m_Value;
+        var index = i;
+        toggle.onValueChanged.AddListener(_ => OnSelectItem(index));
+      }
     }
 
-    public void Hide() => expanded = false;
+    private void OnSelectItem(int index)
+    {
+      value = index;
+      Hide();
+    }
+
+    public void Hide()
+    {
+      expanded = false;
+      if (list != null) Destroy(list);
+      list = null;
+    }
 
     public virtual void OnPointerClick(PointerEventData eventData) => Show();
 
@@ -107,7 +133,7 @@ namespace UnityEngine.UI
 
     protected override void OnDisable()
     {
-      expanded = false;
+      Hide();
       base.OnDisable();
     }
   }

@@ -1,0 +1,196 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Threading;
+using Calrero.Data;
+using Component_Commerce;
+using Component_DorderiaEditor;
+using Component_MnkEditor;
+using Component_Zip;
+using Example;
+using MnkEditorStandalone;
+using UnityEngine;
+using UnityEngine.Runtime;
+using UnityEngine.SceneManagement;
+using UnityEngine.UI;
+using Xunit;
+using static Tests.StudioServerFixture;
+
+namespace Tests
+{
+  /// <summary>
+  /// The studio (011) started as the program starts it: its scenes registered by the start's list, the Studio scene loaded, and
+  /// typed lines run by the input driver one after another once the previous one's work has settled, against the studio server
+  /// stand-in.
+  /// </summary>
+  [Collection("Engine")]
+  public class StudioTests : IDisposable
+  {
+    private const string Password = "secret1";
+    private readonly string dir = Path.Combine(Path.GetTempPath(), "studio-" + Guid.NewGuid().ToString("N"));
+
+    public StudioTests()
+    {
+      var _ = Store;
+      Engine.Reset();
+      Directory.CreateDirectory(dir);
+      Environment.SetEnvironmentVariable("UNITY_PERSISTENT_DATA_PATH", dir);
+      Scenes.RegisterAll();
+    }
+
+    public void Dispose()
+    {
+      // The editor-only studio subscribes to the static login override; later logins must reach the home screen again.
+      typeof(LoginOverride).GetField(nameof(LoginOverride.Callback), BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+      Engine.Reset();
+      SceneBuilders.Clear();
+      Environment.SetEnvironmentVariable("UNITY_PERSISTENT_DATA_PATH", null);
+      Directory.Delete(dir, true);
+    }
+
+    /// <summary>Loads the start scene and runs frames until the login screen is up.</summary>
+    private static void Start(string scene)
+    {
+      SceneManager.LoadScene(scene);
+      Until(() => Shown<LoginTab>() && !In<SplashScreen>().gameObject.activeSelf);
+    }
+
+    /// <summary>Runs a typed line, then frames until its work (coroutines, requests under way) has settled, as the start's loop does.</summary>
+    private static void Line(string line)
+    {
+      InputDriver.Execute(line);
+      do
+      {
+        Engine.Frame();
+        InputDriver.Pump();
+        Thread.Sleep(1);
+      } while (!InputDriver.Settled);
+    }
+
+    private static void Until(Func<bool> condition)
+    {
+      var watch = Stopwatch.StartNew();
+      while (!condition())
+      {
+        if (watch.Elapsed.TotalSeconds > 10) throw new TimeoutException("The studio did not get there");
+        Engine.Frame();
+        Thread.Sleep(1);
+      }
+    }
+
+    /// <summary>The component of that type in the loaded scenes, shown or not.</summary>
+    private static T In<T>() where T : Component =>
+      Enumerable.Range(0, SceneManager.sceneCount).Select(SceneManager.GetSceneAt)
+        .SelectMany(s => s.GetRootGameObjects()).Select(g => g.GetComponentInChildren<T>(true)).FirstOrDefault(c => c != null);
+
+    private static bool Shown<T>() where T : Component => In<T>() is T c && c.gameObject.activeInHierarchy;
+
+    private static T Child<T>(Component parent, string name) where T : Component =>
+      parent.GetComponentsInChildren<Transform>(true).First(t => t.name == name).GetComponent<T>();
+
+    private static string[] Options(Component parent, string dropdown) => Child<Dropdown>(parent, dropdown).options.Select(o => o.text).ToArray();
+
+    private static string BoxTitle => Child<Text>(In<Component_Commerce.MessageBox>(), "titleLabel").text;
+
+    private static void LogIn(string email, string password)
+    {
+      Line("Click emailInputField/inputField");
+      Line("Type " + email);
+      Line("Click passwordInputField/inputField");
+      Line("Type " + password);
+      Line("LoginTab.ButtonLogin");
+    }
+
+    [Fact]
+    public void StudioRunsFromTheStartWithTypedLines()
+    {
+      var account = Store.AddAccount(UniqueEmail(), Password, "Asha Rao", approved: true);
+      var song = Store.Locked(() =>
+      {
+        var content = new StudioServer.ContentItem
+        {
+          Id = 7_000_000 + account.Id, OwnerId = account.Id, SongName = "Working song", MusicDirector = "Some Director", Updated = Store.Now
+        };
+        Store.Contents.Add(content);
+        return content;
+      });
+      Start(StudioScene.Name);
+
+      // A wrong password is refused; the field is clicked again to type the right one over it.
+      LogIn(account.Email, "wrong");
+      Assert.Equal(Component_Commerce.StringTable.YourUsernameOrPasswordIsIncorrectError, Child<Text>(Child<Transform>(In<LoginTab>(), "passwordInputField"), "errorLabel").text);
+      Assert.False(Shown<HomeController>());
+      Line("Click emailInputField/inputField");
+      LogIn(account.Email, Password);
+      Assert.True(Shown<HomeController>());
+
+      // Home lists the contents.
+      Line("Click ContentsButton");
+      var row = In<ContentsSelectionPanel>().GetComponentsInChildren<TableViewItem>().Single();
+      Assert.Contains(row.GetComponentsInChildren<Text>(), t => t.text == "Working song");
+
+      // The song opens in the studio's editor, with the server's genres, languages and tags.
+      Line("Click RowPrototype(Clone)");
+      var editor = In<SongPackageEditor>();
+      Assert.True(editor.gameObject.activeInHierarchy);
+      Assert.Same(editor, Commerce.Instance.Editor);
+      Assert.Equal("Working song", Child<InputField>(editor, "Name").text);
+      Assert.Equal(Store.Genres, Options(editor, "Genre"));
+      Assert.Equal(Store.Languages, Options(editor, "Language"));
+      Assert.Equal(Store.Tags, editor.GetComponentInChildren<TagToggleGroup>(true).transform.Cast<Transform>()
+        .Where(t => t.gameObject.activeSelf).Select(t => t.name));
+
+      // Edited and saved: the package goes up to the server.
+      Line("Click Lyricist");
+      Line("Type Gulzar");
+      Line("Click saveButton");
+      Line("Click YesButton");
+      Assert.Equal("Save success", BoxTitle);
+      Line("Click YesButton");
+      Assert.Equal("Gulzar", SongPackage.Open(new ZipReader(song.File, dir)).MetaData.Lyricist);
+
+      // An album, with a genre and a language of the server's lists.
+      Line("ContentEditTab.ButtonGotoContents");
+      Line("ContentsSelectionPanel.ButtonGotoCollectionsScreen");
+      Assert.Equal(Store.Genres, Options(In<CollectionMetadataTab>(), "genreDropdown"));
+      Line("Click albumNameInputField");
+      Line("Type First Cut");
+      Line("Click directorInputField");
+      Line("Type The Band");
+      Line("Click yearInputField");
+      Line("Type 2020");
+      Line("Click genreDropdown");
+      Line("Click Item 1: Rock");
+      Line("Click languageDropdown");
+      Line("Click Item 1: Hindi");
+      Line("Click updateMetadataButton");
+      Assert.Equal("Album Saved", BoxTitle);
+      Line("Click YesButton");
+      var album = Store.Albums.Single(a => a.OwnerId == account.Id);
+      Assert.Equal(("First Cut", "The Band", "2020", "Rock", "Hindi"), (album.Name, album.Artist, album.Year, album.Genre, album.Language));
+
+      // Logged out: back at the login screen.
+      Line("Click ProfileButton");
+      Line("ProfileTab.ButtonLogOut");
+      Line("Click YesButton");
+      Assert.True(Shown<LoginTab>());
+      Assert.False(Commerce.HasSession);
+    }
+
+    [Fact]
+    public void EditorOnlyStudioGivesWayToTheEditorAfterLogin()
+    {
+      var account = Store.AddAccount(UniqueEmail(), Password, "Asha Rao", approved: true);
+      Start(StudioScene.EditorOnlyName);
+
+      LogIn(account.Email, Password);
+
+      Assert.Equal(StudioScene.EditorName, SceneManager.GetActiveScene().name);
+      Assert.True(Shown<MnkEditor>());
+      Assert.Null(In<HomeController>());
+      Assert.Null(In<Commerce>());
+    }
+  }
+}
