@@ -334,7 +334,7 @@ namespace Tests
     /// its prefab under the given parent, registered, initialized and reporting its changes.</summary>
     private static void EditorHook()
     {
-      var prefab = (SongPackageEditor)typeof(MnkEditorScene).GetMethod("BuildSongPackageEditor", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, null);
+      var prefab = MnkEditorScene.BuildSongPackageEditor();
       // As the loader leaves a prefab that a scene holds.
       SceneLoader.FillAndDeserialize(prefab.GetComponentsInChildren<Transform>(true).Select(t => t.gameObject).ToList());
       Commerce.Instance.OnRequestInitializeEditor = parent =>

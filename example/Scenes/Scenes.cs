@@ -7,6 +7,7 @@ namespace Example
     {
       MnkEditorScene.Register();
       CommerceScenes.Register();
+      StudioScene.Register();
     }
   }
 }

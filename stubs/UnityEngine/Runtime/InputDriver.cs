@@ -2,12 +2,12 @@
 // methods with its arguments ("FileMenu.ButtonOpen", "MetadataTab.InputFieldNameValueChanged My song"), which is what a button wired
 // to that method calls. "Click <object>" clicks an active object named by its name or a path of names ("Dialog/OK"): a left press,
 // release and click sent through the EventSystems as a mouse would send them (what a button wired in code, onClick.AddListener, needs).
-// "Type <object> = <text>" types into that input field and presses Return; "Choose <object> = <option>" picks a dropdown's option
-// (by its text or its index) as the mouse would.
+// "Type <text>" types the text into the input field that has the focus (clicked before), at its caret.
 // While a file dialog is open (AwaitLine), the next line is its answer instead (an empty line cancels).
 //
 // Public entry points (namespace UnityEngine.Runtime):
 //   InputDriver.Execute(line)        run one line now (tests)
+//   InputDriver.Pump(), Settled      the loop's per-frame step and its "last line done" test (tests that drive lines as the loop does)
 //   InputDriver.AwaitLine(callback)  the file dialog stand-in asks for the next line; IsAwaitingLine tells whether one is asked for
 //   Engine.Run(reader) feeds lines through StartReading/Pump.
 using System;
@@ -50,7 +50,18 @@ namespace UnityEngine.Runtime
     /// <summary>Withdraws the request made by AwaitLine.</summary>
     public static void CancelAwait() => awaiting = null;
 
-    /// <summary>True when the last line's work is done: its coroutines ended (or the time ran out), or a dialog waits for a line.</summary>
+    /// <summary>Work of other stand-ins that a line may have started (e.g. web requests under way), which the next line waits for.</summary>
+    private static readonly List<Func<bool>> pendingWork = new List<Func<bool>>();
+
+    /// <summary>Registers a check that tells whether a stand-in still has work under way (true: the next line waits).</summary>
+    public static void AddPendingWork(Func<bool> pending)
+    {
+      lock (pendingWork) pendingWork.Add(pending);
+    }
+
+    /// <summary>True when the last line's work is done: its coroutines ended (those asleep for longer than a line may take are
+    /// background timers and don't count) and no stand-in has work under way, or the time ran out, or a dialog waits for a line.
+    /// The program's start counts as a line.</summary>
     public static bool Settled
     {
       get
@@ -58,7 +69,8 @@ namespace UnityEngine.Runtime
         if (awaiting != null) return true;
         if (framesSinceLine < MinFramesPerLine) return false;
         if ((DateTime.UtcNow - lineTime).TotalSeconds > MaxSecondsPerLine) return true;
-        return !Coroutines.Running.Any(c => c.Serial > coroutinesBeforeLine);
+        lock (pendingWork) if (pendingWork.Any(p => p())) return false;
+        return !Coroutines.Running.Any(c => c.Serial > coroutinesBeforeLine && !c.SleepsLongerThan((float)MaxSecondsPerLine));
       }
     }
 
@@ -79,11 +91,14 @@ namespace UnityEngine.Runtime
         inputEnded = true;
       }) { IsBackground = true, Name = "stdin" };
       reader.Start();
-      framesSinceLine = MinFramesPerLine;
+      framesSinceLine = 0;
+      lineTime = DateTime.UtcNow;
+      coroutinesBeforeLine = Coroutines.StartedCount;
     }
 
-    /// <summary>Called once per frame by Engine.Run: takes the next line when the previous one has settled. True if a line was taken.</summary>
-    internal static bool Pump()
+    /// <summary>Called once per frame by Engine.Run (and by tests that drive lines the same way): takes the next line when the previous one
+    /// has settled. True if a line was taken.</summary>
+    public static bool Pump()
     {
       framesSinceLine++;
       if (!Settled) return false;
@@ -132,15 +147,9 @@ namespace UnityEngine.Runtime
         Click(rest);
         return;
       }
-      if (head == "Type" || head == "Choose")
+      if (head == "Type")
       {
-        var eq = rest.IndexOf(" =", StringComparison.Ordinal);
-        var path = eq < 0 ? rest : rest.Substring(0, eq).Trim();
-        var text = eq < 0 ? "" : rest.Substring(eq + 2).Trim();
-        var go = FindObjectByPath(path);
-        if (go == null) throw new ArgumentException("no active object " + path);
-        if (head == "Type") (go.GetComponent<UI.InputField>() ?? throw new ArgumentException(path + " is no input field")).TypeAndSubmit(text);
-        else Choose(go.GetComponent<UI.Dropdown>() ?? throw new ArgumentException(path + " is no dropdown"), text);
+        Type(rest);
         return;
       }
       var dot = head.LastIndexOf('.');
@@ -192,12 +201,13 @@ namespace UnityEngine.Runtime
       if (pressed == clickHandler) EventSystems.ExecuteEvents.Execute(pressed, data, EventSystems.ExecuteEvents.pointerClickHandler);
     }
 
-    private static void Choose(UI.Dropdown dropdown, string option)
+    /// <summary>Keys typed into the input field that has the focus (a Click on it gives it).</summary>
+    private static void Type(string keys)
     {
-      var index = dropdown.options.FindIndex(o => o.text == option);
-      if (index < 0 && !int.TryParse(option, NumberStyles.Integer, CultureInfo.InvariantCulture, out index))
-        throw new ArgumentException("no option " + option);
-      dropdown.value = index;
+      var selected = EventSystems.EventSystem.current?.currentSelectedGameObject;
+      var field = selected == null ? null : selected.GetComponent<UI.InputField>();
+      if (field == null || !field.isFocused) throw new ArgumentException("no input field has the focus");
+      field.TypeKeys(keys);
     }
 
     /// <summary>The first active object whose name, and its parents' names, end the path ("Name" or "Parent/Name").</summary>
