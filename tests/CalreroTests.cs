@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
-using System.IO.Compression;
 using System.Linq;
 using System.Text;
 using System.Threading;
@@ -35,15 +34,6 @@ namespace Tests
       Directory.Delete(dir, true);
     }
 
-    private static byte[] Wav(short[] samples, int channels, int rate)
-    {
-      var pcm = new byte[samples.Length * 2];
-      Buffer.BlockCopy(samples, 0, pcm, 0, pcm.Length);
-      var stream = new MemoryStream();
-      WaveHelper.Write(stream, pcm, pcm.Length, channels, rate);
-      return stream.ToArray();
-    }
-
     // the 16-bit samples of a WAV written here (44 byte header), with its channels and rate
     private static short[] ReadWav(byte[] bytes, out int channels, out int rate)
     {
@@ -74,25 +64,11 @@ namespace Tests
       return Math.Sqrt(values.Sum(v => v * v) / values.Count);
     }
 
-    private string Bundle(string fileName)
-    {
-      var path = Path.Combine(dir, fileName);
-      using (var zip = ZipFile.Open(path, ZipArchiveMode.Create))
-      {
-        using (var w = new StreamWriter(zip.CreateEntry("Assets/Sine/sine.txt").Open()))
-          w.Write("<region> sample=Samples/sine.wav lokey=0 hikey=127 pitch_keycenter=69 loop_mode=loop_continuous\n");
-        var sine = SineLoader.Sine().Select(s => (short)(s * 32767)).ToArray();
-        using (var s = zip.CreateEntry("Assets/Sine/Samples/sine.wav").Open())
-          s.Write(Wav(sine, 1, 22000));
-      }
-      return path;
-    }
-
     [Fact]
     public void LocalAssetBundleLoaderListsProgramsAndLoadsAnInstrument()
     {
-      Bundle("0-4 electric piano.bundle");
-      Bundle("d0-0 standard kit.bundle");
+      TestAssets.Bundle(Path.Combine(dir, "0-4 electric piano.bundle"));
+      TestAssets.Bundle(Path.Combine(dir, "d0-0 standard kit.bundle"));
       File.WriteAllText(Path.Combine(dir, "0-4 electric piano.bundle.meta"), "");
       var manager = new GameObject("loader").AddComponent<CalreroManager>();
       var loader = new LocalAssetBundleLoader(manager, dir);

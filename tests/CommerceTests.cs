@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -25,51 +24,19 @@ namespace Tests
   /// buttons are, against the studio server stand-in.
   /// </summary>
   [Collection("Engine")]
-  public class CommerceTests : IDisposable
+  public class CommerceTests : ScreenTests
   {
-    private const string Password = "secret1";
-    private readonly string dir = Path.Combine(Path.GetTempPath(), "commerce-" + Guid.NewGuid().ToString("N"));
-
-    public CommerceTests()
+    public CommerceTests() : base("commerce")
     {
-      var _ = Store;
-      Engine.Reset();
-      Directory.CreateDirectory(dir);
-      Environment.SetEnvironmentVariable("UNITY_PERSISTENT_DATA_PATH", dir);
       CommerceScenes.Register();
     }
 
-    public void Dispose()
-    {
-      Engine.Reset();
-      SceneBuilders.Clear();
-      Environment.SetEnvironmentVariable("UNITY_PERSISTENT_DATA_PATH", null);
-      Directory.Delete(dir, true);
-    }
-
     // ------------------------------------------------------------------ helpers
-
-    /// <summary>Runs frames (letting the server's answers in) until the condition holds.</summary>
-    private static void Until(Func<bool> condition, double seconds = 10)
-    {
-      var watch = Stopwatch.StartNew();
-      while (!condition())
-      {
-        if (watch.Elapsed.TotalSeconds > seconds) throw new TimeoutException("The screens did not get there");
-        Engine.Frame();
-        Thread.Sleep(1);
-      }
-    }
 
     /// <summary>Runs frames until no request is waited for.</summary>
     private static void Settle() => Until(() => !Waiting);
 
     private static bool Waiting => In<Waiting>().gameObject.activeSelf;
-
-    /// <summary>The component of that type in the loaded scenes, shown or not.</summary>
-    private static T In<T>() where T : Component =>
-      Enumerable.Range(0, SceneManager.sceneCount).Select(SceneManager.GetSceneAt)
-        .SelectMany(s => s.GetRootGameObjects()).Select(g => g.GetComponentInChildren<T>(true)).FirstOrDefault(c => c != null);
 
     private static T Field<T>(object target, string name)
     {
@@ -86,8 +53,6 @@ namespace Tests
       SceneManager.LoadSceneImmediate(CommerceScenes.Main);
       Until(() => Shown<LoginTab>() && !In<SplashScreen>().gameObject.activeSelf);
     }
-
-    private static bool Shown<T>() where T : Component => In<T>() is T c && c.gameObject.activeInHierarchy;
 
     private static Component_Commerce.MessageBox Box => In<Component_Commerce.MessageBox>();
 

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
-using System.IO.Compression;
 using System.Linq;
 using Calrero.Data;
 using Component_Calrero;
@@ -50,7 +49,7 @@ namespace Tests
       Environment.SetEnvironmentVariable("UNITY_STREAMING_ASSETS_PATH", streaming);
       Environment.SetEnvironmentVariable("UNITY_PERSISTENT_DATA_PATH", At("persistent"));
       foreach (var name in new[] { "0-0 acoustic grand piano", "0-25 acoustic guitar (steel)", "0-40 violin", "d0-0 standard kit" })
-        Bundle(Path.Combine(streaming, "Instruments", "Windows", name + ".bundle"));
+        TestAssets.Bundle(Path.Combine(streaming, "Instruments", "Windows", name + ".bundle"));
       File.WriteAllBytes(Path.Combine(streaming, "template.mid"), MidiBytes.Make(480, MidiBytes.Note(0, 1, 60, 480)));
       File.WriteAllBytes(At("song.mid"), SongMidi);
       MnkEditorScene.Register();
@@ -65,20 +64,6 @@ namespace Tests
       Environment.SetEnvironmentVariable("UNITY_STREAMING_ASSETS_PATH", null);
       Environment.SetEnvironmentVariable("UNITY_PERSISTENT_DATA_PATH", null);
       Directory.Delete(dir, true);
-    }
-
-    // An SFZ instrument over a looped sine sample.
-    private static void Bundle(string path)
-    {
-      Directory.CreateDirectory(Path.GetDirectoryName(path));
-      using (var zip = ZipFile.Open(path, ZipArchiveMode.Create))
-      {
-        using (var w = new StreamWriter(zip.CreateEntry("Assets/Sine/sine.txt").Open()))
-          w.Write("<region> sample=Samples/sine.wav lokey=0 hikey=127 pitch_keycenter=69 loop_mode=loop_continuous\n");
-        var pcm = SineLoader.Sine().SelectMany(x => BitConverter.GetBytes((short)(x * 16000))).ToArray();
-        using (var s = zip.CreateEntry("Assets/Sine/Samples/sine.wav").Open())
-          WaveHelper.Write(s, pcm, pcm.Length, 1, 22000);
-      }
     }
 
     private string Package(string name, Action<SongPackage> fill)

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
-using System.IO.Compression;
 using System.Linq;
 using System.Text;
 using Calrero.Data;
@@ -55,7 +54,7 @@ namespace Tests
       Directory.CreateDirectory(persistent);
       Environment.SetEnvironmentVariable("UNITY_PERSISTENT_DATA_PATH", persistent);
       Environment.SetEnvironmentVariable("UNITY_STREAMING_ASSETS_PATH", streaming);
-      Bundle(Path.Combine(streaming, "Instruments", "Windows", "0-0 sine piano.bundle"));
+      TestAssets.Bundle(Path.Combine(streaming, "Instruments", "Windows", "0-0 sine piano.bundle"));
 
       SceneBuilders.Register("PlayerTest", () =>
       {
@@ -74,20 +73,6 @@ namespace Tests
       Environment.SetEnvironmentVariable("UNITY_PERSISTENT_DATA_PATH", null);
       Environment.SetEnvironmentVariable("UNITY_STREAMING_ASSETS_PATH", null);
       Directory.Delete(dir, true);
-    }
-
-    // an SFZ instrument over a looped sine sample
-    private static void Bundle(string path)
-    {
-      Directory.CreateDirectory(Path.GetDirectoryName(path));
-      using (var zip = ZipFile.Open(path, ZipArchiveMode.Create))
-      {
-        using (var w = new StreamWriter(zip.CreateEntry("Assets/Sine/sine.txt").Open()))
-          w.Write("<region> sample=Samples/sine.wav lokey=0 hikey=127 pitch_keycenter=69 loop_mode=loop_continuous\n");
-        var pcm = SineLoader.Sine().SelectMany(s => BitConverter.GetBytes((short)(s * 16000))).ToArray();
-        using (var s = zip.CreateEntry("Assets/Sine/Samples/sine.wav").Open())
-          WaveHelper.Write(s, pcm, pcm.Length, 1, 22000);
-      }
     }
 
     private static (int, Midi.MidiEvent) Program(int channel, int program) => (1, new Midi.PatchChangeEvent(0, channel, program));

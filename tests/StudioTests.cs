@@ -1,5 +1,4 @@
 using System;
-using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -26,28 +25,18 @@ namespace Tests
   /// stand-in.
   /// </summary>
   [Collection("Engine")]
-  public class StudioTests : IDisposable
+  public class StudioTests : ScreenTests
   {
-    private const string Password = "secret1";
-    private readonly string dir = Path.Combine(Path.GetTempPath(), "studio-" + Guid.NewGuid().ToString("N"));
-
-    public StudioTests()
+    public StudioTests() : base("studio")
     {
-      var _ = Store;
-      Engine.Reset();
-      Directory.CreateDirectory(dir);
-      Environment.SetEnvironmentVariable("UNITY_PERSISTENT_DATA_PATH", dir);
       Scenes.RegisterAll();
     }
 
-    public void Dispose()
+    public override void Dispose()
     {
       // The editor-only studio subscribes to the static login override; later logins must reach the home screen again.
       typeof(LoginOverride).GetField(nameof(LoginOverride.Callback), BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
-      Engine.Reset();
-      SceneBuilders.Clear();
-      Environment.SetEnvironmentVariable("UNITY_PERSISTENT_DATA_PATH", null);
-      Directory.Delete(dir, true);
+      base.Dispose();
     }
 
     /// <summary>Loads the start scene and runs frames until the login screen is up.</summary>
@@ -68,24 +57,6 @@ namespace Tests
         Thread.Sleep(1);
       } while (!InputDriver.Settled);
     }
-
-    private static void Until(Func<bool> condition)
-    {
-      var watch = Stopwatch.StartNew();
-      while (!condition())
-      {
-        if (watch.Elapsed.TotalSeconds > 10) throw new TimeoutException("The studio did not get there");
-        Engine.Frame();
-        Thread.Sleep(1);
-      }
-    }
-
-    /// <summary>The component of that type in the loaded scenes, shown or not.</summary>
-    private static T In<T>() where T : Component =>
-      Enumerable.Range(0, SceneManager.sceneCount).Select(SceneManager.GetSceneAt)
-        .SelectMany(s => s.GetRootGameObjects()).Select(g => g.GetComponentInChildren<T>(true)).FirstOrDefault(c => c != null);
-
-    private static bool Shown<T>() where T : Component => In<T>() is T c && c.gameObject.activeInHierarchy;
 
     private static T Child<T>(Component parent, string name) where T : Component =>
       parent.GetComponentsInChildren<Transform>(true).First(t => t.name == name).GetComponent<T>();

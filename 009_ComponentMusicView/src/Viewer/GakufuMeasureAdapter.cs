@@ -57,42 +57,12 @@ namespace Component_MusicView.Viewer
 
         public float CalculatePositionX(float displacement)
         {
-            List<Vector2> points = GetPoints();
-            if (displacement <= points[0].y)
-            {
-                return points[0].x;
-            }
-
-            for (int i = 1; i < points.Count; i++)
-            {
-                if (displacement <= points[i].y)
-                {
-                    float t = (displacement - points[i - 1].y) / (points[i].y - points[i - 1].y);
-                    return Mathf.Lerp(points[i - 1].x, points[i].x, t);
-                }
-            }
-
-            return points[points.Count - 1].x;
+            return MusicViewMeasure.Map(GetPoints(), displacement, 1);
         }
 
         public float GetDisplacementInMeasure(float x)
         {
-            List<Vector2> points = GetPoints();
-            if (x <= points[0].x)
-            {
-                return points[0].y;
-            }
-
-            for (int i = 1; i < points.Count; i++)
-            {
-                if (x <= points[i].x)
-                {
-                    float t = (x - points[i - 1].x) / (points[i].x - points[i - 1].x);
-                    return Mathf.Lerp(points[i - 1].y, points[i].y, t);
-                }
-            }
-
-            return points[points.Count - 1].y;
+            return MusicViewMeasure.Map(GetPoints(), x, 0);
         }
 
         public void SetVisible(bool visible)

@@ -63,27 +63,7 @@ namespace Component_MusicView.Viewer
 
         public float CalculatePositionX(float displacement)
         {
-            List<Vector2> points = GetPoints();
-            if (points.Count == 0)
-            {
-                return 0f;
-            }
-
-            if (displacement <= points[0].y)
-            {
-                return points[0].x;
-            }
-
-            for (int i = 1; i < points.Count; i++)
-            {
-                if (displacement <= points[i].y)
-                {
-                    float t = (displacement - points[i - 1].y) / (points[i].y - points[i - 1].y);
-                    return Mathf.Lerp(points[i - 1].x, points[i].x, t);
-                }
-            }
-
-            return points[points.Count - 1].x;
+            return Map(GetPoints(), displacement, 1);
         }
 
         public virtual void ChangeHighlight(float progress)
@@ -92,27 +72,36 @@ namespace Component_MusicView.Viewer
 
         public float GetDisplacementInMeasure(float x)
         {
-            List<Vector2> points = GetPoints();
+            return Map(GetPoints(), x, 0);
+        }
+
+        /// <summary>
+        /// Reads the points (rising in x and y) as a line: the other coordinate where coordinate
+        /// <paramref name="from"/> (0 for x, 1 for y) has the value, held at the ends; 0 without points.
+        /// </summary>
+        public static float Map(List<Vector2> points, float value, int from)
+        {
+            int to = 1 - from;
             if (points.Count == 0)
             {
                 return 0f;
             }
 
-            if (x <= points[0].x)
+            if (value <= points[0][from])
             {
-                return points[0].y;
+                return points[0][to];
             }
 
             for (int i = 1; i < points.Count; i++)
             {
-                if (x <= points[i].x)
+                if (value <= points[i][from])
                 {
-                    float t = (x - points[i - 1].x) / (points[i].x - points[i - 1].x);
-                    return Mathf.Lerp(points[i - 1].y, points[i].y, t);
+                    float t = (value - points[i - 1][from]) / (points[i][from] - points[i - 1][from]);
+                    return Mathf.Lerp(points[i - 1][to], points[i][to], t);
                 }
             }
 
-            return points[points.Count - 1].y;
+            return points[points.Count - 1][to];
         }
 
         public void SetVisible(bool visible)
