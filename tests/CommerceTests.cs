@@ -589,5 +589,30 @@ namespace Tests
       Assert.Equal("Second module", Field<Text>(moduleRows[0], "label").text);
       Assert.Equal(ClassesEditorStatusDisplay.SavedText, Field<Text>(In<ClassesEditorStatusDisplay>(), "statusLabel").text);
     }
+
+    [Fact]
+    public void LessonsImportedIntoATopicCarryTheirSongsMetadata()
+    {
+      var teacher = Home(teacher: true);
+      Settle();
+      foreach (var type in new[] { ClassNodeType.Class, ClassNodeType.Module, ClassNodeType.Topic })
+      {
+        CreateRow(type).ButtonSelect();
+        Settle();
+      }
+      NodeRow(Nodes(teacher, "Topic").Single().Id.ToString()).ButtonSelect();
+      var midi = Path.Combine(dir, "Scales.mid");
+      File.WriteAllBytes(midi, SongMidi);
+
+      // No editor of an earlier test blocks the screen while the dialog is open.
+      Component_MnkEditor.MnkEditorFileDialog.ChangeBlockerState = null;
+      In<TreeEditor>().GetComponentsInChildren<ClassesEditor>().Single().AddLessons();
+      InputDriver.Execute(midi);
+      Until(() => Nodes(teacher, "Lesson").Count == 1);
+      Until(() => !Waiting && BestHTTP.HTTPManager.RequestsUnderWay == 0 && BestHTTP.HTTPManager.PendingCallbacks == 0);
+
+      var song = Store.Locked(() => Store.Contents.Single(c => c.OwnerId == teacher.Id && c.Lesson));
+      Assert.Equal("Asha", Package(song.File).MetaData.Artist);
+    }
   }
 }

@@ -97,6 +97,10 @@ namespace Tests
       Assert.True(session.User.IsTrustedUser());
       Assert.False(session.User.AcceptedTerms);
       Assert.Equal(account.Token, session.User.personalToken);
+
+      // An unknown user: the load fails and the session is gone.
+      Assert.False(Call<bool>(cb => session.TryLoad(UniqueEmail(), cb)));
+      Assert.False(session.HasSession);
     }
 
     [Fact]
@@ -118,6 +122,7 @@ namespace Tests
     {
       var account = LogIn();
       var session = new GameObject("Session").AddComponent<SessionController>();
+      Assert.Equal(WebResults.UserDelete.InvalidPassword, Call<WebResults.UserDelete>(cb => session.TryDeleteAccount(account.Id.ToString(), "wrong", cb)));
       Assert.Equal(WebResults.UserDelete.Success, Call<WebResults.UserDelete>(cb => session.TryDeleteAccount(account.Id.ToString(), Password, cb)));
       Assert.Equal(WebResults.UserAuthenticate.DeletedUser, Call<WebResults.UserAuthenticate>(cb => WebApi.UserAuthenticate(account.Email, Password, cb)));
     }
@@ -219,6 +224,15 @@ namespace Tests
       Assert.True(lesson.IsLesson);
       Assert.Equal(WebResults.ContentRemoveCheck.IsLessonSong, Call<WebResults.ContentRemoveCheck>(cb => session.TryCheckContentRemoval(lesson.Id, cb)));
       Assert.Equal((true, WebResults.ContentRemove.Success), Call<bool, WebResults.ContentRemove>(cb => session.TryDeleteContent(lesson, cb)));
+    }
+
+    [Fact]
+    public void NewSongBeyondTheWorkLimitIsRefusedAsSuch()
+    {
+      var account = LogIn();
+      while (Store.Locked(() => Store.Contents.Count(c => c.OwnerId == account.Id)) < Store.WorkLimit) AcceptNewRequest(account, "Busy " + Guid.NewGuid());
+      Assert.Equal(WebResults.ContentsAdd.ExceedAllowedWorkAmount,
+        Call<string, WebResults.ContentsAdd>(cb => WebApi.ContentAdd(new[] { "songName", "One more", "musicDirector", "Asha", "flg_lesson", "0" }, cb)).Item2);
     }
 
     [Fact]

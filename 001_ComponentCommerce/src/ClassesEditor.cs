@@ -127,7 +127,7 @@ namespace Component_Commerce
         void SaveSongPackageInMachine(string songPath, Content content, Texture2D artwork)
         {
             SongPackage package = SongPackage.Create();
-            package.InitializeSongPackageMetaData(content);
+            package.InitializeSongPackageMetaData(content.ContentTableData);
 
             if (artwork != null)
             {

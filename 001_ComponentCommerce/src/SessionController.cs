@@ -159,12 +159,12 @@ namespace Component_Commerce
 
 			WebApi.UsersGet(email, model, delegate (bool success)
 			{
+				WebAuthentication.SetPersonalToken(model.User.personalToken);
+
 				if (!success)
 				{
 					Logout();
 				}
-
-				WebAuthentication.SetPersonalToken(model.User.personalToken);
 
 				if (callback != null)
 				{

@@ -37,7 +37,8 @@ namespace Component_Commerce
         /// <summary>Where the content's package is kept on this machine: persistentDataPath/Contents/&lt;id&gt;.mnk.</summary>
         public string GetSongPackagePath(Content content)
         {
-            return Path.Combine(Application.persistentDataPath, "Contents", content.Id + ".mnk");
+            var folder = Directory.CreateDirectory(Path.Combine(Application.persistentDataPath, "Contents")).FullName;
+            return Path.Combine(folder, content.Id + ".mnk");
         }
 
         /// <summary>

@@ -303,7 +303,7 @@ namespace Component_Commerce
         /// <param name="callback">The callback function triggered at the end of the operation</param>
         public static void UserDelete(string id, string password, Action<WebResults.UserDelete> callback)
         {
-            WebRequest.Send(HTTPMethods.Delete, string.Format(WebUrls.ProducersDelete, id), null, null, result =>
+            WebRequest.Send(HTTPMethods.Delete, string.Format(WebUrls.ProducersDelete, id), new string[] { "password", password }, null, result =>
             {
                 if(result.Success)
                 {
@@ -469,7 +469,7 @@ namespace Component_Commerce
                  }
                  else
                  {
-                     callback?.Invoke(null, WebResults.ContentsAdd.NetworkError);
+                     WebResults.ContentsAddCallback(code => callback?.Invoke(null, code), result.WebResponseListType[0]);
                  }
              });
         }
