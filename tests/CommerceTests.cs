@@ -556,6 +556,39 @@ namespace Tests
     }
 
     [Fact]
+    public void AModuleDraggedRightUnderItsClassBecomesItsFirst()
+    {
+      var teacher = Home(teacher: true);
+      Settle();
+      CreateRow(ClassNodeType.Class).ButtonSelect();
+      Settle();
+      CreateRow(ClassNodeType.Module).ButtonSelect();
+      Settle();
+      CreateRow(ClassNodeType.Module).ButtonSelect();
+      Settle();
+      var modules = Nodes(teacher, "Module");
+      var first = modules[0].Id.ToString();
+      var second = modules[1].Id.ToString();
+
+      // The second module's row is dragged up and let go between the class row and the first module's row.
+      var row = NodeRow(second);
+      var classRow = NodeRow(Nodes(teacher, "Class").Single().Id.ToString());
+      var firstRow = NodeRow(first);
+      var drag = new UnityEngine.EventSystems.PointerEventData(null) { button = UnityEngine.EventSystems.PointerEventData.InputButton.Left };
+      var draggable = row.GetComponent<Draggable>();
+      drag.position = row.transform.position;
+      draggable.OnBeginDrag(drag);
+      drag.position = new Vector2(row.transform.position.x, (classRow.transform.position.y + firstRow.transform.position.y) / 2);
+      draggable.OnDrag(drag);
+      draggable.OnEndDrag(drag);
+      Settle();
+
+      Assert.Equal(new[] { (second, 1), (first, 2) }, Nodes(teacher, "Module").Select(m => (m.Id.ToString(), m.NumOrder)));
+      Assert.Equal(new[] { second, first },
+        TreeRows().Where(r => !r.IsAddButton && r.CurrentTreeObject.nodeType == ClassNodeType.Module).Select(r => r.CurrentTreeObject.id));
+    }
+
+    [Fact]
     public void LessonsImportedIntoATopicCarryTheirSongsMetadata()
     {
       var teacher = Home(teacher: true);

@@ -52,7 +52,7 @@ public class Draggable : MonoBehaviour, IBeginDragHandler, IDragHandler, IEndDra
     /// <summary>
     /// Checks the drop and, when valid, already writes the new parent and num_order. Allowed drops
     /// are: after a same-type row under the same parent (its order + 1), directly after its own
-    /// parent (order 0), a Class after anything (root order + 1), or at index 0 for a row with
+    /// parent (order 1), a Class after anything (root order + 1), or at index 0 for a row with
     /// parentNodeType None.
     /// </summary>
     bool CheckIfMovementIsValid()
@@ -95,7 +95,7 @@ public class Draggable : MonoBehaviour, IBeginDragHandler, IDragHandler, IEndDra
                 }
 
                 currentTreeObject.parent = leftSiblingTreeObject;
-                currentTreeObject.num_order = 0;
+                currentTreeObject.num_order = 1;
                 return true;
             }
 
@@ -110,7 +110,7 @@ public class Draggable : MonoBehaviour, IBeginDragHandler, IDragHandler, IEndDra
         {
             if (currentTreeObject.parentNodeType == Component_Commerce.ClassNodeType.None)
             {
-                currentTreeObject.num_order = 0;
+                currentTreeObject.num_order = 1;
                 return true;
             }
         }
