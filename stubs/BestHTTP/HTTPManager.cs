@@ -32,6 +32,9 @@ namespace BestHTTP
 
         private static int requestsUnderWay;
 
+        // Counts the engine's resets: a request sent before a reset belongs to a program that is gone, and its answer is dropped.
+        private static int world;
+
         /// <summary>Number of requests sent whose callbacks have not run yet.</summary>
         public static int RequestsUnderWay => Volatile.Read(ref requestsUnderWay);
 
@@ -56,18 +59,29 @@ namespace BestHTTP
                 {
                     hooked = true;
                     UnityEngine.Runtime.Engine.BeforeFrame += OnUpdate;
+                    UnityEngine.Runtime.Engine.WorldReset += () =>
+                    {
+                        Interlocked.Increment(ref world);
+                        while (finished.TryDequeue(out _)) { }
+                        Interlocked.Exchange(ref requestsUnderWay, 0);
+                    };
                     // A line of input that sent a request is done once the answer's callback has run.
                     UnityEngine.Runtime.InputDriver.AddPendingWork(() => RequestsUnderWay > 0);
                 }
             }
         }
 
-        internal static void Sent() => Interlocked.Increment(ref requestsUnderWay);
+        internal static int Sent()
+        {
+            Interlocked.Increment(ref requestsUnderWay);
+            return Volatile.Read(ref world);
+        }
 
         internal static void Answered() => Interlocked.Decrement(ref requestsUnderWay);
 
-        internal static void Post(Action callback)
+        internal static void Post(int sentInWorld, Action callback)
         {
+            if (sentInWorld != Volatile.Read(ref world)) return;
             var poster = MainThreadPoster;
             if (poster != null)
             {

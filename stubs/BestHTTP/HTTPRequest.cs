@@ -80,7 +80,7 @@ namespace BestHTTP
             HTTPManager.HookFrameLoop();
             var message = BuildMessage();
             var client = HTTPManager.GetClient();
-            HTTPManager.Sent();
+            var world = HTTPManager.Sent();
             Task.Run(async () =>
             {
                 using var cancel = new CancellationTokenSource(Timeout);
@@ -112,7 +112,7 @@ namespace BestHTTP
                     message.Dispose();
                 }
 
-                HTTPManager.Post(() =>
+                HTTPManager.Post(world, () =>
                 {
                     try
                     {
