@@ -145,7 +145,7 @@ namespace Tests
 
       DalnodexRenderer.Render(44000, songPlayer.Synth, song, 2, data => { rendered = data; done.Set(); });
 
-      Assert.True(done.Wait(10000));
+      Assert.True(done.Wait(60000));
       // two seconds at twice the speed; the note sounds the first quarter second
       Assert.Equal(2, rendered.Channels);
       Assert.Equal(44000, rendered.Length);

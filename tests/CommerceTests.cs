@@ -33,8 +33,10 @@ namespace Tests
 
     // ------------------------------------------------------------------ helpers
 
-    /// <summary>Runs frames until no request is waited for.</summary>
-    private static void Settle() => Until(() => !Waiting);
+    /// <summary>Runs frames until no request is waited for: the waiting screen is down and every answer has been handled (the screens
+    /// may take the waiting screen down while a request they started is still under way, e.g. the song's download).</summary>
+    private static void Settle() =>
+      Until(() => !Waiting && BestHTTP.HTTPManager.RequestsUnderWay == 0 && BestHTTP.HTTPManager.PendingCallbacks == 0);
 
     private static bool Waiting => In<Waiting>().gameObject.activeSelf;
 
@@ -208,7 +210,7 @@ namespace Tests
       Assert.True(Field<GameObject>(Input("nameInputField"), "warning").activeSelf);
       Assert.True(Field<GameObject>(Input("Address1InputField"), "warning").activeSelf);
       Assert.False(Field<GameObject>(Input("lastNameInputField"), "warning").activeSelf);
-      Assert.DoesNotContain(Store.Accounts, a => a.Email == email);
+      Assert.False(Store.Locked(() => Store.Accounts.Any(a => a.Email == email)));
 
       Input("nameInputField").Text = "Ravi";
       Input("Address1InputField").Text = "1 Main Road";
@@ -225,7 +227,7 @@ namespace Tests
 
       Assert.Equal(new[] { true }, sent);
       Assert.Equal(LoginController.Tabs.Pending, In<LoginController>().CurrentTabId);
-      var account = Store.Accounts.Single(a => a.Email == email);
+      var account = Store.Locked(() => Store.Accounts.Single(a => a.Email == email));
       Assert.Equal(("IN", "+919876543210", "1"), (account.Registration["countryCode"], account.Registration["phoneNumber"], account.Registration["flg_teacher"]));
       Assert.False(account.Approved);
     }
@@ -289,7 +291,7 @@ namespace Tests
       panel.TryToCreateNewContent();
       Settle();
 
-      var content = Store.Contents.Single(c => c.SongName == name);
+      var content = Store.Locked(() => Store.Contents.Single(c => c.SongName == name));
       Assert.Equal((account.Id, "The Movie", 0, false), (content.OwnerId, content.MovieName, content.Status, content.Lesson));
       Assert.True(Shown<ContentsSelectionPanel>());
       Assert.Equal("\"" + name + "\" created", Field<Text>(Box, "titleLabel").text);
@@ -390,7 +392,7 @@ namespace Tests
       Field<Dropdown>(metadata, "genreDropdown").value = Genres.IndexOf("Rock");
       Click(Field<Button>(editor, "tracksMenuEntryButton"));
       Settle();
-      var album = Store.Albums.Single(a => a.OwnerId == account.Id);
+      var album = Store.Locked(() => Store.Albums.Single(a => a.OwnerId == account.Id));
       Assert.Equal(("First Cut", "The Band", "Rock", "2020"), (album.Name, album.Artist, album.Genre, album.Year));
 
       // A track, and the approved song chosen for it.
@@ -446,7 +448,7 @@ namespace Tests
       Until(() => unread.activeSelf);
 
       GoTo(HomeController.NotificationsKey);
-      Until(() => Store.Notifications.Where(n => n.UserId == account.Id).All(n => n.Read));
+      Until(() => Store.Locked(() => Store.Notifications.Where(n => n.UserId == account.Id).All(n => n.Read)));
 
       var shown = In<NotificationsTab>().GetComponentsInChildren<NotificationItem>().Select(item => Field<NotificationData>(item, "notification").Message);
       Assert.Equal(new[] { "Your song was approved.", "Welcome to the studio, Asha Rao!" }, shown);
@@ -607,7 +609,7 @@ namespace Tests
       In<TreeEditor>().GetComponentsInChildren<ClassesEditor>().Single().AddLessons();
       InputDriver.Execute(midi);
       Until(() => Nodes(teacher, "Lesson").Count == 1);
-      Until(() => !Waiting && BestHTTP.HTTPManager.RequestsUnderWay == 0 && BestHTTP.HTTPManager.PendingCallbacks == 0);
+      Settle();
 
       var song = Store.Locked(() => Store.Contents.Single(c => c.OwnerId == teacher.Id && c.Lesson));
       Assert.Equal("Asha", Package(song.File).MetaData.Artist);

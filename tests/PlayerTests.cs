@@ -118,6 +118,20 @@ namespace Tests
     private static string[] Labels<T>(Component parent) where T : Component =>
       parent.GetComponentsInChildren<T>().Select(c => c.GetComponentsInChildren<Text>(true).First(t => t.name == "Label").text).ToArray();
 
+    // Work of a background thread (the renders) ends in real time, not after a number of frames: frames run until it is done,
+    // a minute at most (a loaded 2-core machine renders slowly).
+    private static bool RunUntilRendered(Func<bool> condition)
+    {
+      var watch = System.Diagnostics.Stopwatch.StartNew();
+      while (!condition())
+      {
+        if (watch.Elapsed.TotalSeconds > 60) return false;
+        Engine.Frame();
+        System.Threading.Thread.Sleep(1);
+      }
+      return true;
+    }
+
     // a dialog's answer: the button, then its close animation
     private void Answer(bool yes)
     {
@@ -255,7 +269,7 @@ namespace Tests
       Answer(true);
       Assert.True(karaoke.gameObject.activeInHierarchy);
       Assert.True(controller.InKaraokeMode);
-      Assert.True(Engine.RunUntil(() => mixer.Layers.Count == 1 && !controller.Progress.gameObject.activeSelf, 600));
+      Assert.True(RunUntilRendered(() => mixer.Layers.Count == 1 && !controller.Progress.gameObject.activeSelf));
       var backing = mixer.Layers[0].AudioData;
       Assert.InRange(backing.Duration, 3.9, 6);
 
@@ -270,7 +284,7 @@ namespace Tests
 
       karaoke.OnButtonSave();
       Answer(true);
-      Assert.True(Engine.RunUntil(() => shared != null, 1200));
+      Assert.True(RunUntilRendered(() => shared != null));
 
       Assert.Equal(Path.Combine(persistent, "recording.wav"), shared);
       var wav = File.ReadAllBytes(shared);

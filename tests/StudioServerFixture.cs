@@ -42,13 +42,13 @@ namespace Tests
 
     public static string UniqueEmail() => "producer" + Interlocked.Increment(ref counter) + "-" + Guid.NewGuid().ToString("N").Substring(0, 6) + "@studio.example";
 
-    /// <summary>Runs the finished requests' callbacks until the condition holds (10 s at most).</summary>
+    /// <summary>Runs the finished requests' callbacks until the condition holds (60 s at most: a loaded 2-core machine may be slow).</summary>
     public static void Pump(Func<bool> done)
     {
       var watch = Stopwatch.StartNew();
       while (!done())
       {
-        if (watch.Elapsed > TimeSpan.FromSeconds(10))
+        if (watch.Elapsed > TimeSpan.FromSeconds(60))
         {
           throw new TimeoutException("No answer from the studio server stand-in");
         }

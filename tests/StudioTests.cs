@@ -139,7 +139,7 @@ namespace Tests
       Line("Click updateMetadataButton");
       Assert.Equal("Album Saved", BoxTitle);
       Line("Click YesButton");
-      var album = Store.Albums.Single(a => a.OwnerId == account.Id);
+      var album = Store.Locked(() => Store.Albums.Single(a => a.OwnerId == account.Id));
       Assert.Equal(("First Cut", "The Band", "2020", "Rock", "Hindi"), (album.Name, album.Artist, album.Year, album.Genre, album.Language));
 
       // Logged out: back at the login screen.

@@ -53,7 +53,7 @@ namespace Tests
     }
 
     /// <summary>Runs frames (letting the server's answers in) until the condition holds.</summary>
-    protected static void Until(Func<bool> condition, double seconds = 10)
+    protected static void Until(Func<bool> condition, double seconds = 60)
     {
       var watch = Stopwatch.StartNew();
       while (!condition())

@@ -56,7 +56,7 @@ namespace Tests
       };
       var codes = Call<WebResults.WebResponseType[]>(cb => WebApi.RegistrationsAdd(data, cb));
       Assert.Equal(WebResults.WebResponseType.USER_SAVED, codes[0]);
-      Assert.Contains("\"file_guid\":\"UPLOAD_FILE1_FIELD\"", Store.Accounts.Single(a => a.Email == email).Registration["files"]);
+      Assert.Contains("\"file_guid\":\"UPLOAD_FILE1_FIELD\"", Store.Locked(() => Store.Accounts.Single(a => a.Email == email).Registration["files"]));
 
       Assert.Equal(WebResults.RegistrationsCheck.Registered, Call<WebResults.RegistrationsCheck>(cb => WebApi.RegistrationsCheck(email, cb)));
       // Not approved by the studio yet: the login is refused as inactive.

@@ -79,9 +79,14 @@ namespace BestHTTP
 
         internal static void Answered() => Interlocked.Decrement(ref requestsUnderWay);
 
-        internal static void Post(int sentInWorld, Action callback)
+        internal static void Post(int sentInWorld, Action answer)
         {
             if (sentInWorld != Volatile.Read(ref world)) return;
+            // Checked again where it runs, on the main thread: a reset may come between the check above and the queueing.
+            Action callback = () =>
+            {
+                if (sentInWorld == Volatile.Read(ref world)) answer();
+            };
             var poster = MainThreadPoster;
             if (poster != null)
             {
