@@ -558,36 +558,47 @@ namespace Tests
     }
 
     [Fact]
-    public void AModuleDraggedRightUnderItsClassBecomesItsFirst()
+    public void AModuleDraggedUpOrDownTakesThePlaceItIsDroppedAt()
     {
       var teacher = Home(teacher: true);
       Settle();
       CreateRow(ClassNodeType.Class).ButtonSelect();
       Settle();
-      CreateRow(ClassNodeType.Module).ButtonSelect();
-      Settle();
-      CreateRow(ClassNodeType.Module).ButtonSelect();
-      Settle();
-      var modules = Nodes(teacher, "Module");
-      var first = modules[0].Id.ToString();
-      var second = modules[1].Id.ToString();
+      for (int n = 0; n < 3; n++)
+      {
+        CreateRow(ClassNodeType.Module).ButtonSelect();
+        Settle();
+      }
+      var ids = Nodes(teacher, "Module").Select(m => m.Id.ToString()).ToArray();
+      var (a, b, c) = (ids[0], ids[1], ids[2]);
 
-      // The second module's row is dragged up and let go between the class row and the first module's row.
-      var row = NodeRow(second);
-      var classRow = NodeRow(Nodes(teacher, "Class").Single().Id.ToString());
-      var firstRow = NodeRow(first);
-      var drag = new UnityEngine.EventSystems.PointerEventData(null) { button = UnityEngine.EventSystems.PointerEventData.InputButton.Left };
-      var draggable = row.GetComponent<Draggable>();
-      drag.position = row.transform.position;
-      draggable.OnBeginDrag(drag);
-      drag.position = new Vector2(row.transform.position.x, (classRow.transform.position.y + firstRow.transform.position.y) / 2);
-      draggable.OnDrag(drag);
-      draggable.OnEndDrag(drag);
-      Settle();
+      // The row is let go between the given row and the row drawn under it.
+      void DropBelow(string id, TreeButtonData above, params string[] expected)
+      {
+        var row = NodeRow(id);
+        var rows = TreeRows();
+        var below = rows[Array.IndexOf(rows, above) + 1];
+        var drag = new UnityEngine.EventSystems.PointerEventData(null) { button = UnityEngine.EventSystems.PointerEventData.InputButton.Left };
+        var draggable = row.GetComponent<Draggable>();
+        drag.position = row.transform.position;
+        var (list, slot) = (row.transform.parent, row.transform.GetSiblingIndex());
+        draggable.OnBeginDrag(drag);
+        // The stand-in scroller places only its own rows: the placeholder is put in the slot a list layout gives it.
+        list.GetChild(slot).position = row.transform.position;
+        drag.position = new Vector2(row.transform.position.x, (above.transform.position.y + below.transform.position.y) / 2);
+        draggable.OnDrag(drag);
+        draggable.OnEndDrag(drag);
+        Settle();
 
-      Assert.Equal(new[] { (second, 1), (first, 2) }, Nodes(teacher, "Module").Select(m => (m.Id.ToString(), m.NumOrder)));
-      Assert.Equal(new[] { second, first },
-        TreeRows().Where(r => !r.IsAddButton && r.CurrentTreeObject.nodeType == ClassNodeType.Module).Select(r => r.CurrentTreeObject.id));
+        Assert.Equal(expected.Select((e, n) => (e, n + 1)), Nodes(teacher, "Module").Select(m => (m.Id.ToString(), m.NumOrder)));
+        Assert.Equal(expected,
+          TreeRows().Where(r => !r.IsAddButton && r.CurrentTreeObject.nodeType == ClassNodeType.Module).Select(r => r.CurrentTreeObject.id));
+      }
+
+      // Up right under the class, then down between two modules, then down to the last place.
+      DropBelow(c, NodeRow(Nodes(teacher, "Class").Single().Id.ToString()), c, a, b);
+      DropBelow(c, NodeRow(a), a, c, b);
+      DropBelow(c, NodeRow(b), a, b, c);
     }
 
     [Fact]

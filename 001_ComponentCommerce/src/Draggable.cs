@@ -51,9 +51,9 @@ public class Draggable : MonoBehaviour, IBeginDragHandler, IDragHandler, IEndDra
 
     /// <summary>
     /// Checks the drop and, when valid, already writes the new parent and num_order. Allowed drops
-    /// are: after a same-type row under the same parent (its order + 1), directly after its own
-    /// parent (order 1), a Class after anything (root order + 1), or at index 0 for a row with
-    /// parentNodeType None.
+    /// are: after a same-type row under the same parent (its order + 1, or its order when the row
+    /// moves down), directly after its own parent (order 1), a Class after anything (root order + 1),
+    /// or at index 0 for a row with parentNodeType None.
     /// </summary>
     bool CheckIfMovementIsValid()
     {
@@ -83,7 +83,7 @@ public class Draggable : MonoBehaviour, IBeginDragHandler, IDragHandler, IEndDra
                 }
 
                 currentTreeObject.parent = leftSiblingTreeObject.parent;
-                currentTreeObject.num_order = leftSiblingTreeObject.num_order + 1;
+                currentTreeObject.num_order = leftSiblingTreeObject.num_order + (currentTreeObject.num_order < leftSiblingTreeObject.num_order ? 0 : 1);
                 return true;
             }
 
