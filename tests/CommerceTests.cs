@@ -557,48 +557,72 @@ namespace Tests
       Assert.Equal(ClassesEditorStatusDisplay.SavedText, Field<Text>(In<ClassesEditorStatusDisplay>(), "statusLabel").text);
     }
 
-    [Fact]
-    public void AModuleDraggedUpOrDownTakesThePlaceItIsDroppedAt()
+    /// <summary>Makes a class and rows of the given type (three classes, or three modules in the class).</summary>
+    private static (StudioServer.Account, string[]) ThreeRows(ClassNodeType type)
     {
       var teacher = Home(teacher: true);
       Settle();
-      CreateRow(ClassNodeType.Class).ButtonSelect();
-      Settle();
+      if (type != ClassNodeType.Class)
+      {
+        CreateRow(ClassNodeType.Class).ButtonSelect();
+        Settle();
+      }
       for (int n = 0; n < 3; n++)
       {
-        CreateRow(ClassNodeType.Module).ButtonSelect();
+        CreateRow(type).ButtonSelect();
         Settle();
       }
-      var ids = Nodes(teacher, "Module").Select(m => m.Id.ToString()).ToArray();
+      return (teacher, Nodes(teacher, type.ToString()).Select(m => m.Id.ToString()).ToArray());
+    }
+
+    /// <summary>Drags the row and lets it go between the given row and the row drawn under it (or at the top).</summary>
+    private static void DropBelow(StudioServer.Account teacher, string id, TreeButtonData above, params string[] expected)
+    {
+      var row = NodeRow(id);
+      var rows = TreeRows();
+      var below = rows[Array.IndexOf(rows, above) + 1];
+      var drag = new UnityEngine.EventSystems.PointerEventData(null) { button = UnityEngine.EventSystems.PointerEventData.InputButton.Left };
+      var draggable = row.GetComponent<Draggable>();
+      drag.position = row.transform.position;
+      var (list, slot) = (row.transform.parent, row.transform.GetSiblingIndex());
+      draggable.OnBeginDrag(drag);
+      // The stand-in scroller places only its own rows: the placeholder is put in the slot a list layout gives it.
+      list.GetChild(slot).position = row.transform.position;
+      drag.position = new Vector2(row.transform.position.x, above == null ? rows[0].transform.position.y + 1 : (above.transform.position.y + below.transform.position.y) / 2);
+      draggable.OnDrag(drag);
+      draggable.OnEndDrag(drag);
+      Settle();
+
+      var type = NodeRow(id).CurrentTreeObject.nodeType;
+      Assert.Equal(expected.Select((e, n) => (e, n + 1)), Nodes(teacher, type.ToString()).Select(m => (m.Id.ToString(), m.NumOrder)));
+      Assert.Equal(expected,
+        TreeRows().Where(r => !r.IsAddButton && r.CurrentTreeObject.nodeType == type).Select(r => r.CurrentTreeObject.id));
+    }
+
+    [Fact]
+    public void AModuleDraggedUpOrDownTakesThePlaceItIsDroppedAt()
+    {
+      var (teacher, ids) = ThreeRows(ClassNodeType.Module);
       var (a, b, c) = (ids[0], ids[1], ids[2]);
 
-      // The row is let go between the given row and the row drawn under it.
-      void DropBelow(string id, TreeButtonData above, params string[] expected)
-      {
-        var row = NodeRow(id);
-        var rows = TreeRows();
-        var below = rows[Array.IndexOf(rows, above) + 1];
-        var drag = new UnityEngine.EventSystems.PointerEventData(null) { button = UnityEngine.EventSystems.PointerEventData.InputButton.Left };
-        var draggable = row.GetComponent<Draggable>();
-        drag.position = row.transform.position;
-        var (list, slot) = (row.transform.parent, row.transform.GetSiblingIndex());
-        draggable.OnBeginDrag(drag);
-        // The stand-in scroller places only its own rows: the placeholder is put in the slot a list layout gives it.
-        list.GetChild(slot).position = row.transform.position;
-        drag.position = new Vector2(row.transform.position.x, (above.transform.position.y + below.transform.position.y) / 2);
-        draggable.OnDrag(drag);
-        draggable.OnEndDrag(drag);
-        Settle();
-
-        Assert.Equal(expected.Select((e, n) => (e, n + 1)), Nodes(teacher, "Module").Select(m => (m.Id.ToString(), m.NumOrder)));
-        Assert.Equal(expected,
-          TreeRows().Where(r => !r.IsAddButton && r.CurrentTreeObject.nodeType == ClassNodeType.Module).Select(r => r.CurrentTreeObject.id));
-      }
-
       // Up right under the class, then down between two modules, then down to the last place.
-      DropBelow(c, NodeRow(Nodes(teacher, "Class").Single().Id.ToString()), c, a, b);
-      DropBelow(c, NodeRow(a), a, c, b);
-      DropBelow(c, NodeRow(b), a, b, c);
+      DropBelow(teacher, c, NodeRow(Nodes(teacher, "Class").Single().Id.ToString()), c, a, b);
+      DropBelow(teacher, c, NodeRow(a), a, c, b);
+      DropBelow(teacher, c, NodeRow(b), a, b, c);
+    }
+
+    [Fact]
+    public void AClassDraggedUpOrDownTakesThePlaceItIsDroppedAt()
+    {
+      var (teacher, ids) = ThreeRows(ClassNodeType.Class);
+      var (a, b, c) = (ids[0], ids[1], ids[2]);
+      TreeRows().First(r => r.IsAddButton && r.CurrentTreeObject.parent?.id == b).ButtonSelect();
+      Settle();
+
+      // Up to the top, then down right under the class after it, then down under the last class's module to the last place.
+      DropBelow(teacher, c, null, c, a, b);
+      DropBelow(teacher, c, NodeRow(a), a, c, b);
+      DropBelow(teacher, c, NodeRow(Nodes(teacher, "Module").Single().Id.ToString()), a, b, c);
     }
 
     [Fact]

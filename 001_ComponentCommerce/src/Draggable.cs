@@ -52,8 +52,8 @@ public class Draggable : MonoBehaviour, IBeginDragHandler, IDragHandler, IEndDra
     /// <summary>
     /// Checks the drop and, when valid, already writes the new parent and num_order. Allowed drops
     /// are: after a same-type row under the same parent (its order + 1, or its order when the row
-    /// moves down), directly after its own parent (order 1), a Class after anything (root order + 1),
-    /// or at index 0 for a row with parentNodeType None.
+    /// moves down), directly after its own parent (order 1), a Class after anything (root order + 1,
+    /// or its order when the class moves down), or at index 0 for a row with parentNodeType None.
     /// </summary>
     bool CheckIfMovementIsValid()
     {
@@ -77,7 +77,7 @@ public class Draggable : MonoBehaviour, IBeginDragHandler, IDragHandler, IEndDra
 
             if (leftSiblingTreeObject.nodeType == currentTreeObject.nodeType && currentTreeObject.id != leftSiblingTreeObject.id)
             {
-                if (currentTreeObject.parent.id != leftSiblingTreeObject.parent.id)
+                if (currentTreeObject.parent?.id != leftSiblingTreeObject.parent?.id)
                 {
                     return false;
                 }
@@ -102,7 +102,7 @@ public class Draggable : MonoBehaviour, IBeginDragHandler, IDragHandler, IEndDra
             if (currentTreeObject.nodeType == Component_Commerce.ClassNodeType.Class)
             {
                 var tempRoot = leftSiblingTreeObject.GetRoot();
-                currentTreeObject.num_order = tempRoot.num_order + 1;
+                currentTreeObject.num_order = tempRoot.num_order + (currentTreeObject.num_order < tempRoot.num_order ? 0 : 1);
                 return true;
             }
         }
