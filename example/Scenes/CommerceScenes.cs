@@ -13,6 +13,7 @@ using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
+using static Example.Inspector;
 
 namespace Example
 {
@@ -505,23 +506,9 @@ namespace Example
       return (T)made;
     }
 
-    private static FieldInfo Field(Type type, string name)
-    {
-      for (var t = type; t != null; t = t.BaseType)
-      {
-        var field = t.GetField(name, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly);
-        if (field != null) return field;
-      }
-      throw new MissingFieldException(type.Name, name);
-    }
-
     /// <summary>The button a field points at calls that method of the component when pressed (set in the Inspector).</summary>
     private static void Wire(Component target, string buttonField, string method) =>
       ((Button)Get(target, buttonField)).onClick.AddPersistentListener(target, method);
-
-    private static void Set(object target, string name, object value) => Field(target.GetType(), name).SetValue(target, value);
-
-    private static object Get(object target, string name) => Field(target.GetType(), name).GetValue(target);
 
     private static void Own<T>(this T component) where T : Component => Own((Component)component, 0);
 

@@ -20,6 +20,7 @@ using Component_MnkEditor;
 using Component_MnkPlayer;
 using MnkEditorStandalone;
 using UnityEngine;
+using static Example.Inspector;
 using UnityEngine.EventSystems;
 using UnityEngine.Events;
 using UnityEngine.Runtime;
@@ -330,19 +331,6 @@ namespace Example
       var asset = ScriptableObject.CreateInstance<StringListAsset>();
       asset.Values = values.ToList();
       return asset;
-    }
-
-    /// <summary>Sets a serialized field, as the Inspector does.</summary>
-    private static void Set(object target, string field, object value)
-    {
-      for (var type = target.GetType(); type != null; type = type.BaseType)
-      {
-        var info = type.GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly);
-        if (info == null) continue;
-        info.SetValue(target, value);
-        return;
-      }
-      throw new MissingFieldException(target.GetType().Name, field);
     }
   }
 }

@@ -11,6 +11,7 @@ using Component_MnkPlayer;
 using Component_MusicView.Viewer;
 using GakufuAssets;
 using UnityEngine;
+using static Example.Inspector;
 using UnityEngine.Runtime;
 using UnityEngine.UI;
 
@@ -438,19 +439,6 @@ namespace Example
       rect.anchorMin = Vector2.zero;
       rect.anchorMax = Vector2.one;
       rect.sizeDelta = Vector2.zero;
-    }
-
-    /// <summary>Sets a serialized field as the Inspector does (private ones too).</summary>
-    private static void Set(object target, string field, object value)
-    {
-      for (var type = target.GetType(); type != null; type = type.BaseType)
-      {
-        var info = type.GetField(field, System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.DeclaredOnly);
-        if (info == null) continue;
-        info.SetValue(target, value);
-        return;
-      }
-      throw new ArgumentException(target.GetType().Name + " has no field " + field);
     }
   }
 }

@@ -6,10 +6,9 @@
 //   StudioEditorOnly: the same scene with the Inspector's "dorderiaEditorOnly" ticked: after login the studio gives way to
 //     DorderiaEditor.
 //   DorderiaEditor: the editor alone, with its file menu (part 010's scene, as MnkEditorScene builds it).
-using System;
-using System.Reflection;
 using Studio;
 using UnityEngine;
+using static Example.Inspector;
 using UnityEngine.SceneManagement;
 
 namespace Example
@@ -32,14 +31,6 @@ namespace Example
       var controller = new GameObject("StudioController").AddComponent<StudioController>();
       Set(controller, "songPackagePrefab", MnkEditorScene.BuildSongPackageEditor().gameObject);
       Set(controller, "dorderiaEditorOnly", editorOnly);
-    }
-
-    /// <summary>Sets a serialized field, as the Inspector does.</summary>
-    private static void Set(object target, string field, object value)
-    {
-      var info = target.GetType().GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
-      if (info == null) throw new MissingFieldException(target.GetType().Name, field);
-      info.SetValue(target, value);
     }
   }
 }
