@@ -40,15 +40,7 @@ namespace Tests
 
     private static bool Waiting => In<Waiting>().gameObject.activeSelf;
 
-    private static T Field<T>(object target, string name)
-    {
-      for (var t = target.GetType(); t != null; t = t.BaseType)
-      {
-        var field = t.GetField(name, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly);
-        if (field != null) return (T)field.GetValue(target);
-      }
-      throw new MissingFieldException(target.GetType().Name, name);
-    }
+    private static T Field<T>(object target, string name) => (T)Inspector.Get(target, name);
 
     private static void Boot()
     {

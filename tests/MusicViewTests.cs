@@ -205,10 +205,7 @@ namespace Tests
       return go.GetComponent<T>() ?? go.AddComponent<T>();
     }
 
-    private static void Set(object target, string field, object value)
-    {
-      target.GetType().GetField(field, BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance).SetValue(target, value);
-    }
+    private static void Set(object target, string field, object value) => Example.Inspector.Set(target, field, value);
 
     // a measure prototype 100 high, hanging from its left edge, with its labels
     private static T Measure<T>(Component parent, params string[] labels) where T : MusicViewMeasure
