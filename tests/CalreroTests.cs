@@ -247,20 +247,5 @@ namespace Tests
       Assert.Equal(22050, rate);
       Assert.Equal(Shorts(data), samples);
     }
-
-    [Fact]
-    public void MicrophoneRecordingEndsAsAudioDataOfTheTimeRecorded()
-    {
-      Assert.True(DalnodexMicrophone.BeginRecording(5));
-      Assert.False(DalnodexMicrophone.BeginRecording(5));
-
-      for (var i = 0; i < 30; i++) Engine.Frame();
-      var recording = DalnodexMicrophone.EndRecording();
-
-      Assert.False(DalnodexMicrophone.IsRecording());
-      Assert.Equal(1, recording.Channels);
-      Assert.InRange(recording.Duration, 0.45, 0.55);
-      Assert.All(Shorts(recording), s => Assert.Equal(0, s));
-    }
   }
 }

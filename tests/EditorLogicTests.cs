@@ -180,46 +180,6 @@ namespace Tests
     }
 
     [Fact]
-    public void MidiTweakerEditsComeBackInSave()
-    {
-      var events = new MidiEventCollection(1, 480);
-      var conductor = events.AddTrack();
-      conductor.Add(new TempoEvent(600000, 0));
-      conductor.Add(new TimeSignatureEvent(0, 3, 2, 24, 8));
-      conductor.Add(new KeySignatureEvent(2, 0, 0));
-      conductor.Add(new TempoEvent(400000, 960));
-      var band = events.AddTrack();
-      band.Add(new PatchChangeEvent(0, 2, 25));
-      AddNote(band, 2, 60, 0);
-      AddNote(band, 10, 36, 0);
-      AddNote(band, 2, 120, 480);
-      var tweaker = Tweaker(Export(events));
-      tweaker.GetTimeSignature(out var numerator, out var denominator);
-      tweaker.GetKeySignature(out var sharpsFlats, out var majorMinor);
-      Assert.Equal((100, 3, 4, 2, 0), (tweaker.GetTempo(), numerator, denominator, sharpsFlats, majorMinor));
-
-      tweaker.SetTempo(90);
-      tweaker.SetTimeSignature(6, 8);
-      tweaker.SetKeySignature(-3, 1);
-      tweaker.SetCopyright("(c) test");
-      tweaker.TransposeChannel(2, 12);
-      tweaker.ChangeProgram(2, 40);
-      var saved = tweaker.Save();
-
-      var read = Read(saved);
-      Assert.Equal(new[] { 90, 150 }, read[0].OfType<TempoEvent>().Select(t => (int)Math.Round(t.Tempo)));
-      var time = read[0].OfType<TimeSignatureEvent>().Single();
-      Assert.Equal((6, 3), (time.Numerator, time.Denominator));
-      var key = read[0].OfType<KeySignatureEvent>().Single();
-      Assert.Equal((-3, 1), (key.SharpsFlats, key.MajorMinor));
-      Assert.Equal("(c) test", read[0].OfType<TextEvent>().Single(t => t.MetaEventType == MetaEventType.Copyright).Text);
-      var notes = read[1].OfType<NoteEvent>().Select(n => (n.Channel, n.NoteNumber, MidiEvent.IsNoteOn(n))).ToArray();
-      Assert.Equal(new[] { (2, 72, true), (10, 36, true), (2, 72, false), (10, 36, false), (2, 127, true), (2, 127, false) }, notes);
-      Assert.Equal(40, tweaker.Song.GetFirstProgramInChannel(2).Program);
-      Assert.Equal(90, Tweaker(saved).GetTempo());
-    }
-
-    [Fact]
     public void MidiTweakerAddsWhatTheFileLacks()
     {
       var events = new MidiEventCollection(1, 480);

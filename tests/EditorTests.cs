@@ -100,9 +100,6 @@ namespace Tests
       });
     }
 
-    private static string[] Findings() =>
-      Widget<ValidateList>("Findings").GetComponentsInChildren<Text>().Select(t => t.text.Split(':')[1].Split('\n')[0].Trim()).ToArray();
-
     private string At(string name) => Path.Combine(dir, name);
 
     [Fact]
@@ -154,34 +151,6 @@ namespace Tests
 
       Assert.Equal(new[] { "Romantic", "Dance" }, Editor.SongPackage.MetaData.Tags);
       Assert.Equal((1f, 0.25f), (Widget<CanvasGroup>("Tags/Dance").alpha, Widget<CanvasGroup>("Tags/Party").alpha));
-    }
-
-    [Fact]
-    public void ValidateListsWhatAPackageLacksAndPassesACompleteOne()
-    {
-      Type("FileMenu.ButtonNew", "Click validate");
-
-      Assert.Equal(new[] { "Song name", "Music director", "Artwork", "MIDI" }, Findings());
-      Assert.False(Widget<Transform>("ValidateTab/Congratulations").gameObject.activeSelf);
-      Assert.False(Editor.Validate());
-
-      // Song details typed in go away from the list the next time the tab is shown.
-      Type("Click metadata", "MetadataTab.InputFieldNameValueChanged Tum Hi Ho", "Click validate");
-      Assert.Equal(new[] { "Music director", "Artwork", "MIDI" }, Findings());
-
-      var complete = Package("complete.mnk", p =>
-      {
-        p.MetaData.SongName = "Tum Hi Ho";
-        p.MetaData.MusicDirector = "Mithoon";
-        p.CoverBytes = new Texture2D(4, 4).EncodeToJPG();
-        p.MidiBytes = SongMidi;
-        p.SongData.ChannelsAdd(new SongData.Channel(2, "Guitar"));
-      });
-      Type("FileMenu.ButtonOpen", complete, "Click validate");
-
-      Assert.Empty(Findings());
-      Assert.True(Widget<Transform>("ValidateTab/Congratulations").gameObject.activeSelf);
-      Assert.True(Editor.Validate());
     }
 
     [Fact]

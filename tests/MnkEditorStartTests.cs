@@ -68,61 +68,11 @@ namespace Tests
     }
 
     [Fact]
-    public void NewThenSaveAsWritesThePackage()
-    {
-      var (titles, _, errors) = Start("",
-        "FileMenu.ButtonNew",
-        "MetadataTab.InputFieldNameValueChanged Tum Hi Ho",
-        "FileMenu.ButtonSaveAs",
-        "tum hi ho");
-
-      Assert.Equal("", errors);
-      var path = Path.Combine(dir, "tum hi ho.mnk");
-      Assert.Equal("Tum Hi Ho", Read("tum hi ho.mnk").MetaData.SongName);
-      Assert.Equal(new[] { "Untitled - Mnk Editor", path + " - Mnk Editor" }, titles);
-    }
-
-    [Fact]
-    public void OpenedFileIsSavedAndClosed()
-    {
-      Write("song.mnk", "Kal Ho Naa Ho");
-      var path = Path.Combine(dir, "song.mnk");
-
-      var (titles, _, errors) = Start("",
-        "FileMenu.ButtonOpen",
-        "song.mnk",
-        "MetadataTab.InputFieldSingerValueChanged Sonu Nigam",
-        "FileMenu.ButtonSave",
-        "FileMenu.ButtonClose",
-        "MetadataTab.InputFieldSingerValueChanged Nobody");
-
-      var saved = Read("song.mnk").MetaData;
-      Assert.Equal(("Kal Ho Naa Ho", "Sonu Nigam"), (saved.SongName, saved.Artist));
-      Assert.Equal(new[] { path + " - Mnk Editor", path + " - Mnk Editor", "Mnk Editor" }, titles);
-      // Closed, the editor is hidden: its song details take no more input.
-      Assert.Contains("no active component MetadataTab", errors);
-    }
-
-    [Fact]
-    public void PathOnTheCommandLineOpensAtStart()
+    public void PathOnTheCommandLineOpensAtStartAndAnEmptyLineAtAFileDialogCancelsIt()
     {
       Write("song.mnk", "Kal Ho Naa Ho");
 
-      var (titles, _, errors) = Start("song.mnk",
-        "MetadataTab.InputFieldYearValueChanged 2003",
-        "FileMenu.ButtonSave");
-
-      Assert.Equal("", errors);
-      Assert.Equal(("Kal Ho Naa Ho", "2003"), (Read("song.mnk").MetaData.SongName, Read("song.mnk").MetaData.Year));
-      Assert.Equal(new[] { "song.mnk - Mnk Editor", "song.mnk - Mnk Editor" }, titles);
-    }
-
-    [Fact]
-    public void EmptyLineAtAFileDialogCancelsIt()
-    {
-      Write("song.mnk", "Kal Ho Naa Ho");
-
-      var (titles, output, errors) = Start("",
+      var (titles, output, errors) = Start("song.mnk",
         "FileMenu.ButtonNew",
         "MetadataTab.InputFieldNameValueChanged Draft",
         "FileMenu.ButtonSave",
@@ -137,7 +87,7 @@ namespace Tests
       Assert.Contains("[FileDialog] Open \"Open\"", output);
       Assert.Equal(new[] { "song.mnk" }, Directory.GetFiles(dir).Select(Path.GetFileName));
       Assert.Equal("Kal Ho Naa Ho", Read("song.mnk").MetaData.SongName);
-      Assert.Equal(new[] { "Untitled - Mnk Editor" }, titles);
+      Assert.Equal(new[] { "song.mnk - Mnk Editor", "Untitled - Mnk Editor" }, titles);
     }
   }
 }

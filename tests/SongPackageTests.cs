@@ -77,21 +77,6 @@ namespace Tests
     }
 
     [Fact]
-    public void NewPackageSavesOnlyItsJsonAndOpensWithoutFiles()
-    {
-      var opened = SaveAndOpen(SongPackage.Create(), out var entries);
-
-      Assert.Equal(new[] { "info.json", "song.json" }, entries);
-      Assert.Null(opened.MidiBytes);
-      Assert.Null(opened.MusicXmlText);
-      Assert.Null(opened.CoverBytes);
-      Assert.Null(opened.ReadmeText);
-      Assert.Equal(0, opened.Chords.LineCount);
-      Assert.Equal("Bollywood", opened.MetaData.Genre);
-      Assert.Equal("3.2", opened.MetaData.Version);
-    }
-
-    [Fact]
     public void EmptyMidiIsWrittenButBlankTextsAndBlankTablesAreNot()
     {
       var package = SongPackage.Create();

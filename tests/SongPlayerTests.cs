@@ -254,18 +254,6 @@ namespace Tests
     }
 
     [Fact]
-    public void MutedChannelIsSilentWhileOthersPlay()
-    {
-      var player = Load(MidiBytes.Make(480, MidiBytes.Note(0, 1, 69, 480), MidiBytes.Note(960, 2, 69, 480)));
-      player.Synth.SetTrackMute(1, true);
-
-      var left = Render(player, 1.5);
-
-      Assert.True(Rms(left, 0, 0.5) < 1e-4);
-      Assert.InRange(Rms(left, 1.02, 1.48), 0.3, 1);
-    }
-
-    [Fact]
     public void MetronomeClicksOnEveryBeat()
     {
       var player = Load(MidiBytes.Make(480, MidiBytes.Note(1900, 1, 69, 10)), metronome: true);

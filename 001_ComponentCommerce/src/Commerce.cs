@@ -69,17 +69,17 @@ namespace Component_Commerce
         {
             MessageBox.Show(
                 title: "Network Error",
-                details: null,
-                message: "There was an error with the network. Please try again",
-                detailsLink: null,
-                textYes: null,
-                textNo: "OK",
-                replaceYes: true,
-                replaceNo: false,
-                yesButtonCallback: callback,
-                noButtonCallback: callback,
-                textIsSelectable: false,
-                setButtonYesSelectable: false
+                subtitle: null,
+                content: "There was an error with the network. Please try again",
+                footer: null,
+                yesText: null,
+                noText: "OK",
+                center: true,
+                showInputField: false,
+                yes: callback,
+                no: callback,
+                highlightYes: false,
+                highlightNo: false
                 );
         }
 

@@ -55,24 +55,24 @@ namespace Component_Commerce
         {
             Commerce.Instance.MessageBox.Show(
                 title: "Exit Application",
-                details: null,
-                message: "Would you like to exit Calnotec Studio?",
-                detailsLink: null,
-                textYes: "Yes",
-                textNo: "Cancel",
-                replaceYes: true,
-                replaceNo: false,
-                yesButtonCallback: () =>
+                subtitle: null,
+                content: "Would you like to exit Calnotec Studio?",
+                footer: null,
+                yesText: "Yes",
+                noText: "Cancel",
+                center: true,
+                showInputField: false,
+                yes: () =>
                 {
                     Debug.Log("Quit application");
                     Application.Quit();
                 },
-                noButtonCallback: () =>
+                no: () =>
                 {
                     
                 },
-                textIsSelectable: false,
-                setButtonYesSelectable: false
+                highlightYes: false,
+                highlightNo: false
                 );
         }
 

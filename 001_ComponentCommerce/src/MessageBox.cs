@@ -43,51 +43,51 @@ namespace Component_Commerce
 
         /// <summary>
         /// A null or empty title, subtitle, content or footer hides that label. A null or empty
-        /// textYes or textNo hides that button. Passing null for both button texts leaves the
+        /// yesText or noText hides that button. Passing null for both button texts leaves the
         /// dialog with no button to close it.
         /// </summary>
-        public void Show(string title, string details, string message, string detailsLink = null, string textYes = null, string textNo = "OK", bool replaceYes = true, bool replaceNo = false, Action yesButtonCallback = null, Action noButtonCallback = null, bool textIsSelectable = false, bool setButtonYesSelectable = false)
+        public void Show(string title, string subtitle, string content, string footer = null, string yesText = null, string noText = "OK", bool center = true, bool showInputField = false, Action yes = null, Action no = null, bool highlightYes = false, bool highlightNo = false)
         {
             titleLabel.text = title;
             titleLabel.gameObject.SetActive(!string.IsNullOrEmpty(title));
 
-            subtitleLabel.text = details;
-            subtitleLabel.gameObject.SetActive(!string.IsNullOrEmpty(details));
+            subtitleLabel.text = subtitle;
+            subtitleLabel.gameObject.SetActive(!string.IsNullOrEmpty(subtitle));
 
-            contentLabel.text = message;
-            contentLabel.alignment = replaceYes ? TextAnchor.MiddleCenter : TextAnchor.MiddleLeft;
-            contentLabel.gameObject.SetActive(!string.IsNullOrEmpty(message));
+            contentLabel.text = content;
+            contentLabel.alignment = center ? TextAnchor.MiddleCenter : TextAnchor.MiddleLeft;
+            contentLabel.gameObject.SetActive(!string.IsNullOrEmpty(content));
 
             // Content of 200 characters or more widens the window from 420 to 480. For example, a
             // 150 character message gets 420 and a 250 character one gets 480. Only the width
             // changes; the height is kept.
-            var width = string.IsNullOrEmpty(message) || message.Length < CharactersLengthToConsiderLarge
+            var width = string.IsNullOrEmpty(content) || content.Length < CharactersLengthToConsiderLarge
                 ? ThinBoxWidth
                 : LargeBoxWidth;
             windowRect.sizeDelta = new Vector2(width, windowRect.sizeDelta.y);
 
-            footerLabel.text = detailsLink;
-            footerLabel.gameObject.SetActive(!string.IsNullOrEmpty(detailsLink));
+            footerLabel.text = footer;
+            footerLabel.gameObject.SetActive(!string.IsNullOrEmpty(footer));
 
-            yesLabel.text = textYes;
-            yesButton.gameObject.SetActive(!string.IsNullOrEmpty(textYes));
+            yesLabel.text = yesText;
+            yesButton.gameObject.SetActive(!string.IsNullOrEmpty(yesText));
 
-            noLabel.text = textNo;
-            noButton.gameObject.SetActive(!string.IsNullOrEmpty(textNo));
+            noLabel.text = noText;
+            noButton.gameObject.SetActive(!string.IsNullOrEmpty(noText));
 
-            inputField.gameObject.SetActive(replaceNo);
+            inputField.gameObject.SetActive(showInputField);
             // Cleared on every Show so that text from an earlier prompt, such as a password, never
             // shows up in a new one.
             inputField.text = string.Empty;
 
             // Overwrites any callbacks from an earlier Show, so only the latest pair ever runs.
-            yesCallback = yesButtonCallback;
-            noCallback = noButtonCallback;
+            yesCallback = yes;
+            noCallback = no;
 
 
             // Both sprite and colour are set in each branch, so a highlight from an earlier call
             // does not stick to a reused dialog.
-            if (setButtonYesSelectable)
+            if (highlightNo)
             {
                 noButton.GetComponent<Image>().sprite = highlightButtonSprite;
                 noLabel.color = Color.white;
@@ -99,7 +99,7 @@ namespace Component_Commerce
                 noLabel.color = Color.black;
             }
 
-            if (textIsSelectable)
+            if (highlightYes)
             {
                 yesButton.GetComponent<Image>().sprite = highlightButtonSprite;
                 yesLabel.color = Color.white;

@@ -69,8 +69,8 @@ namespace Component_Commerce {
 			SetSource(Commerce.Instance.Session.Sales);
 			Commerce.Instance.Waiting = true;
 			Commerce.Instance.Session.TryUpdateStats(Commerce.Instance.Session.User.email, success => {
-			Commerce.Instance.Waiting = false;
-			SetSource(Commerce.Instance.Session.Sales);
+				Commerce.Instance.Waiting = false;
+				SetSource(Commerce.Instance.Session.Sales);
 			});
 		}
 
