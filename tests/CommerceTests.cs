@@ -509,6 +509,23 @@ namespace Tests
       Store.Locked(() => Store.ClassNodes.Where(n => n.OwnerId == teacher.Id && n.NodeType == type).OrderBy(n => n.NumOrder).ToList());
 
     [Fact]
+    public void TeacherWithAClassLogsInToItsEditor()
+    {
+      var teacher = Producer(teacher: true);
+      var theClass = Store.Locked(() =>
+      {
+        var node = new StudioServer.ClassNode { Id = Interlocked.Increment(ref nextContentId), OwnerId = teacher.Id, NodeType = "Class", Title = "Piano", NumOrder = 1 };
+        Store.ClassNodes.Add(node);
+        return node;
+      });
+      Boot();
+      LogIn(teacher.Email, Password);
+
+      var editor = In<TreeEditor>().GetComponentsInChildren<ClassesEditor>().Single();
+      Assert.Equal((theClass.Id.ToString(), "Piano"), (editor.currentNode.id, Field<InputField>(editor, "nameInputfield").text));
+    }
+
+    [Fact]
     public void ClassesTreeIsCreatedEditedAndReordered()
     {
       var teacher = Home(teacher: true);

@@ -312,7 +312,10 @@ namespace Example
       Set(tree, "treeEditor", editors);
       Set(tree, "classesEditorStatusDisplay", status);
 
-      Set(editors, "classEditor", ClassesEditor(editors.transform, "ClassEditor"));
+      // Saved hidden, as the tree opens it once it has a class to show (the other editor is hidden by the tree's Initialize).
+      var classEditor = ClassesEditor(editors.transform, "ClassEditor");
+      classEditor.gameObject.SetActive(false);
+      Set(editors, "classEditor", classEditor);
       Set(editors, "othersEditor", ClassesEditor(editors.transform, "NodeEditor"));
 
       Set(classes, "treeClassController", tree);

@@ -118,6 +118,11 @@ namespace BestHTTP
                     {
                         Callback?.Invoke(this, Response);
                     }
+                    catch (Exception exception)
+                    {
+                        // As on Unity's main thread: the exception is logged and the program goes on.
+                        UnityEngine.Debug.LogException(exception);
+                    }
                     finally
                     {
                         HTTPManager.Answered();
