@@ -196,7 +196,8 @@ namespace Tests
       Input("lastNameInputField").Text = "Kumar";
       Input("passwordInputField").Text = Password;
       Input("repeatPasswordInputField").Text = Password;
-      tab.ButtonSubmit(null);
+      var submit = tab.GetComponentsInChildren<Button>().Single(b => b.name == "SubmitButton");
+      Click(submit);
       Settle();
       // Nothing is sent while a field is missing: the first name, the address, the country's area code.
       Assert.True(Field<GameObject>(Input("nameInputField"), "warning").activeSelf);
@@ -213,12 +214,10 @@ namespace Tests
       var country = Field<Dropdown>(Field<AddressRegistrationField>(tab, "addressRegistration"), "countryDropdown");
       country.value = country.options.FindIndex(o => o.text == "India");
       Field<Toggle>(tab, "IsApplyingForTeacher").isOn = true;
-      var sent = new List<bool>();
-      tab.ButtonSubmit(sent.Add);
+      Click(submit);
       Settle();
 
-      Assert.Equal(new[] { true }, sent);
-      Assert.Equal(LoginController.Tabs.Pending, In<LoginController>().CurrentTabId);
+      Assert.Equal((LoginController.Tabs.Pending, true), (In<LoginController>().CurrentTabId, Field<GameObject>(In<PendingTab>(), "thanksGroup").activeSelf));
       var account = Store.Locked(() => Store.Accounts.Single(a => a.Email == email));
       Assert.Equal(("IN", "+919876543210", "1"), (account.Registration["countryCode"], account.Registration["phoneNumber"], account.Registration["flg_teacher"]));
       Assert.False(account.Approved);

@@ -376,6 +376,13 @@ namespace Component_Commerce
                 "", "Leave", "Cancel", true, false, () => Commerce.Instance.LoginController.GotoLogin());
         }
 
+        /// <summary>The form's submit button, whose call carries no callback.</summary>
+        [UsedImplicitly]
+        public void ButtonSubmit()
+        {
+            ButtonSubmit(null);
+        }
+
         /// <summary>
         /// Waiting is raised here and must be lowered in both callbacks below, or the busy state
         /// stays on.

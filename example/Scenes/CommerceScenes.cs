@@ -89,7 +89,9 @@ namespace Example
 
       var login = Add<LoginTab>(root.transform, "LoginTab");
       Own(login);
-      Add<RegisterTab>(root.transform, "RegisterTab").Own();
+      var register = Add<RegisterTab>(root.transform, "RegisterTab");
+      Own(register);
+      TextButton(register.transform, "SubmitButton", out _).onClick.AddPersistentListener(register, nameof(RegisterTab.ButtonSubmit));
       var congrats = Add<CongratsTab>(root.transform, "CongratsTab");
       Own(congrats);
       Wire(congrats, "continueButton", nameof(CongratsTab.ButtonContinue));
