@@ -179,6 +179,33 @@ namespace Tests
       Assert.Equal(account.Email, PlayerPrefs.GetString("Email"));
     }
 
+    [Fact]
+    public void TermsComeFromTheServerAndTheirAcceptanceIsSent()
+    {
+      var account = Home();
+      GoTo(HomeController.ProfileKey);
+      In<ProfileTab>().ButtonReviewContracts();
+      Settle();
+      var terms = In<TermsPopup>();
+      Assert.Contains(terms.GetComponentsInChildren<Text>(), t => t.text == Store.TermsPages[0]);
+
+      // Paged through to the last page, where the agreement is ticked and accepted.
+      void Accept()
+      {
+        for (int page = 1; page < Store.TermsPages.Count; page++) terms.ButtonAgree();
+        Field<Toggle>(terms, "toggleAgreeToTerms").isOn = true;
+        terms.ButtonAgree();
+      }
+      Accept();
+      Assert.True(Shown<CongratsTab>());
+      In<CongratsTab>().ButtonContinue();
+      Settle();
+      Accept();
+      Settle();
+      Assert.True(account.AcceptedTerms);
+      Assert.True(Shown<HomeController>());
+    }
+
     // ------------------------------------------------------------------ registration
 
     [Fact]

@@ -94,7 +94,9 @@ namespace Component_Commerce
                 // Hide terms
                 termsPopup.Hide();
 
-                // Show congrats page
+                // Show congrats page, on the login screen in place of home
+                homeController.ShowOrHide(false);
+                loginController.ShowOrHide(true);
                 Instance.LoginController.GotoCongrats();
                 
             }, GotoLogin);

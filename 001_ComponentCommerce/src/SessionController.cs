@@ -142,14 +142,7 @@ namespace Component_Commerce
 
 		public void TryGetTerms(System.Action<Terms> callback)
 		{
-			Debug.LogWarning("TryGetTerms Not Implemented");
-			var terms = ScriptableObject.CreateInstance<Terms>();
-			terms.Mock();
-
-			if (callback != null)
-			{
-				callback(terms);
-			}
+			WebApi.TermsGet(callback);
 		}
 
 		public void TryLoad(string email, System.Action<bool> callback = null)

@@ -161,6 +161,10 @@ namespace Component_Commerce
             // The prototype is kept hidden and only cloned, so it never shows as a paragraph.
             contentLabelPrototype.gameObject.SetActive(false);
             gameObjectAgreeToTerms.gameObject.SetActive(false);
+            // Unticked again, so pages can be turned (a ticked toggle kept from an earlier showing
+            // held ButtonAgree on the first page); the button it locked is freed.
+            toggleAgreeToTerms.isOn = false;
+            buttonAccept.interactable = true;
 
             // This adds a listener on every Show without removing earlier ones, so repeat calls
             // stack duplicates of the same handler.
