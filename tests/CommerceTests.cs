@@ -180,6 +180,27 @@ namespace Tests
     }
 
     [Fact]
+    public void RememberedLoginSurvivesTheProgramsQuit()
+    {
+      var account = Home();
+      // The program's run ends with its input.
+      var framesAfterInputEnds = Engine.FramesAfterInputEnds;
+      Engine.FramesAfterInputEnds = 0;
+      Engine.Run(new StringReader(""));
+      Engine.FramesAfterInputEnds = framesAfterInputEnds;
+
+      // A new run on the machine that kept the PlayerPrefs file.
+      var nextRun = Path.Combine(dir, "next-run");
+      Directory.CreateDirectory(nextRun);
+      File.Copy(Path.Combine(dir, "PlayerPrefs.json"), Path.Combine(nextRun, "PlayerPrefs.json"));
+      Environment.SetEnvironmentVariable("UNITY_PERSISTENT_DATA_PATH", nextRun);
+      Engine.Reset();
+      Boot();
+      var tab = In<LoginTab>();
+      Assert.Equal((account.Email, Password), (Field<InputFieldWithError>(tab, "emailInputField").Text, Field<InputFieldWithError>(tab, "passwordInputField").Text));
+    }
+
+    [Fact]
     public void TermsComeFromTheServerAndTheirAcceptanceIsSent()
     {
       var account = Home();

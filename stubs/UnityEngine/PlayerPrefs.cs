@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine.PlayerPrefs: key/value pairs kept in PlayerPrefs.json under Application.persistentDataPath (written by Save and on quit).
+// Stand-in for UnityEngine.PlayerPrefs: key/value pairs kept in PlayerPrefs.json under Application.persistentDataPath (written by Save and when the program quits, Engine.Run's end).
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -12,11 +12,6 @@ namespace UnityEngine
     private static readonly object sync = new object();
     private static Dictionary<string, object> values;
     private static string loadedFrom;
-
-    static PlayerPrefs()
-    {
-      Application.quitting += Save;
-    }
 
     public static bool HasKey(string key)
     {

@@ -494,6 +494,8 @@ namespace UnityEngine.Runtime
     private static void SendApplicationQuit()
     {
       foreach (var b in LiveBehaviours()) Message(b, "OnApplicationQuit");
+      // Unity saves the PlayerPrefs when the application quits.
+      PlayerPrefs.Save();
       Quitting?.Invoke();
     }
 
