@@ -513,6 +513,16 @@ namespace Tests
     }
 
     [Fact]
+    public void HelpShowsTheServersQuestions()
+    {
+      Home();
+      GoTo(HomeController.HelpKey);
+
+      var shown = In<HelpTab>().GetComponentsInChildren<HelpItem>().Select(item => Field<Text>(item, "questionLabel").text);
+      Assert.Equal(Store.HelpQuestions.Select(q => q.Key).OrderBy(q => q, StringComparer.OrdinalIgnoreCase), shown);
+    }
+
+    [Fact]
     public void ProfileChangesThePasswordAndLogsOut()
     {
       var account = Home();

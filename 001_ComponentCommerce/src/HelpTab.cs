@@ -42,8 +42,9 @@ namespace Component_Commerce
 		{
 			base.OnWillShow();
 
-			// The list is refilled and scrolled back to the top on every show.
-			helpList.Set(help);
+			// The list is refilled from the server (the asset's questions when it can't answer) and
+			// scrolled back to the top on every show.
+			Commerce.Instance.Session.TryGetHelp(result => helpList.Set(result ?? help));
 			scroller.verticalNormalizedPosition = 1;
 		}
 	}
