@@ -179,6 +179,54 @@ namespace Tests
       Assert.Equal(account.Email, PlayerPrefs.GetString("Email"));
     }
 
+    [Fact]
+    public void RememberedLoginSurvivesTheProgramsQuit()
+    {
+      var account = Home();
+      // The program's run ends with its input.
+      var framesAfterInputEnds = Engine.FramesAfterInputEnds;
+      Engine.FramesAfterInputEnds = 0;
+      Engine.Run(new StringReader(""));
+      Engine.FramesAfterInputEnds = framesAfterInputEnds;
+
+      // A new run on the machine that kept the PlayerPrefs file.
+      var nextRun = Path.Combine(dir, "next-run");
+      Directory.CreateDirectory(nextRun);
+      File.Copy(Path.Combine(dir, "PlayerPrefs.json"), Path.Combine(nextRun, "PlayerPrefs.json"));
+      Environment.SetEnvironmentVariable("UNITY_PERSISTENT_DATA_PATH", nextRun);
+      Engine.Reset();
+      Boot();
+      var tab = In<LoginTab>();
+      Assert.Equal((account.Email, Password), (Field<InputFieldWithError>(tab, "emailInputField").Text, Field<InputFieldWithError>(tab, "passwordInputField").Text));
+    }
+
+    [Fact]
+    public void TermsComeFromTheServerAndTheirAcceptanceIsSent()
+    {
+      var account = Home();
+      GoTo(HomeController.ProfileKey);
+      In<ProfileTab>().ButtonReviewContracts();
+      Settle();
+      var terms = In<TermsPopup>();
+      Assert.Contains(terms.GetComponentsInChildren<Text>(), t => t.text == Store.TermsPages[0]);
+
+      // Paged through to the last page, where the agreement is ticked and accepted.
+      void Accept()
+      {
+        for (int page = 1; page < Store.TermsPages.Count; page++) terms.ButtonAgree();
+        Field<Toggle>(terms, "toggleAgreeToTerms").isOn = true;
+        terms.ButtonAgree();
+      }
+      Accept();
+      Assert.True(Shown<CongratsTab>());
+      In<CongratsTab>().ButtonContinue();
+      Settle();
+      Accept();
+      Settle();
+      Assert.True(account.AcceptedTerms);
+      Assert.True(Shown<HomeController>());
+    }
+
     // ------------------------------------------------------------------ registration
 
     [Fact]
@@ -196,7 +244,8 @@ namespace Tests
       Input("lastNameInputField").Text = "Kumar";
       Input("passwordInputField").Text = Password;
       Input("repeatPasswordInputField").Text = Password;
-      tab.ButtonSubmit(null);
+      var submit = tab.GetComponentsInChildren<Button>().Single(b => b.name == "SubmitButton");
+      Click(submit);
       Settle();
       // Nothing is sent while a field is missing: the first name, the address, the country's area code.
       Assert.True(Field<GameObject>(Input("nameInputField"), "warning").activeSelf);
@@ -213,12 +262,10 @@ namespace Tests
       var country = Field<Dropdown>(Field<AddressRegistrationField>(tab, "addressRegistration"), "countryDropdown");
       country.value = country.options.FindIndex(o => o.text == "India");
       Field<Toggle>(tab, "IsApplyingForTeacher").isOn = true;
-      var sent = new List<bool>();
-      tab.ButtonSubmit(sent.Add);
+      Click(submit);
       Settle();
 
-      Assert.Equal(new[] { true }, sent);
-      Assert.Equal(LoginController.Tabs.Pending, In<LoginController>().CurrentTabId);
+      Assert.Equal((LoginController.Tabs.Pending, true), (In<LoginController>().CurrentTabId, Field<GameObject>(In<PendingTab>(), "thanksGroup").activeSelf));
       var account = Store.Locked(() => Store.Accounts.Single(a => a.Email == email));
       Assert.Equal(("IN", "+919876543210", "1"), (account.Registration["countryCode"], account.Registration["phoneNumber"], account.Registration["flg_teacher"]));
       Assert.False(account.Approved);
@@ -466,6 +513,16 @@ namespace Tests
     }
 
     [Fact]
+    public void HelpShowsTheServersQuestions()
+    {
+      Home();
+      GoTo(HomeController.HelpKey);
+
+      var shown = In<HelpTab>().GetComponentsInChildren<HelpItem>().Select(item => Field<Text>(item, "questionLabel").text);
+      Assert.Equal(Store.HelpQuestions.Select(q => q.Key).OrderBy(q => q, StringComparer.OrdinalIgnoreCase), shown);
+    }
+
+    [Fact]
     public void ProfileChangesThePasswordAndLogsOut()
     {
       var account = Home();
@@ -507,6 +564,23 @@ namespace Tests
 
     private static List<StudioServer.ClassNode> Nodes(StudioServer.Account teacher, string type) =>
       Store.Locked(() => Store.ClassNodes.Where(n => n.OwnerId == teacher.Id && n.NodeType == type).OrderBy(n => n.NumOrder).ToList());
+
+    [Fact]
+    public void TeacherWithAClassLogsInToItsEditor()
+    {
+      var teacher = Producer(teacher: true);
+      var theClass = Store.Locked(() =>
+      {
+        var node = new StudioServer.ClassNode { Id = Interlocked.Increment(ref nextContentId), OwnerId = teacher.Id, NodeType = "Class", Title = "Piano", NumOrder = 1 };
+        Store.ClassNodes.Add(node);
+        return node;
+      });
+      Boot();
+      LogIn(teacher.Email, Password);
+
+      var editor = In<TreeEditor>().GetComponentsInChildren<ClassesEditor>().Single();
+      Assert.Equal((theClass.Id.ToString(), "Piano"), (editor.currentNode.id, Field<InputField>(editor, "nameInputfield").text));
+    }
 
     [Fact]
     public void ClassesTreeIsCreatedEditedAndReordered()

@@ -89,7 +89,9 @@ namespace Example
 
       var login = Add<LoginTab>(root.transform, "LoginTab");
       Own(login);
-      Add<RegisterTab>(root.transform, "RegisterTab").Own();
+      var register = Add<RegisterTab>(root.transform, "RegisterTab");
+      Own(register);
+      TextButton(register.transform, "SubmitButton", out _).onClick.AddPersistentListener(register, nameof(RegisterTab.ButtonSubmit));
       var congrats = Add<CongratsTab>(root.transform, "CongratsTab");
       Own(congrats);
       Wire(congrats, "continueButton", nameof(CongratsTab.ButtonContinue));
@@ -312,7 +314,10 @@ namespace Example
       Set(tree, "treeEditor", editors);
       Set(tree, "classesEditorStatusDisplay", status);
 
-      Set(editors, "classEditor", ClassesEditor(editors.transform, "ClassEditor"));
+      // Saved hidden, as the tree opens it once it has a class to show (the other editor is hidden by the tree's Initialize).
+      var classEditor = ClassesEditor(editors.transform, "ClassEditor");
+      classEditor.gameObject.SetActive(false);
+      Set(editors, "classEditor", classEditor);
       Set(editors, "othersEditor", ClassesEditor(editors.transform, "NodeEditor"));
 
       Set(classes, "treeClassController", tree);
