@@ -11,6 +11,7 @@ using Component_Zip;
 using Example;
 using MnkEditorStandalone;
 using UnityEngine;
+using UnityEngine.EventSystems;
 using UnityEngine.Runtime;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
@@ -148,6 +149,39 @@ namespace Tests
       Line("Click YesButton");
       Assert.True(Shown<LoginTab>());
       Assert.False(Commerce.HasSession);
+    }
+
+    [Fact]
+    public void KeysAndADragReachTheScreensFromTypedLines()
+    {
+      var teacher = Store.AddAccount(UniqueEmail(), Password, "Asha Rao", approved: true, teacher: true);
+      Start(StudioScene.Name);
+
+      // Tab moves the focus from the e-mail field to the password field.
+      Line("Click emailInputField/inputField");
+      Line("Type " + teacher.Email);
+      Line("Key Tab");
+      Assert.Equal("passwordInputField", EventSystem.current.currentSelectedGameObject.transform.parent.name);
+      Line("Type " + Password);
+      Line("LoginTab.ButtonLogin");
+      Assert.True(Shown<HomeController>());
+
+      // A class and three modules, each made from its "create" row (the n-th row of the tree), then the first module dragged down
+      // onto the second: it is dropped right under it and takes its place.
+      Line("Click RowPrototype(Clone)[1]/selectButton");
+      foreach (var createModule in new[] { 2, 4, 6 }) Line("Click RowPrototype(Clone)[" + createModule + "]/selectButton");
+      int[] Modules() =>
+        Store.Locked(() => Store.ClassNodes.Where(n => n.OwnerId == teacher.Id && n.NodeType == "Module").OrderBy(n => n.NumOrder).Select(n => n.Id).ToArray());
+      var ids = Modules();
+      Assert.Equal(3, ids.Length);
+      Line("Drag RowPrototype(Clone)[2] RowPrototype(Clone)[4]");
+      Assert.Equal(new[] { ids[1], ids[0], ids[2] }, Modules());
+
+      // Return answers the log-out question: back at the login screen.
+      Line("Click ProfileButton");
+      Line("ProfileTab.ButtonLogOut");
+      Line("Key Return");
+      Assert.True(Shown<LoginTab>());
     }
 
     [Fact]

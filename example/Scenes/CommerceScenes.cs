@@ -89,6 +89,8 @@ namespace Example
 
       var login = Add<LoginTab>(root.transform, "LoginTab");
       Own(login);
+      // The fields stand one under the other, so Tab (the next selectable down) goes from the e-mail field to the password field.
+      login.gameObject.AddComponent<VerticalLayoutGroup>();
       Add<RegisterTab>(root.transform, "RegisterTab").Own();
       var congrats = Add<CongratsTab>(root.transform, "CongratsTab");
       Own(congrats);

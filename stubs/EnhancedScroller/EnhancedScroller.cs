@@ -30,7 +30,8 @@ namespace EnhancedUI.EnhancedScroller
 
     /// <summary>
     /// A vertical list over a ScrollRect: ReloadData asks the delegate for every row and lays the
-    /// rows out one under the other in the ScrollRect's content; rows taken out are recycled.
+    /// rows out one under the other in the ScrollRect's content (and each frame again, as rows come
+    /// and go); rows taken out are recycled.
     /// </summary>
     public class EnhancedScroller : MonoBehaviour
     {
@@ -144,6 +145,32 @@ namespace EnhancedUI.EnhancedScroller
             }
 
             ScrollPosition = scrollPosition;
+        }
+
+        /// <summary>As the layout group of the real scroller's container does, the content's active rows stand one under the other in
+        /// sibling order, so a row put into the list or taken out of it (a drag's placeholder and its row) moves the rows after it.</summary>
+        private void LateUpdate()
+        {
+            if (ScrollRect == null || ScrollRect.content == null)
+            {
+                return;
+            }
+
+            var top = 0f;
+            foreach (Transform child in ScrollRect.content)
+            {
+                if (!child.gameObject.activeSelf || !(child is RectTransform row))
+                {
+                    continue;
+                }
+
+                if (row.anchoredPosition.y != -top)
+                {
+                    row.anchoredPosition = new Vector2(row.anchoredPosition.x, -top);
+                }
+
+                top += row.rect.height;
+            }
         }
 
         /// <summary>Removes every row, shown or recycled.</summary>

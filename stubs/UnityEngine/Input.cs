@@ -1,5 +1,8 @@
-// Stand-in for UnityEngine.Input and KeyCode: no keyboard or mouse is attached (standard input drives the program through
-// Runtime/InputDriver.cs instead), so every query answers "idle": no key or button held, the mouse at the screen's centre.
+// Stand-in for UnityEngine.Input and KeyCode: the keys and mouse buttons that Runtime/InputDriver.cs presses and releases from its
+// "Key" and "Drag" lines (GetKeyDown/GetMouseButtonDown for the frame a key goes down, GetKey while it is held, GetKeyUp for the frame
+// it comes up; the mouse buttons are the keys Mouse0..Mouse2) and the mouse position it moves (the screen's centre until it moves).
+using System.Collections.Generic;
+
 namespace UnityEngine
 {
   public enum KeyCode
@@ -42,26 +45,61 @@ namespace UnityEngine
 
   public static class Input
   {
-    public static bool GetKey(KeyCode key) => false;
-    public static bool GetKeyDown(KeyCode key) => false;
-    public static bool GetKeyUp(KeyCode key) => false;
+    private static readonly HashSet<KeyCode> held = new HashSet<KeyCode>();
+    private static readonly HashSet<KeyCode> down = new HashSet<KeyCode>();
+    private static readonly HashSet<KeyCode> up = new HashSet<KeyCode>();
+    private static Vector3? pointer;
+
+    public static bool GetKey(KeyCode key) => held.Contains(key);
+    public static bool GetKeyDown(KeyCode key) => down.Contains(key);
+    public static bool GetKeyUp(KeyCode key) => up.Contains(key);
     public static bool GetKey(string name) => false;
     public static bool GetKeyDown(string name) => false;
     public static bool GetKeyUp(string name) => false;
-    public static bool GetMouseButton(int button) => false;
-    public static bool GetMouseButtonDown(int button) => false;
-    public static bool GetMouseButtonUp(int button) => false;
+    public static bool GetMouseButton(int button) => GetKey(KeyCode.Mouse0 + button);
+    public static bool GetMouseButtonDown(int button) => GetKeyDown(KeyCode.Mouse0 + button);
+    public static bool GetMouseButtonUp(int button) => GetKeyUp(KeyCode.Mouse0 + button);
     public static bool GetButton(string buttonName) => false;
     public static bool GetButtonDown(string buttonName) => false;
     public static bool GetButtonUp(string buttonName) => false;
     public static float GetAxis(string axisName) => 0f;
     public static float GetAxisRaw(string axisName) => 0f;
-    public static bool anyKey => false;
-    public static bool anyKeyDown => false;
+    public static bool anyKey => held.Count > 0;
+    public static bool anyKeyDown => down.Count > 0;
     public static string inputString => "";
-    public static Vector3 mousePosition => new Vector3(Screen.width / 2f, Screen.height / 2f, 0f);
+    public static Vector3 mousePosition
+    {
+      get => pointer ?? new Vector3(Screen.width / 2f, Screen.height / 2f, 0f);
+      internal set => pointer = value;
+    }
     public static Vector2 mouseScrollDelta => Vector2.zero;
     public static bool mousePresent => false;
     public static int touchCount => 0;
+
+    /// <summary>A key (or mouse button) goes down: GetKeyDown holds until the next frame begins, GetKey until it is released.</summary>
+    internal static void Press(KeyCode key)
+    {
+      if (held.Add(key)) down.Add(key);
+    }
+
+    /// <summary>A held key comes up: GetKeyUp holds until the next frame begins.</summary>
+    internal static void Release(KeyCode key)
+    {
+      if (held.Remove(key)) up.Add(key);
+    }
+
+    /// <summary>A new frame begins: the keys that went down or came up in the last one are only held or idle now.</summary>
+    internal static void BeginFrame()
+    {
+      down.Clear();
+      up.Clear();
+    }
+
+    internal static void Reset()
+    {
+      held.Clear();
+      BeginFrame();
+      pointer = null;
+    }
   }
 }

@@ -2,7 +2,7 @@
 // OnDisable, OnDestroy, OnApplicationQuit), deferred Destroy, and the frame loop that tests and the start program drive.
 //
 // Public entry points (namespace UnityEngine.Runtime):
-//   Engine.Frame() / Frame(deltaTime)       run one frame: scene loads, Start, Update, coroutines, LateUpdate, canvas rebuild, end of frame, destroys
+//   Engine.Frame() / Frame(deltaTime)       run one frame: input (a Key or Drag line's step), scene loads, Start, Update, coroutines, LateUpdate, canvas rebuild, end of frame, destroys
 //   Engine.RunFrames(n), Engine.RunUntil(condition, maxFrames)
 //   Engine.Run(TextReader input)           the start program's loop: frames paced in real time, one input line at a time (InputDriver), until
 //                                          the input ends or Engine.RequestQuit() (Application.Quit calls it)
@@ -431,6 +431,7 @@ namespace UnityEngine.Runtime
     public static void Frame(float deltaTime)
     {
       Time.Advance(deltaTime);
+      InputDriver.NextFrame();
       BeforeFrame?.Invoke();
       SceneManagement.SceneManager.ProcessPendingLoads();
       RunStarts();
