@@ -119,6 +119,14 @@ namespace Example
       Set(tab, "producerInputField", Field(go, "Producer", tab, "InputFieldProducerValueChanged"));
       Set(tab, "languageDropdown", Dropdown(go, "Language", tab, "DropdownLanguageValueChanged"));
       Set(tab, "genreDropdown", Dropdown(go, "Genre", tab, "DropdownGenreValueChanged"));
+      // Their navigation is set by hand, top to bottom: Tab and Shift+Tab follow it (SongPackageEditor.Update).
+      var fields = new[] { "name", "singer", "lyricist", "director", "movie", "year", "producer" }.Select(f => f + "InputField")
+        .Concat(new[] { "languageDropdown", "genreDropdown" }).Select(f => (Selectable)Get(tab, f)).ToArray();
+      for (var i = 0; i < fields.Length; i++)
+        fields[i].navigation = new Navigation
+        {
+          mode = Navigation.Mode.Explicit, selectOnUp = i > 0 ? fields[i - 1] : null, selectOnDown = i + 1 < fields.Length ? fields[i + 1] : null,
+        };
       var newGenreLine = Child(go, "NewGenre");
       Set(tab, "newGenreLine", newGenreLine.AddComponent<CanvasGroup>());
       Set(tab, "newGenreInputField", Field(newGenreLine, "NewGenreInput", tab, "InputFieldNewGenreValueChanged"));
