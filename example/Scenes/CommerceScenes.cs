@@ -37,7 +37,7 @@ namespace Example
       var root = Root("Commerce");
       var commerce = root.AddComponent<Commerce>();
       root.AddComponent<CoroutineManager>();
-      Child(root.transform, "EventSystem").AddComponent<EventSystem>();
+      Child(root.transform, "EventSystem").AddComponent<EventSystem>().gameObject.AddComponent<StandaloneInputModule>();
 
       var splash = Add<SplashScreen>(root.transform, "Splash");
       splash.Duration = 1f;
@@ -341,7 +341,7 @@ namespace Example
     {
       var data = Add<AutocompleteData>(parent, name);
       var field = Add<AutocompleteDropdownField>(data.transform, "Field");
-      var input = Input(field.transform, "Input");
+      var input = Input<AutocompleteInputField>(field.transform, "Input");
       input.onValueChanged.AddPersistentListener(field, nameof(AutocompleteDropdownField.OnValueChange));
       Set(field, "inputField", input);
       var window = Child(field.transform, "Window");
@@ -474,9 +474,12 @@ namespace Example
       return button;
     }
 
-    private static InputField Input(Transform parent, string name)
+    /// <summary>The screens' input fields are 001's CustomInputField (Escape drops the focus, a double click selects a word).</summary>
+    private static InputField Input(Transform parent, string name) => Input<CustomInputField>(parent, name);
+
+    private static T Input<T>(Transform parent, string name) where T : InputField
     {
-      var input = Add<InputField>(parent, name);
+      var input = Add<T>(parent, name);
       var text = Label(input.transform, "Text", "");
       text.gameObject.AddComponent<LayoutElement>();
       input.textComponent = text;

@@ -311,7 +311,8 @@ namespace Example
 
     private static InputField Field(GameObject parent, string name, Object target, string method)
     {
-      var field = Child(parent, name).AddComponent<InputField>();
+      // The editor's input fields are 003's CustomInputField (Escape drops the focus, a double click selects a word).
+      var field = Child(parent, name).AddComponent<CustomInputField>();
       field.textComponent = Label(field.gameObject, "Text", "");
       if (target != null) field.onValueChanged.AddPersistentListener(target, method);
       return field;
