@@ -1,7 +1,8 @@
 // Stand-in for UnityEngine.UI.InputField: holds its text (setting it from code fires onValueChanged when it changes) and shows it in
 // its textComponent (masked for passwords); ActivateInputField focuses it on the next LateUpdate (selecting it in the EventSystem),
 // and losing the focus (deselect, DeactivateInputField, disable) fires onEndEdit with the text. The keyboard is the input driver's "Type" line
-// (TypeKeys): keys go in at the caret of the focused field; the selected field's OnUpdateSelected only takes the event.
+// (TypeKeys): keys go in at the caret of the focused field; and its "Key" line: in the selected field's OnUpdateSelected, Return ends the
+// edit of a single-line field and Escape ends it with the text the field had when it took the focus.
 using System;
 using UnityEngine.Events;
 using UnityEngine.EventSystems;
@@ -31,6 +32,7 @@ namespace UnityEngine.UI
 
     [NonSerialized] private bool m_AllowInput;
     [NonSerialized] private bool m_ShouldActivateNextUpdate;
+    [NonSerialized] private string m_OriginalText = "";
     [NonSerialized] private int m_CaretPosition;
     [NonSerialized] private int m_CaretSelectPosition;
 
@@ -148,6 +150,7 @@ namespace UnityEngine.UI
       if (es == null) return;
       if (es.currentSelectedGameObject != gameObject) es.SetSelectedGameObject(gameObject);
       m_AllowInput = true;
+      m_OriginalText = m_Text;
       // Focusing selects the whole text (Unity's onFocusSelectAll), so keys typed next replace it.
       SelectAll();
       UpdateLabel();
@@ -202,10 +205,20 @@ namespace UnityEngine.UI
       ActivateInputField();
     }
 
-    /// <summary>Sent each frame to the selected field; with no keyboard there is nothing to read, so a focused field only takes the event.</summary>
+    /// <summary>Sent each frame to the selected field: a focused field reads Return (the end of a single-line edit) and Escape (the edit
+    /// undone and ended), and takes the event.</summary>
     public virtual void OnUpdateSelected(BaseEventData eventData)
     {
       if (!isFocused) return;
+      if (Input.GetKeyDown(KeyCode.Escape))
+      {
+        text = m_OriginalText;
+        DeactivateInputField();
+      }
+      else if ((Input.GetKeyDown(KeyCode.Return) || Input.GetKeyDown(KeyCode.KeypadEnter)) && m_LineType != LineType.MultiLineNewline)
+      {
+        DeactivateInputField();
+      }
       eventData.Use();
     }
 
