@@ -6,7 +6,9 @@ using System.Text;
 using Calrero.Data;
 using Component_Calrero;
 using Component_DorderiaPlayer;
+using Component_Gakufu;
 using Component_MnkPlayer;
+using Component_MusicView.Viewer;
 using Component_SongPlayer;
 using Component_Zip;
 using Example;
@@ -159,6 +161,23 @@ namespace Tests
       Assert.False(Find<Transform>("loading").gameObject.activeSelf);
       Assert.True(Find<Transform>("infoButton").gameObject.activeSelf);
       Assert.True(player.View.pageModeButton.activeSelf);
+    }
+
+    [Fact]
+    public void ScoreWithLyricsAndATempoMarkIsLaidOut()
+    {
+      const string note = "<octave>4</octave></pitch><duration>4</duration><voice>1</voice><type>whole</type>";
+      var xml = MusicXml.Replace(note, note + "<lyric><text>la</text></lyric>")
+        .Replace("2</line></clef></attributes>", "2</line></clef></attributes><direction><direction-type><words>Andante</words></direction-type>" +
+          "<direction-type><metronome><beat-unit>half</beat-unit><per-minute>60</per-minute></metronome></direction-type></direction>");
+      Assert.True(Load(Package(xml)));
+
+      var view = player.Controller.MusicView;
+      Assert.Equal(2, view.MeasureViews.Count);
+      Assert.All(view.MeasureViews, m => Assert.IsType<GakufuMeasureAdapter>(m));
+      var score = view.GetComponentInChildren<ScoreView>();
+      Assert.All(score.Measures, m => Assert.True(m.LyricViews.Single().Size.x > 0));
+      Assert.Equal("h =60", ((Text)Inspector.Get(view, "tempoLabel")).text);
     }
 
     [Fact]

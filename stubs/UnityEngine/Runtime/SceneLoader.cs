@@ -1,6 +1,7 @@
 // Stand-in for Unity's scene loader: runs a scene builder with the objects' wake-up held back, then, as the deserializer would leave
 // them, fills every null serialized field of what it made (engine-object types: an object of that type already in the scene, else a
-// new child object holding that component; UnityEvents and [Serializable] classes: new instances; arrays and lists: empty ones),
+// new child object holding that component, but none in an asset (a ScriptableObject), whose null references stay null; UnityEvents and
+// [Serializable] classes: new instances; arrays and lists: empty ones),
 // and calls OnAfterDeserialize on the ISerializationCallbackReceivers reached.
 using System;
 using System.Collections;
@@ -89,7 +90,8 @@ namespace UnityEngine.Runtime
 
     private static void Descend(object value, Type type, Component context, int depth, HashSet<object> visited, List<ISerializationCallbackReceiver> receivers, Action<GameObject> made)
     {
-      if (value is ScriptableObject so) { FillObject(so, context, depth + 1, visited, receivers, made); return; }
+      // An asset's null object references stay null, as Unity leaves them: filled with no context.
+      if (value is ScriptableObject so) { FillObject(so, null, depth + 1, visited, receivers, made); return; }
       if (value is Object || value is string || type.IsPrimitive || type.IsEnum) return;
       if (value is IList list && (type.IsArray || Serialization.IsList(type)))
       {
@@ -114,7 +116,7 @@ namespace UnityEngine.Runtime
     {
       if (type.IsArray) return Array.CreateInstance(type.GetElementType(), 0);
       if (Serialization.IsList(type)) return Activator.CreateInstance(type);
-      if (typeof(Object).IsAssignableFrom(type)) return MakeEngineObject(type, context, made, fieldName);
+      if (typeof(Object).IsAssignableFrom(type)) return context == null ? null : MakeEngineObject(type, context, made, fieldName);
       if (Serialization.IsSerializableClass(type)) return Serialization.CreateInstance(type);
       return null;
     }
