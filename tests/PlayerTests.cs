@@ -139,7 +139,7 @@ namespace Tests
     {
       var question = player.Controller.Question;
       Assert.True(Engine.RunUntil(() => question.gameObject.activeInHierarchy, 120));
-      question.ButtonPressed(yes);
+      InputDriver.Execute(yes ? "Click YesButton" : "Click NoButton");
       Assert.True(Engine.RunUntil(() => !question.gameObject.activeInHierarchy, 120));
     }
 
@@ -212,7 +212,7 @@ namespace Tests
       var view = player.View;
       var dalnodex = player.Controller.DalnodexPlayer;
 
-      view.OnPlayButtonPressed();
+      InputDriver.Execute("Click Footer/PlayButton");
       Assert.False(dalnodex.IsPlaying);
       Assert.True(Engine.RunUntil(() => dalnodex.IsPlaying, 300));
       Engine.RunFrames(30);
@@ -292,7 +292,7 @@ namespace Tests
       var backing = mixer.Layers[0].AudioData;
       Assert.InRange(backing.Duration, 3.9, 6);
 
-      karaoke.OnButtonRecord();
+      InputDriver.Execute("Click KaraokeView/RecordButton");
       Answer(true);
       Assert.True(Engine.RunUntil(() => mixer.IsPlaying, 600));
       Assert.True(Engine.RunUntil(() => mixer.Layers.Count == 2, 1200));

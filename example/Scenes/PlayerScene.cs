@@ -72,17 +72,20 @@ namespace Example
       Set(fader, "header", header);
       Set(fader, "footer", footer);
 
-      Set(view, "playButton", Toggle(footer.transform, "PlayButton"));
-      Set(view, "recordButton", Toggle(footer.transform, "RecordButton"));
-      Set(view, "loopButton", Toggle(footer.transform, "LoopButton"));
-      Set(view, "metronomeButton", Toggle(footer.transform, "MetronomeButton"));
+      Set(view, "playButton", Toggle(footer.transform, "PlayButton", view, nameof(view.OnPlayButtonPressed)));
+      Set(view, "recordButton", Toggle(footer.transform, "RecordButton", view, nameof(view.OnRecordButtonPressed)));
+      Set(view, "loopButton", Toggle(footer.transform, "LoopButton", view, nameof(view.OnLoopButtonPressed)));
+      Set(view, "metronomeButton", Toggle(footer.transform, "MetronomeButton", view, nameof(view.OnMetronomeButtonPressed)));
       Set(view, "loopLabel", Add<Text>(footer.transform, "LoopLabel"));
       Set(view, "speedLabel", Add<Text>(footer.transform, "SpeedLabel"));
       Set(view, "transposeLabel", Add<Text>(footer.transform, "TransposeLabel"));
-      view.pageModeButton = Node(footer.transform, "PageModeButton");
+      view.pageModeButton = Button(footer.transform, "PageModeButton", view, nameof(view.OnPageButtonPressed)).gameObject;
+      Set(view, "infoButton", Button(t, "infoButton", view, nameof(view.ButtonInfoPressed)).gameObject);
+      Set(view, "volumeButton", Button(t, "volumeButton", view, nameof(view.ButtonVolumePressed)).gameObject);
+      Set(view, "headerLeftBlocker", Button(t, "headerLeftBlocker", view, nameof(view.ButtonHeaderLeftBlocker)).gameObject);
 
       var modes = Add<ModeToggle>(header.transform, "ModeButtons");
-      Set(modes, "buttons", new[] { "Score", "Tab", "Lyrics" }.Select(n => Toggle(modes.transform, n)).ToArray());
+      Set(modes, "buttons", new[] { "Score", "Tab", "Lyrics" }.Select((n, i) => Toggle(modes.transform, n, modes, nameof(modes.ButtonPressed), i)).ToArray());
       Set(view, "modeButtons", modes);
 
       var channels = Add<ChannelToggle>(header.transform, "InstrumentButtons");
@@ -91,6 +94,7 @@ namespace Example
       Add<Text>(prototype.transform, "Label");
       Set(channels, "prototype", prototype);
       Set(channels, "icons", icons);
+      Set(channels, "moreButton", Button(channels.transform, "MoreButton", channels, nameof(channels.ButtonShowMore)).gameObject);
       Set(view, "instrumentButtons", channels);
 
       var metronome = Add<Metronome>(header.transform, "Metronome");
@@ -128,8 +132,8 @@ namespace Example
       slider.Icons = icons;
       slider.IconTarget = Add<Image>(slider.transform, "Icon");
       slider.Label = Add<Text>(slider.transform, "Label");
-      slider.muteButton = Toggle(slider.transform, "MuteButton");
-      slider.soloButton = Toggle(slider.transform, "SoloButton");
+      slider.muteButton = Toggle(slider.transform, "MuteButton", slider, nameof(slider.OnMuteButtonPressed));
+      slider.soloButton = Toggle(slider.transform, "SoloButton", slider, nameof(slider.OnSoloButtonPressed));
       slider.PeakImage = Add<Image>(slider.transform, "Peak");
       slider.popup = popup;
       slider.slider = Add<Slider>(slider.transform, "Slider");
@@ -145,8 +149,8 @@ namespace Example
     private static SettingsPopup SettingsPopup(Transform parent)
     {
       var popup = Popup<SettingsPopup>(parent, "SettingsPopup");
-      Set(popup, "autoHide", Toggle(popup.transform, "AutoHide"));
-      Set(popup, "notationStyles", new[] { "Indian", "Western", "None" }.Select(n => Toggle(popup.transform, n)).ToArray());
+      Set(popup, "autoHide", Toggle(popup.transform, "AutoHide", popup, nameof(popup.ButtonAutoHide)));
+      Set(popup, "notationStyles", new[] { "Indian", "Western", "None" }.Select((n, i) => Toggle(popup.transform, n, popup, nameof(popup.ButtonNotationStyle), i)).ToArray());
       return popup;
     }
 
@@ -189,8 +193,8 @@ namespace Example
       var t = view.transform;
       Set(view, "musicViewHider", Node(t, "MusicViewHider").transform);
       Set(view, "headers", new[] { (RectTransform)Add<HeaderAdjustment>(t, "Header").transform });
-      Set(view, "playPauseButton", Toggle(t, "PlayPauseButton"));
-      Set(view, "recordButton", Toggle(t, "RecordButton"));
+      Set(view, "playPauseButton", Toggle(t, "PlayPauseButton", view, nameof(view.OnButtonPlayPause)));
+      Set(view, "recordButton", Toggle(t, "RecordButton", view, nameof(view.OnButtonRecord)));
       Set(view, "offsetLabel", Add<Text>(t, "OffsetLabel"));
       Set(view, "reverbLabel", Add<Text>(t, "ReverbLabel"));
       Set(view, "withRecordingOnlyGroup", Add<CanvasGroup>(t, "WithRecordingOnly"));
@@ -265,7 +269,7 @@ namespace Example
       Set(view, "keySignatureLabel", Add<Text>(t, "KeySignatureLabel"));
       Set(view, "tempoLabel", Add<Text>(t, "TempoLabel"));
       Set(view, "watermarkLabel", Add<Text>(t, "WatermarkLabel"));
-      Set(view, "playButton", Toggle(t, "PlayButton"));
+      Set(view, "playButton", Toggle(t, "PlayButton", view, nameof(view.OnPlayButtonPressed)));
       Set(view, "countdown", Countdown(t));
 
       var scroll = Scroll(t, "Scroll");
@@ -347,16 +351,19 @@ namespace Example
     private static InfoDialog InfoDialog(Transform parent)
     {
       var dialog = Popup<InfoDialog>(parent, "InfoDialog");
-      foreach (var field in new[] { "titleLabel", "bodyLabel", "buttonLabel" })
+      foreach (var field in new[] { "titleLabel", "bodyLabel" })
         Set(dialog, field, Add<Text>(dialog.transform, field));
+      Set(dialog, "buttonLabel", Add<Text>(Button(dialog.transform, "OkButton", dialog, nameof(dialog.ButtonPressed)).transform, "buttonLabel"));
       return dialog;
     }
 
     private static QuestionDialog QuestionDialog(Transform parent)
     {
       var dialog = Popup<QuestionDialog>(parent, "QuestionDialog");
-      foreach (var field in new[] { "titleLabel", "bodyLabel", "yesLabel", "noLabel" })
+      foreach (var field in new[] { "titleLabel", "bodyLabel" })
         Set(dialog, field, Add<Text>(dialog.transform, field));
+      Set(dialog, "yesLabel", Add<Text>(Button(dialog.transform, "YesButton", dialog, nameof(dialog.ButtonPressed), true).transform, "yesLabel"));
+      Set(dialog, "noLabel", Add<Text>(Button(dialog.transform, "NoButton", dialog, nameof(dialog.ButtonPressed), false).transform, "noLabel"));
       return dialog;
     }
 
@@ -403,12 +410,24 @@ namespace Example
       return scroll;
     }
 
-    private static ToggleButton Toggle(Transform parent, string name)
+    private static ToggleButton Toggle(Transform parent, string name, Component target = null, string method = null, object argument = null)
     {
-      var button = Add<ToggleButton>(parent, name);
-      button.gameObject.AddComponent<Image>();
+      var button = Button<ToggleButton>(parent, name, target, method, argument);
       button.On = Node(button.transform, "On");
       button.Off = Node(button.transform, "Off");
+      return button;
+    }
+
+    private static Button Button(Transform parent, string name, Component target, string method, object argument = null) =>
+      Button<Button>(parent, name, target, method, argument);
+
+    /// <summary>A button whose click calls target.method (with the fixed argument when one is given), as the prefab wires it.</summary>
+    private static T Button<T>(Transform parent, string name, Component target, string method, object argument) where T : Button
+    {
+      var button = Add<T>(parent, name);
+      button.gameObject.AddComponent<Image>();
+      if (target != null && argument == null) button.onClick.AddPersistentListener(target, method);
+      else if (target != null) button.onClick.AddPersistentListener(target, method, argument);
       return button;
     }
 
