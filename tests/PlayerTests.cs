@@ -291,6 +291,7 @@ namespace Tests
       Assert.True(RunUntilRendered(() => mixer.Layers.Count == 1 && !controller.Progress.gameObject.activeSelf));
       var backing = mixer.Layers[0].AudioData;
       Assert.InRange(backing.Duration, 3.9, 6);
+      Assert.IsType<FastEqualizerEffect>(Assert.Single(mixer.Layers[0].Effects));
 
       InputDriver.Execute("Click KaraokeView/RecordButton");
       Answer(true);

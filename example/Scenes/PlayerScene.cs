@@ -200,7 +200,7 @@ namespace Example
       Set(view, "withRecordingOnlyGroup", Add<CanvasGroup>(t, "WithRecordingOnly"));
       Set(view, "countdown", Countdown(t));
       Set(view, "helpPopup", HelpPopup(t, true));
-      Set(view, "backingEffects", new AudioMixerEffect[0]);
+      Set(view, "backingEffects", new AudioMixerEffect[] { ScriptableObject.CreateInstance<FastEqualizerEffect>() });
       Set(view, "voiceEffects", new AudioMixerEffect[] { ScriptableObject.CreateInstance<FastReverbEffect>() });
 
       var tracks = Add<KaraokeTracksView>(t, "Tracks");
