@@ -256,11 +256,16 @@ namespace Tests
         p.MidiBytes = SongMidi;
         p.SongData.ChannelsAdd(new SongData.Channel(2, "Guitar"));
       });
-      Type("FileMenu.ButtonOpen", path, "Click preview");
+      Type("FileMenu.ButtonOpen", path);
+      // Only the page shown is active.
+      Assert.Equal(new[] { "MetadataTab" }, Editor.GetComponentsInChildren<TabPage>().Select(p => p.name));
+      Type("Click preview");
 
       var player = Editor.GetComponentInChildren<SongPackagePlayer>();
       Assert.True(Engine.RunUntil(() => Widget<UsedVoicesLabel>("UsedVoices").gameObject.activeSelf, 600));
       Engine.Frame();
+      // The player and its strip fill the screen.
+      Assert.Equal(new Vector2(1920f, 1080f), ((RectTransform)player.Controller.MusicView.transform).rect.size);
       Assert.NotNull(player.Controller.DalnodexPlayer.Song);
       Assert.False(Widget<Transform>("SongPackageEditor(Clone)/Blocker").gameObject.activeSelf);
       Assert.StartsWith("Voices: ", Widget<Text>("UsedVoices").text);

@@ -52,6 +52,7 @@ namespace Example
       var editor = canvas.AddComponent<MnkEditor>();
 
       var fileEditor = Child(canvas, "FileEditor").AddComponent<MnkFileEditor>();
+      PlayerScene.Stretch(fileEditor.transform);
       Set(fileEditor, "songPackageEditorPrefab", BuildSongPackageEditor());
 
       var fileMenu = Child(canvas, "FileMenu").AddComponent<FileMenu>();
@@ -76,12 +77,14 @@ namespace Example
     public static SongPackageEditor BuildSongPackageEditor()
     {
       var root = Engine.NewPrefab("SongPackageEditor", typeof(RectTransform));
+      PlayerScene.Stretch(root.transform);
       var editor = root.AddComponent<SongPackageEditor>();
 
       var menu = Child(root, "TabMenu").AddComponent<TabMenu>();
       Set(menu, "buttonPrototype", Button<ToggleButton>(menu.gameObject, "Tab", null, null));
 
       var pages = Child(root, "Pages");
+      PlayerScene.Stretch(pages.transform);
       BuildMetadataTab(pages);
       BuildMidiTab(pages);
       BuildPreviewTab(pages);
@@ -98,6 +101,7 @@ namespace Example
     private static T Page<T>(GameObject pages, string name, string title) where T : TabPage
     {
       var go = Child(pages, name);
+      PlayerScene.Stretch(go.transform);
       // Pages start hidden: the editor shows one at a time.
       go.SetActive(false);
       var page = go.AddComponent<T>();
@@ -230,11 +234,10 @@ namespace Example
     {
       var tab = Page<PreviewTab>(pages, "PreviewTab", "preview");
       var go = tab.gameObject;
-      // Active, unlike the other pages: Initialize makes and initializes the player in it, which looks up its parts among the
-      // active children.
-      go.SetActive(true);
       Set(tab, "songPackagePlayerPrefab", PlayerScene.Prefab());
-      Set(tab, "songPackagePlayerContainer", Child(go, "Player").transform);
+      var player = Child(go, "Player");
+      PlayerScene.Stretch(player.transform);
+      Set(tab, "songPackagePlayerContainer", player.transform);
       Set(tab, "themeColor", new Color(0.91f, 0.36f, 0.18f, 1f));
       var voices = Child(go, "UsedVoices").AddComponent<UsedVoicesLabel>();
       // Shown once a song is loaded.

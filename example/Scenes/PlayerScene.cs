@@ -34,6 +34,7 @@ namespace Example
       var icons = Enumerable.Range(0, IconCount).Select(i => Placeholder("Icon" + i)).ToArray();
 
       var musicViewContainer = Node(root.transform, "MusicViewContainer");
+      Stretch(musicViewContainer.transform);
       var playbackView = PlaybackView(root.transform, icons);
       var karaokeView = KaraokeView(root.transform);
       var pageView = PageView(root.transform);
@@ -62,6 +63,7 @@ namespace Example
     {
       var view = Add<PlaybackView>(parent, "PlaybackView");
       var t = view.transform;
+      Stretch(t);
 
       var header = Add<CanvasGroup>(t, "Header");
       var footer = Add<CanvasGroup>(t, "Footer");
@@ -191,6 +193,7 @@ namespace Example
     {
       var view = Add<KaraokeView>(parent, "KaraokeView");
       var t = view.transform;
+      Stretch(t);
       Set(view, "musicViewHider", Node(t, "MusicViewHider").transform);
       Set(view, "headers", new[] { (RectTransform)Add<HeaderAdjustment>(t, "Header").transform });
       Set(view, "playPauseButton", Toggle(t, "PlayPauseButton", view, nameof(view.OnButtonPlayPause)));
@@ -265,6 +268,7 @@ namespace Example
     {
       var view = Add<PageView>(parent, "PageView");
       var t = view.transform;
+      Stretch(t);
       Set(view, "headers", new[] { (RectTransform)Add<HeaderAdjustment>(t, "Header").transform });
       Set(view, "keySignatureLabel", Add<Text>(t, "KeySignatureLabel"));
       Set(view, "tempoLabel", Add<Text>(t, "TempoLabel"));
@@ -282,7 +286,7 @@ namespace Example
       tapped.Tapped = new PageViewContent.Vector2UnityEvent();
       tapped.Tapped.AddPersistentListener(view, nameof(Component_MnkPlayer.PageView.OnContentTapped));
       var score = Add<ScoreView>(content, "ScoreView");
-      ((RectTransform)score.transform).anchorMin = ((RectTransform)score.transform).anchorMax = new Vector2(0f, 1f);
+      ((RectTransform)score.transform).anchorMin = ((RectTransform)score.transform).anchorMax = ((RectTransform)score.transform).pivot = new Vector2(0f, 1f);
       ((RectTransform)score.transform).anchoredPosition = new Vector2(75f, -150f);
       Set(view, "pageScoreView", score);
       Set(view, "loopRegionPrototype", Node(content, "LoopRegion").transform);
@@ -303,6 +307,8 @@ namespace Example
     {
       var root = Engine.NewPrefab("MusicView", typeof(RectTransform));
       Stretch(root.transform);
+      // The strip's content is placed from the view's left edge.
+      ((RectTransform)root.transform).pivot = new Vector2(0f, 0.5f);
       var view = root.AddComponent<MusicView>();
       PlaceholderMusicViewSprites.Fill(view.ScoreSprites = root.AddComponent<ScoreSprites>(), font);
       PlaceholderMusicViewSprites.Fill(view.TabSprites = root.AddComponent<TabSprites>(), font);
@@ -452,7 +458,7 @@ namespace Example
       return go.GetComponent<T>() ?? go.AddComponent<T>();
     }
 
-    private static void Stretch(Transform transform)
+    internal static void Stretch(Transform transform)
     {
       var rect = (RectTransform)transform;
       rect.anchorMin = Vector2.zero;

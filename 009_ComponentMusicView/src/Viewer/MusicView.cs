@@ -390,7 +390,7 @@ namespace Component_MusicView.Viewer {
 
 			measures = new List<IMusicViewMeasure>();
 
-			loop = GetComponentInChildren<MusicViewLoop>();
+			loop = GetComponentInChildren<MusicViewLoop>(true);
 			loop.Initialize(this);
 			loop.RequestChange += OnLoopOnRequestChange;
 
