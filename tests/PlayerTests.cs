@@ -181,6 +181,16 @@ namespace Tests
     }
 
     [Fact]
+    public void ClickOnTheScoreSeeksThere()
+    {
+      Load(Package());
+
+      InputDriver.Execute("Click MusicView(Clone)");
+
+      Assert.InRange(player.Controller.DalnodexPlayer.CurrentTick, 1, 3839);
+    }
+
+    [Fact]
     public void BrokenMusicXmlLeavesTheSongWithoutScores()
     {
       Assert.True(Load(Package("<score-partwise><part")));

@@ -197,6 +197,9 @@ namespace UnityEngine.Runtime
       var pressed = EventSystems.ExecuteEvents.ExecuteHierarchy(target, data, EventSystems.ExecuteEvents.pointerDownHandler) ?? clickHandler;
       if (pressed == null) throw new ArgumentException(path + " takes no clicks");
       data.pointerPress = pressed;
+      // As Unity's input module does on a press: the drag handler (if any) is readied for a drag that may follow.
+      data.pointerDrag = EventSystems.ExecuteEvents.GetEventHandler<EventSystems.IDragHandler>(target);
+      if (data.pointerDrag != null) EventSystems.ExecuteEvents.Execute(data.pointerDrag, data, EventSystems.ExecuteEvents.initializePotentialDrag);
       EventSystems.ExecuteEvents.Execute(pressed, data, EventSystems.ExecuteEvents.pointerUpHandler);
       if (pressed == clickHandler) EventSystems.ExecuteEvents.Execute(pressed, data, EventSystems.ExecuteEvents.pointerClickHandler);
     }
