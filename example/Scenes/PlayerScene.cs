@@ -117,6 +117,7 @@ namespace Example
     {
       var countdown = Add<Countdown>(parent, "Countdown");
       Set(countdown, "numberLabel", Add<Text>(countdown.transform, "Number"));
+      countdown.gameObject.AddComponent<Button>().onClick.AddPersistentListener(countdown, nameof(countdown.Skip));
       countdown.gameObject.SetActive(false);
       return countdown;
     }
