@@ -6,7 +6,9 @@ using System.Text;
 using Calrero.Data;
 using Component_Calrero;
 using Component_DorderiaPlayer;
+using Component_Gakufu;
 using Component_MnkPlayer;
+using Component_MusicView.Viewer;
 using Component_SongPlayer;
 using Component_Zip;
 using Example;
@@ -137,7 +139,7 @@ namespace Tests
     {
       var question = player.Controller.Question;
       Assert.True(Engine.RunUntil(() => question.gameObject.activeInHierarchy, 120));
-      question.ButtonPressed(yes);
+      InputDriver.Execute(yes ? "Click YesButton" : "Click NoButton");
       Assert.True(Engine.RunUntil(() => !question.gameObject.activeInHierarchy, 120));
     }
 
@@ -159,6 +161,33 @@ namespace Tests
       Assert.False(Find<Transform>("loading").gameObject.activeSelf);
       Assert.True(Find<Transform>("infoButton").gameObject.activeSelf);
       Assert.True(player.View.pageModeButton.activeSelf);
+    }
+
+    [Fact]
+    public void ScoreWithLyricsAndATempoMarkIsLaidOut()
+    {
+      const string note = "<octave>4</octave></pitch><duration>4</duration><voice>1</voice><type>whole</type>";
+      var xml = MusicXml.Replace(note, note + "<lyric><text>la</text></lyric>")
+        .Replace("2</line></clef></attributes>", "2</line></clef></attributes><direction><direction-type><words>Andante</words></direction-type>" +
+          "<direction-type><metronome><beat-unit>half</beat-unit><per-minute>60</per-minute></metronome></direction-type></direction>");
+      Assert.True(Load(Package(xml)));
+
+      var view = player.Controller.MusicView;
+      Assert.Equal(2, view.MeasureViews.Count);
+      Assert.All(view.MeasureViews, m => Assert.IsType<GakufuMeasureAdapter>(m));
+      var score = view.GetComponentInChildren<ScoreView>();
+      Assert.All(score.Measures, m => Assert.True(m.LyricViews.Single().Size.x > 0));
+      Assert.Equal("h =60", ((Text)Inspector.Get(view, "tempoLabel")).text);
+    }
+
+    [Fact]
+    public void ClickOnTheScoreSeeksThere()
+    {
+      Load(Package());
+
+      InputDriver.Execute("Click MusicView(Clone)");
+
+      Assert.InRange(player.Controller.DalnodexPlayer.CurrentTick, 1, 3839);
     }
 
     [Fact]
@@ -193,7 +222,7 @@ namespace Tests
       var view = player.View;
       var dalnodex = player.Controller.DalnodexPlayer;
 
-      view.OnPlayButtonPressed();
+      InputDriver.Execute("Click Footer/PlayButton");
       Assert.False(dalnodex.IsPlaying);
       Assert.True(Engine.RunUntil(() => dalnodex.IsPlaying, 300));
       Engine.RunFrames(30);
@@ -272,8 +301,9 @@ namespace Tests
       Assert.True(RunUntilRendered(() => mixer.Layers.Count == 1 && !controller.Progress.gameObject.activeSelf));
       var backing = mixer.Layers[0].AudioData;
       Assert.InRange(backing.Duration, 3.9, 6);
+      Assert.IsType<FastEqualizerEffect>(Assert.Single(mixer.Layers[0].Effects));
 
-      karaoke.OnButtonRecord();
+      InputDriver.Execute("Click KaraokeView/RecordButton");
       Answer(true);
       Assert.True(Engine.RunUntil(() => mixer.IsPlaying, 600));
       Assert.True(Engine.RunUntil(() => mixer.Layers.Count == 2, 1200));
