@@ -201,34 +201,17 @@ namespace UnityEngine.Runtime
       throw new ArgumentException("arguments '" + rest + "' do not fit " + typeName + "." + methodName);
     }
 
-    /// <summary>A left click at the object's centre: the selection is dropped unless the object (or a parent) holds it, the press goes
-    /// to the nearest pointer-down handler up the hierarchy, then release, then the click when the pressed object is the click handler.</summary>
+    /// <summary>A left click at the object's centre: the press (Press) and, in the same frame, the release (Release), which clicks
+    /// when the pressed object is the click handler.</summary>
     private static void Click(string path)
     {
       var target = FindObjectByPath(path);
       if (target == null) throw new ArgumentException("no active object " + path);
-      var es = EventSystems.EventSystem.current;
-      var point = Vector2.zero;
-      if (target.transform is RectTransform rt) point = rt.TransformPoint(rt.rect.center);
-      var data = new EventSystems.PointerEventData(es)
-      {
-        button = EventSystems.PointerEventData.InputButton.Left,
-        position = point,
-        pressPosition = point,
-        clickCount = 1,
-        eligibleForClick = true,
-      };
-      if (es != null && EventSystems.ExecuteEvents.GetEventHandler<EventSystems.ISelectHandler>(target) != es.currentSelectedGameObject)
-        es.SetSelectedGameObject(null, data);
-      var clickHandler = EventSystems.ExecuteEvents.GetEventHandler<EventSystems.IPointerClickHandler>(target);
-      var pressed = EventSystems.ExecuteEvents.ExecuteHierarchy(target, data, EventSystems.ExecuteEvents.pointerDownHandler) ?? clickHandler;
+      var data = new EventSystems.PointerEventData(EventSystems.EventSystem.current) { button = EventSystems.PointerEventData.InputButton.Left };
+      Press(target, Centre(target), data);
+      var pressed = data.pointerPress;
+      Release(target, data);
       if (pressed == null) throw new ArgumentException(path + " takes no clicks");
-      data.pointerPress = pressed;
-      // As Unity's input module does on a press: the drag handler (if any) is readied for a drag that may follow.
-      data.pointerDrag = EventSystems.ExecuteEvents.GetEventHandler<EventSystems.IDragHandler>(target);
-      if (data.pointerDrag != null) EventSystems.ExecuteEvents.Execute(data.pointerDrag, data, EventSystems.ExecuteEvents.initializePotentialDrag);
-      EventSystems.ExecuteEvents.Execute(pressed, data, EventSystems.ExecuteEvents.pointerUpHandler);
-      if (pressed == clickHandler) EventSystems.ExecuteEvents.Execute(pressed, data, EventSystems.ExecuteEvents.pointerClickHandler);
     }
 
     /// <summary>Keys typed into the input field that has the focus (a Click on it gives it).</summary>
