@@ -381,11 +381,16 @@ namespace Tests
       Type(Field<InputField>(metadata, "albumNameInputField"), "First Cut");
       Type(Field<InputField>(metadata, "directorInputField"), "The Band");
       Type(Field<InputField>(metadata, "yearInputField"), "2020");
-      Field<Dropdown>(metadata, "genreDropdown").value = Genres.IndexOf("Rock");
+      // The first genre, which the dropdown shows before any choice.
+      Field<Dropdown>(metadata, "genreDropdown").value = Genres.IndexOf("Pop");
+      var cover = Path.Combine(dir, "cover.png");
+      File.WriteAllBytes(cover, new Texture2D(4, 4).EncodeToPNG());
+      Click(Field<Button>(metadata, "buttonUploadArtwork"));
+      InputDriver.Execute(cover);
       Click(Field<Button>(editor, "tracksMenuEntryButton"));
       Settle();
       var album = Store.Locked(() => Store.Albums.Single(a => a.OwnerId == account.Id));
-      Assert.Equal(("First Cut", "The Band", "Rock", "2020"), (album.Name, album.Artist, album.Genre, album.Year));
+      Assert.Equal(("First Cut", "The Band", "Pop", "2020"), (album.Name, album.Artist, album.Genre, album.Year));
 
       // A track, and the approved song chosen for it.
       var tracks = In<CollectionTracksTab>();
@@ -417,6 +422,19 @@ namespace Tests
       Assert.NotNull(album.StageId);
       Assert.Equal(HomeController.ContentsKey, In<HomeController>().CurrentTabId);
       Assert.Equal(new[] { "Final Cut" }, Tables(In<ContentsSelectionPanel>())[4].Cast<Collection>().Select(c => c.Name));
+
+      // Re-opened, it shows its cover, which a save keeps.
+      var coverAddress = album.Cover;
+      Row(In<ContentsSelectionPanel>(), data => (data as Collection)?.Id == album.Id).ButtonSelect();
+      Box.ButtonYes();
+      Settle();
+      Assert.True(Field<RawImage>(metadata, "artworkImage").gameObject.activeSelf);
+      Type(Field<InputField>(metadata, "albumNameInputField"), "Last Cut");
+      Click(Field<Button>(editor, "updateMetadataButton"));
+      Settle();
+      Box.ButtonYes();
+      Assert.Equal(("Last Cut", coverAddress), (album.Name, album.Cover));
+      Assert.NotNull(album.CoverImage);
     }
 
     // ------------------------------------------------------------------ notifications, stats, profile

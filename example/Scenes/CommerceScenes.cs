@@ -253,6 +253,8 @@ namespace Example
       var metadata = SubPanel<CollectionMetadataTab, CollectionTabController.TabSubPanelCollectionState>(controller.transform, "Metadata",
         CollectionTabController.TabSubPanelCollectionState.METADATA_PANEL);
       Own(metadata);
+      // Saved hidden in the scene, as the tab hides it: its dropdowns start (and show their first option) once it is first shown.
+      metadata.gameObject.SetActive(false);
       Set(controller, "metadataTab", metadata);
 
       var tracks = SubPanel<CollectionTracksTab, CollectionTabController.TabSubPanelCollectionState>(controller.transform, "Tracks",

@@ -89,6 +89,7 @@ namespace StudioServer
                 app.MapMethods(path, new[] { method }, (HttpContext context) => Answer(store, context, true, handler));
 
             string R(HttpContext c, string name) => (string)c.Request.RouteValues[name];
+            string Address(HttpContext c) => c.Request.Scheme + "://" + c.Request.Host;
 
             // 011's WebAPI
             Open("GET", "/genres/", (f, c) => store.NamedList(store.Genres, "genre"));
@@ -121,8 +122,8 @@ namespace StudioServer
             User("POST", "/lessons/delete/{id}", (u, f, c) => store.DeleteContent(u, R(c, "id"), true));
 
             User("GET", "/albums", (u, f, c) => store.ListAlbums(u));
-            User("POST", "/albums", (u, f, c) => store.SaveAlbum(u, f, false));
-            User("PUT", "/albums", (u, f, c) => store.SaveAlbum(u, f, true));
+            User("POST", "/albums", (u, f, c) => store.SaveAlbum(u, f, false, Address(c)));
+            User("PUT", "/albums", (u, f, c) => store.SaveAlbum(u, f, true, Address(c)));
             User("DELETE", "/albums/{id}", (u, f, c) => store.DeleteAlbum(u, R(c, "id")));
             User("POST", "/albums/publish", (u, f, c) => store.PublishAlbum(u, f));
 
@@ -150,6 +151,13 @@ namespace StudioServer
             {
                 var bytes = store.File((string)context.Request.RouteValues["id"]);
                 return bytes == null ? Results.NotFound() : Results.Bytes(bytes, "application/octet-stream");
+            });
+
+            // Album covers, at the address an album's coverURI answers.
+            app.MapGet("/covers/{id}.jpg", (HttpContext context) =>
+            {
+                var bytes = store.Cover((string)context.Request.RouteValues["id"]);
+                return bytes == null ? Results.NotFound() : Results.Bytes(bytes, "image/jpeg");
             });
         }
 

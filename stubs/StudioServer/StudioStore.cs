@@ -68,6 +68,7 @@ namespace StudioServer
         public int Id, OwnerId;
         public int? StageId;
         public string Name = "", Artist = "", Language = "", Description = "", Year = "", Cover = "", Genre = "", Price = "", Copyright = "";
+        public byte[] CoverImage;
         public List<Track> Tracks = new List<Track>();
     }
 
@@ -664,6 +665,14 @@ namespace StudioServer
             }
         }
 
+        public byte[] Cover(string id)
+        {
+            lock (gate)
+            {
+                return Albums.FirstOrDefault(a => Str(a.Id) == id)?.CoverImage;
+            }
+        }
+
         /// <summary>What removing the content would do: 70 back to the pool, 71 deleted, 72 not allowed; no code for a lesson.</summary>
         public Reply CheckRemoval(Account caller, string id)
         {
@@ -712,7 +721,9 @@ namespace StudioServer
 
         // ------------------------------------------------------------------ albums and tracks
 
-        public Reply SaveAlbum(Account caller, Form form, bool update)
+        /// <summary>Adds or updates an album; a cover sent (Base64 of the image) is kept and answered as the address it is served at
+        /// (under the given server address), and a save that sends none leaves the cover as it is.</summary>
+        public Reply SaveAlbum(Account caller, Form form, bool update, string address)
         {
             lock (gate)
             {
@@ -750,7 +761,12 @@ namespace StudioServer
                 album.Language = form["language"];
                 album.Description = form["description"];
                 album.Year = year;
-                album.Cover = form["coverURI"];
+                if (form["coverURI"].Length > 0)
+                {
+                    album.CoverImage = Convert.FromBase64String(form["coverURI"]);
+                    album.Cover = address + "/covers/" + album.Id + ".jpg";
+                }
+
                 album.Genre = form["genre"];
                 album.Price = price;
                 album.Copyright = form["copyright"];

@@ -1,5 +1,5 @@
 // Stand-in for UnityEngine.UI.Dropdown: a list of options and the chosen index; setting value from code clamps it to the options,
-// shows the option in captionText and fires onValueChanged when it changes. Show opens the list of options (a click on an item chooses
+// shows the option in captionText and fires onValueChanged when it changes; Start shows the chosen option again. Show opens the list of options (a click on an item chooses
 // it), Hide closes it.
 using System;
 using System.Collections.Generic;
@@ -70,6 +70,12 @@ namespace UnityEngine.UI
     protected override void Awake()
     {
       base.Awake();
+      RefreshShownValue();
+    }
+
+    protected override void Start()
+    {
+      base.Start();
       RefreshShownValue();
     }
 
