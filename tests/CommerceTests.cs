@@ -469,18 +469,23 @@ namespace Tests
     public void StatsShowTheSalesTheServerCounts()
     {
       var account = Home();
+      // Sales of a past year, whichever day the test runs; the widget steps back to the first year with sales.
       var hit = Content(account, "Hit", 2);
-      Store.Locked(() => hit.Bought = 4);
-      Store.Locked(() => hit.Borrowed = 10);
+      Store.AddSales(hit, new DateTime(2024, 3, 5), demos: 10, purchases: 4);
+      Store.AddSales(hit, new DateTime(2024, 5, 9), demos: 0, purchases: 1);
       GoTo(HomeController.StatsKey);
 
       var stats = In<StatsTab>();
+      var widget = In<SalesWidget>();
+      while (Field<Button>(widget, "previousYearButton").interactable) widget.ButtonPreviousYear();
+      var items = Field<SalesWidgetItem[]>(widget, "items");
+      items[2].ButtonClicked();
       var month = Field<TableDataGroup>(stats, "monthTable").GetViewElementsList().Select(e => e.Data).OfType<SalesGraph.SalesMonth>().Single();
       Assert.Equal((10, 4, 2.5), (month.Demos, month.Purchases, month.Revenue));
-      Assert.Equal("this month", Field<Text>(stats, "monthLabel").text);
-      var bars = Field<SalesWidgetItem[]>(In<SalesWidget>(), "items").Select(item => Field<Image>(item, "image").fillAmount).ToArray();
-      Assert.Equal(1f, bars[DateTime.UtcNow.Month - 1]);
-      Assert.Equal(11, bars.Count(b => b == 0f));
+      Assert.Equal(new object[] { month }, Tables(stats)[0]);
+      Assert.Equal("march 2024", Field<Text>(stats, "monthLabel").text);
+      Assert.Equal(new[] { 1f, 0f, 0.2f }, items.Skip(2).Take(3).Select(item => Field<Image>(item, "image").fillAmount));
+      Assert.Equal(10, items.Count(item => Field<Image>(item, "image").fillAmount == 0f));
     }
 
     [Fact]

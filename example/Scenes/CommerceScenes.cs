@@ -186,6 +186,7 @@ namespace Example
 
       // Stats
       var stats = Add<StatsTab>(root.transform, HomeController.StatsKey);
+      Set(stats, "scroller", ScrollController(stats.gameObject).GetEnhancedScroller().GetComponent<ScrollRect>());
       Set(stats, "monthTable", Table(stats.transform, "This month", TableAdapterType.SalesMonthTableInstance));
       Set(stats, "paymentsTable", Table(stats.transform, "Payments", TableAdapterType.PaymentsTableInstance));
       var salesWidget = Add<SalesWidget>(stats.transform, "Sales");

@@ -46,13 +46,21 @@ namespace StudioServer
 
     public sealed class ContentItem
     {
-        public int Id, OwnerId, Status, StageId, Borrowed, Bought, PlayedTimes, UniqueUsersPlay;
+        public int Id, OwnerId, Status, StageId, PlayedTimes, UniqueUsersPlay;
         public int? RequestId;
         public string SongName = "", SongArtist = "", MusicDirector = "", Lyricist = "", Language = "", MovieName = "", Album = "";
         public bool Lesson, Visible;
         public DateTime Updated;
         public DateTime? Expiration;
         public byte[] File;
+    }
+
+    /// <summary>A sale of a content: a demo (borrowed) or a purchase, on that day.</summary>
+    public sealed class Sale
+    {
+        public int ContentId;
+        public bool Purchase;
+        public DateTime When;
     }
 
     public sealed class BuyerRequest
@@ -109,6 +117,7 @@ namespace StudioServer
         public readonly List<Account> Accounts = new List<Account>();
         public readonly List<ContentItem> Contents = new List<ContentItem>();
         public readonly List<BuyerRequest> Requests = new List<BuyerRequest>();
+        public readonly List<Sale> Sales = new List<Sale>();
         public readonly List<Album> Albums = new List<Album>();
         public readonly List<Notification> Notifications = new List<Notification>();
         public readonly List<ClassNode> ClassNodes = new List<ClassNode>();
@@ -117,8 +126,6 @@ namespace StudioServer
         public readonly List<string> Tags = new List<string>();
         public readonly List<string> TermsPages = new List<string>();
         public readonly List<KeyValuePair<string, string>> HelpQuestions = new List<KeyValuePair<string, string>>();
-        /// <summary>Mails the server would have sent (to, subject).</summary>
-        public readonly List<KeyValuePair<string, string>> SentMails = new List<KeyValuePair<string, string>>();
 
         /// <summary>How many contents a producer may have in Working state at once.</summary>
         public int WorkLimit { get; set; } = 5;
@@ -145,7 +152,8 @@ namespace StudioServer
 
         // ------------------------------------------------------------------ seed
 
-        /// <summary>The data a fresh server starts with: lists, terms, help, a few buyer requests, one producer.</summary>
+        /// <summary>The data a fresh server starts with: lists, terms, help, a few buyer requests, a producer with two songs on sale
+        /// and their sales of the last three months, a trusted producer and a teacher.</summary>
         public static StudioStore CreateSeeded()
         {
             var store = new StudioStore();
@@ -164,7 +172,22 @@ namespace StudioServer
             store.AddRequest("Hotel California", "Eagles", "English", 42, now.AddDays(-3));
             store.AddRequest("Kansas City", "Wilbert Harrison", "English", 7, now.AddDays(-10));
             store.AddRequest("Mack the Knife", "Bobby Darin", "English", 12, now.AddDays(-1));
-            store.AddAccount("producer@studio.example", "studio123", "Demo Producer", approved: true);
+            var producer = store.AddAccount("producer@studio.example", "studio123", "Demo Producer", approved: true);
+            store.AddAccount("trusted@studio.example", "studio123", "Trusted Producer", approved: true, trusted: true);
+            store.AddAccount("teacher@studio.example", "studio123", "Demo Teacher", approved: true, teacher: true);
+            foreach (var (song, sales) in new[] { ("Summer Rain", new[] { (12, 3), (20, 5), (8, 2) }), ("Night Drive", new[] { (5, 1), (9, 4), (15, 6) }) })
+            {
+                var content = new ContentItem
+                {
+                    Id = store.NewId(), OwnerId = producer.Id, SongName = song, MusicDirector = "Demo Producer", Language = "English", Status = 2, Updated = now
+                };
+                store.Contents.Add(content);
+                for (var month = 0; month < sales.Length; month++)
+                {
+                    store.AddSales(content, now.AddMonths(month - sales.Length + 1), sales[month].Item1, sales[month].Item2);
+                }
+            }
+
             return store;
         }
 
@@ -180,6 +203,18 @@ namespace StudioServer
                 Accounts.Add(account);
                 Notify(account, "Welcome to the studio, " + firstName + "!");
                 return account;
+            }
+        }
+
+        /// <summary>Records demos (borrowed) and purchases of the content on that day.</summary>
+        public void AddSales(ContentItem content, DateTime when, int demos, int purchases)
+        {
+            lock (gate)
+            {
+                for (var n = 0; n < demos + purchases; n++)
+                {
+                    Sales.Add(new Sale { ContentId = content.Id, Purchase = n >= demos, When = when });
+                }
             }
         }
 
@@ -331,7 +366,6 @@ namespace StudioServer
                     return Reply.Error(Codes.UserNotFound);
                 }
 
-                SentMails.Add(new KeyValuePair<string, string>(account.Email, "Reset your studio password"));
                 return Reply.Ok();
             }
         }
@@ -419,25 +453,7 @@ namespace StudioServer
                 }
 
                 Accounts.Add(account);
-                SentMails.Add(new KeyValuePair<string, string>(email, "Your studio registration is being reviewed"));
                 return Reply.Ok(null, Codes.UserSaved);
-            }
-        }
-
-        /// <summary>What the studio's staff does by hand: lets a registered producer log in.</summary>
-        public bool Approve(string email)
-        {
-            lock (gate)
-            {
-                var account = Accounts.FirstOrDefault(a => Same(a.Email, email));
-                if (account == null)
-                {
-                    return false;
-                }
-
-                account.Approved = true;
-                Notify(account, "Your registration was approved.");
-                return true;
             }
         }
 
@@ -553,7 +569,8 @@ namespace StudioServer
                         ["studio"] = ContentJson(c),
                         ["analytics"] = new Dictionary<string, object>
                         {
-                            ["borrowed"] = Str(c.Borrowed), ["bought"] = Str(c.Bought),
+                            ["borrowed"] = Str(Sales.Count(x => x.ContentId == c.Id && !x.Purchase)),
+                            ["bought"] = Str(Sales.Count(x => x.ContentId == c.Id && x.Purchase)),
                             ["playedTimes"] = Str(c.PlayedTimes), ["uniqueUsersPlay"] = Str(c.UniqueUsersPlay)
                         }
                     }).ToList();
@@ -1100,19 +1117,16 @@ namespace StudioServer
             lock (gate)
             {
                 if (!Same(caller.Email, email)) return Reply.Error(Codes.InvalidProducer);
-                var now = Now;
-                var own = Contents.Where(c => c.OwnerId == caller.Id && c.Status == 2).ToList();
-                var demos = own.Sum(c => c.Borrowed);
-                var purchases = own.Sum(c => c.Bought);
-                var sales = new List<object>();
-                if (demos + purchases > 0)
+                var own = Contents.Where(c => c.OwnerId == caller.Id && c.Status == 2).Select(c => c.Id).ToHashSet();
+                var sales = Sales.Where(x => own.Contains(x.ContentId)).GroupBy(x => (x.When.Year, x.When.Month)).OrderBy(g => g.Key).Select(g =>
                 {
-                    sales.Add(new Dictionary<string, object>
+                    int demos = g.Count(x => !x.Purchase), purchases = g.Count(x => x.Purchase);
+                    return (object)new Dictionary<string, object>
                     {
-                        ["year"] = now.Year, ["month"] = now.Month, ["demos"] = demos, ["purchases"] = purchases,
+                        ["year"] = g.Key.Year, ["month"] = g.Key.Month, ["demos"] = demos, ["purchases"] = purchases,
                         ["money"] = demos * 0.05 + purchases * 0.50
-                    });
-                }
+                    };
+                }).ToList();
 
                 return Reply.Ok(new Dictionary<string, object> { ["Sales"] = sales, ["Payments"] = new List<object>() });
             }
