@@ -287,6 +287,17 @@ namespace Tests
       Assert.Equal((account.Id, "The Movie", 0, false), (content.OwnerId, content.MovieName, content.Status, content.Lesson));
       Assert.True(Shown<ContentsSelectionPanel>());
       Assert.Equal("\"" + name + "\" created", Field<Text>(Box, "titleLabel").text);
+
+      // The same song again: the server refuses it, and the box says why.
+      Box.ButtonNo();
+      In<ContentsSelectionPanel>().ButtonAddNewSong();
+      Field<InputField>(panel, "contentNameInputField").text = name;
+      Field<InputField>(panel, "contentMusicDirectorInputField").text = "A. R. Director";
+      Field<InputField>(panel, "contentMovieNameInputField").text = "The Movie";
+      panel.TryToCreateNewContent();
+      Settle();
+      Assert.Equal("\"" + name + "\" already registered", Field<Text>(Box, "titleLabel").text);
+      Assert.Single(Store.Locked(() => Store.Contents.Where(c => c.SongName == name).ToList()));
     }
 
     /// <summary>What the host (011's StudioController) does when the screens ask for the editor: 003's SongPackageEditor made from

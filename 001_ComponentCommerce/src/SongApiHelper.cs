@@ -43,8 +43,8 @@ namespace Component_Commerce
 
         /// <summary>
         /// Creates a new song (or lesson) on the server. onSuccess gets the new id, or false and null
-        /// when the server refused; a refusal for too much work in progress goes to
-        /// onExcededAllowedWorkAmount instead.
+        /// when the server refused (a song already registered is told as such, other refusals as a network
+        /// problem); a refusal for too much work in progress goes to onExcededAllowedWorkAmount instead.
         /// </summary>
         public void RequestNewSong(string songName, string musicDirector, bool isLesson, bool displayDialogIfSucess,
             Action onExcededAllowedWorkAmount = null, Action<bool, string> onSuccess = null, string album = "",
@@ -80,7 +80,13 @@ namespace Component_Commerce
                 }
                 else
                 {
-                    if (displayDialogIfSucess)
+                    if (displayDialogIfSucess && result == WebResults.ContentsAdd.SongAlreadyRegistrered)
+                    {
+                        Commerce.Instance.MessageBox.Show("\"" + songName + "\" already registered", "",
+                            "A song of that name and music director is already registered.", "",
+                            "", "OK", true, false, null, null);
+                    }
+                    else if (displayDialogIfSucess)
                     {
                         Commerce.Instance.ShowPopupNetworkProblem();
                     }
