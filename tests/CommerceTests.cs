@@ -564,11 +564,9 @@ namespace Tests
       Assert.Equal(new[] { "Class", "Module", "+Topic", "Module", "+Topic", "+Module", "+Class" },
         TreeRows().Select(r => (r.IsAddButton ? "+" : "") + r.CurrentTreeObject.nodeType));
 
-      // The second module opened in the editor, renamed and moved first.
+      // The second module, which the editor opened when it was made, renamed and moved first.
       var first = modules[0].Id.ToString();
       var second = modules[1].Id.ToString();
-      NodeRow(first).ButtonSelect();
-      NodeRow(second).ButtonSelect();
       var editor = In<TreeEditor>().GetComponentsInChildren<ClassesEditor>().Single();
       Assert.Equal(second, editor.currentNode.id);
       Type(Field<InputField>(editor, "nameInputfield"), "Second module");
@@ -674,6 +672,12 @@ namespace Tests
 
       var song = Store.Locked(() => Store.Contents.Single(c => c.OwnerId == teacher.Id && c.Lesson));
       Assert.Equal("Asha", Package(song.File).MetaData.Artist);
+
+      // The lesson opened (its song list filled) and renamed: the edit reaches the server.
+      var lesson = Nodes(teacher, "Lesson").Single();
+      NodeRow(lesson.Id.ToString()).ButtonSelect();
+      Type(Field<InputField>(In<TreeEditor>().GetComponentsInChildren<ClassesEditor>().Single(), "nameInputfield"), "Scales lesson");
+      Until(() => lesson.Title == "Scales lesson");
     }
   }
 }

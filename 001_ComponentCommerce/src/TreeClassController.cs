@@ -347,7 +347,8 @@ namespace Component_Commerce
                             currentSelectedNodeId = newNode.id;
                             CreateTree();
                             currentSelectedNodeId = "";
-                            treeEditor.OpenEditor(newNode);
+                            // The editor gets the node as the reloaded tree holds it, not the copy sent.
+                            treeEditor.OpenEditor((TreeObject)currentTreeNodesList.First(b => !b.isCreateButton && ((TreeObject)b.Data).id == newNode.id).Data);
                         }
                     }, true);
                 },

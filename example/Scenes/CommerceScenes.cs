@@ -337,7 +337,9 @@ namespace Example
       return editor;
     }
 
-    /// <summary>The autocomplete's field is a child it looks up; its item template is a hidden child of the list.</summary>
+    /// <summary>The autocomplete's field is a child it looks up. The field looks up the item of each row it makes from the template
+    /// before showing it, so the rows' list is active, beside the window frame that opening and closing shows and hides, and the
+    /// template is an active object under a hidden holder.</summary>
     private static AutocompleteData Autocomplete(Transform parent, string name)
     {
       var data = Add<AutocompleteData>(parent, name);
@@ -346,15 +348,16 @@ namespace Example
       input.onValueChanged.AddPersistentListener(field, nameof(AutocompleteDropdownField.OnValueChange));
       Set(field, "inputField", input);
       var window = Child(field.transform, "Window");
-      var scroll = Scroll(window.transform, "Scroll");
+      var scroll = Scroll(field.transform, "Scroll");
       Set(field, "dropdownWindow", window);
       Set(field, "itemsScroller", scroll);
       Set(field, "contentArea", scroll.content);
       scroll.content.gameObject.AddComponent<VerticalLayoutGroup>();
-      var item = Add<AutocompleteTextItem>(scroll.content, "ItemTemplate");
+      var templates = Child(field.transform, "Templates");
+      templates.SetActive(false);
+      var item = Add<AutocompleteTextItem>(templates.transform, "ItemTemplate");
       item.gameObject.AddComponent<Button>();
       Set(item, "itemTextLabel", Label(item.transform, "Label", ""));
-      item.gameObject.SetActive(false);
       Set(field, "itemTemplate", item.transform);
       Own(field);
       return data;
