@@ -334,6 +334,17 @@ namespace Tests
       Assert.Equal((account.Id, "The Movie", 0, false), (content.OwnerId, content.MovieName, content.Status, content.Lesson));
       Assert.True(Shown<ContentsSelectionPanel>());
       Assert.Equal("\"" + name + "\" created", Field<Text>(Box, "titleLabel").text);
+
+      // The same song again: the server refuses it, and the box says why.
+      Box.ButtonNo();
+      In<ContentsSelectionPanel>().ButtonAddNewSong();
+      Field<InputField>(panel, "contentNameInputField").text = name;
+      Field<InputField>(panel, "contentMusicDirectorInputField").text = "A. R. Director";
+      Field<InputField>(panel, "contentMovieNameInputField").text = "The Movie";
+      panel.TryToCreateNewContent();
+      Settle();
+      Assert.Equal("\"" + name + "\" already registered", Field<Text>(Box, "titleLabel").text);
+      Assert.Single(Store.Locked(() => Store.Contents.Where(c => c.SongName == name).ToList()));
     }
 
     /// <summary>What the host (011's StudioController) does when the screens ask for the editor: 003's SongPackageEditor made from
@@ -428,11 +439,16 @@ namespace Tests
       Type(Field<InputField>(metadata, "albumNameInputField"), "First Cut");
       Type(Field<InputField>(metadata, "directorInputField"), "The Band");
       Type(Field<InputField>(metadata, "yearInputField"), "2020");
-      Field<Dropdown>(metadata, "genreDropdown").value = Genres.IndexOf("Rock");
+      // The first genre, which the dropdown shows before any choice.
+      Field<Dropdown>(metadata, "genreDropdown").value = Genres.IndexOf("Pop");
+      var cover = Path.Combine(dir, "cover.png");
+      File.WriteAllBytes(cover, new Texture2D(4, 4).EncodeToPNG());
+      Click(Field<Button>(metadata, "buttonUploadArtwork"));
+      InputDriver.Execute(cover);
       Click(Field<Button>(editor, "tracksMenuEntryButton"));
       Settle();
       var album = Store.Locked(() => Store.Albums.Single(a => a.OwnerId == account.Id));
-      Assert.Equal(("First Cut", "The Band", "Rock", "2020"), (album.Name, album.Artist, album.Genre, album.Year));
+      Assert.Equal(("First Cut", "The Band", "Pop", "2020"), (album.Name, album.Artist, album.Genre, album.Year));
 
       // A track, and the approved song chosen for it.
       var tracks = In<CollectionTracksTab>();
@@ -464,6 +480,19 @@ namespace Tests
       Assert.NotNull(album.StageId);
       Assert.Equal(HomeController.ContentsKey, In<HomeController>().CurrentTabId);
       Assert.Equal(new[] { "Final Cut" }, Tables(In<ContentsSelectionPanel>())[4].Cast<Collection>().Select(c => c.Name));
+
+      // Re-opened, it shows its cover, which a save keeps.
+      var coverAddress = album.Cover;
+      Row(In<ContentsSelectionPanel>(), data => (data as Collection)?.Id == album.Id).ButtonSelect();
+      Box.ButtonYes();
+      Settle();
+      Assert.True(Field<RawImage>(metadata, "artworkImage").gameObject.activeSelf);
+      Type(Field<InputField>(metadata, "albumNameInputField"), "Last Cut");
+      Click(Field<Button>(editor, "updateMetadataButton"));
+      Settle();
+      Box.ButtonYes();
+      Assert.Equal(("Last Cut", coverAddress), (album.Name, album.Cover));
+      Assert.NotNull(album.CoverImage);
     }
 
     // ------------------------------------------------------------------ notifications, stats, profile
@@ -498,18 +527,23 @@ namespace Tests
     public void StatsShowTheSalesTheServerCounts()
     {
       var account = Home();
+      // Sales of a past year, whichever day the test runs; the widget steps back to the first year with sales.
       var hit = Content(account, "Hit", 2);
-      Store.Locked(() => hit.Bought = 4);
-      Store.Locked(() => hit.Borrowed = 10);
+      Store.AddSales(hit, new DateTime(2024, 3, 5), demos: 10, purchases: 4);
+      Store.AddSales(hit, new DateTime(2024, 5, 9), demos: 0, purchases: 1);
       GoTo(HomeController.StatsKey);
 
       var stats = In<StatsTab>();
+      var widget = In<SalesWidget>();
+      while (Field<Button>(widget, "previousYearButton").interactable) widget.ButtonPreviousYear();
+      var items = Field<SalesWidgetItem[]>(widget, "items");
+      items[2].ButtonClicked();
       var month = Field<TableDataGroup>(stats, "monthTable").GetViewElementsList().Select(e => e.Data).OfType<SalesGraph.SalesMonth>().Single();
       Assert.Equal((10, 4, 2.5), (month.Demos, month.Purchases, month.Revenue));
-      Assert.Equal("this month", Field<Text>(stats, "monthLabel").text);
-      var bars = Field<SalesWidgetItem[]>(In<SalesWidget>(), "items").Select(item => Field<Image>(item, "image").fillAmount).ToArray();
-      Assert.Equal(1f, bars[DateTime.UtcNow.Month - 1]);
-      Assert.Equal(11, bars.Count(b => b == 0f));
+      Assert.Equal(new object[] { month }, Tables(stats)[0]);
+      Assert.Equal("march 2024", Field<Text>(stats, "monthLabel").text);
+      Assert.Equal(new[] { 1f, 0f, 0.2f }, items.Skip(2).Take(3).Select(item => Field<Image>(item, "image").fillAmount));
+      Assert.Equal(10, items.Count(item => Field<Image>(item, "image").fillAmount == 0f));
     }
 
     [Fact]
@@ -604,11 +638,9 @@ namespace Tests
       Assert.Equal(new[] { "Class", "Module", "+Topic", "Module", "+Topic", "+Module", "+Class" },
         TreeRows().Select(r => (r.IsAddButton ? "+" : "") + r.CurrentTreeObject.nodeType));
 
-      // The second module opened in the editor, renamed and moved first.
+      // The second module, which the editor opened when it was made, renamed and moved first.
       var first = modules[0].Id.ToString();
       var second = modules[1].Id.ToString();
-      NodeRow(first).ButtonSelect();
-      NodeRow(second).ButtonSelect();
       var editor = In<TreeEditor>().GetComponentsInChildren<ClassesEditor>().Single();
       Assert.Equal(second, editor.currentNode.id);
       Type(Field<InputField>(editor, "nameInputfield"), "Second module");
@@ -714,6 +746,12 @@ namespace Tests
 
       var song = Store.Locked(() => Store.Contents.Single(c => c.OwnerId == teacher.Id && c.Lesson));
       Assert.Equal("Asha", Package(song.File).MetaData.Artist);
+
+      // The lesson opened (its song list filled) and renamed: the edit reaches the server.
+      var lesson = Nodes(teacher, "Lesson").Single();
+      NodeRow(lesson.Id.ToString()).ButtonSelect();
+      Type(Field<InputField>(In<TreeEditor>().GetComponentsInChildren<ClassesEditor>().Single(), "nameInputfield"), "Scales lesson");
+      Until(() => lesson.Title == "Scales lesson");
     }
   }
 }
