@@ -24,12 +24,6 @@ namespace BestHTTP
 
         public static TimeSpan RequestTimeout { get; set; } = TimeSpan.FromSeconds(60);
 
-        /// <summary>
-        /// Where a request finished on a worker thread hands its callback; null means the queue that
-        /// <see cref="OnUpdate"/> empties on the main thread (each frame, or a test's pump).
-        /// </summary>
-        public static Action<Action> MainThreadPoster { get; set; }
-
         private static int requestsUnderWay;
 
         // Counts the engine's resets: a request sent before a reset belongs to a program that is gone, and its answer is dropped.
@@ -87,15 +81,8 @@ namespace BestHTTP
             {
                 if (sentInWorld == Volatile.Read(ref world)) answer();
             };
-            var poster = MainThreadPoster;
-            if (poster != null)
-            {
-                poster(callback);
-            }
-            else
-            {
-                finished.Enqueue(callback);
-            }
+            // The queue that OnUpdate empties on the main thread (each frame, or a test's pump).
+            finished.Enqueue(callback);
         }
 
         internal static HttpClient GetClient()

@@ -31,10 +31,6 @@ namespace BestHTTP
             Callback = callback;
         }
 
-        public HTTPRequest(Uri uri, OnRequestFinishedDelegate callback) : this(uri, HTTPMethods.Get, callback)
-        {
-        }
-
         public Uri Uri { get; }
 
         public HTTPMethods MethodType { get; set; }
@@ -56,12 +52,6 @@ namespace BestHTTP
         public void AddHeader(string name, string value)
         {
             headers.Add(new KeyValuePair<string, string>(name, value));
-        }
-
-        public void SetHeader(string name, string value)
-        {
-            headers.RemoveAll(h => string.Equals(h.Key, name, StringComparison.OrdinalIgnoreCase));
-            AddHeader(name, value);
         }
 
         /// <summary>Adds a form field; the fields go in the body, url-encoded.</summary>

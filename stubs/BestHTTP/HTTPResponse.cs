@@ -29,12 +29,5 @@ namespace BestHTTP
 
         /// <summary>The body decoded as UTF-8 (decoded once).</summary>
         public string DataAsText => dataAsText ??= Encoding.UTF8.GetString(Data);
-
-        public Dictionary<string, List<string>> Headers => headers;
-
-        public string GetFirstHeaderValue(string name)
-        {
-            return headers.TryGetValue(name, out var values) && values.Count > 0 ? values[0] : null;
-        }
     }
 }

@@ -18,7 +18,6 @@ namespace EnhancedUI.EnhancedScroller
     /// <summary>A row of the list; rows are made from a prefab and reused.</summary>
     public class EnhancedScrollerCellView : MonoBehaviour
     {
-        public string cellIdentifier;
 
         [System.NonSerialized] public int cellIndex;
         [System.NonSerialized] public int dataIndex;
@@ -75,10 +74,6 @@ namespace EnhancedUI.EnhancedScroller
                 }
             }
         }
-
-        public int NumberOfCells => Delegate != null ? Delegate.GetNumberOfCells(this) : 0;
-
-        public IEnumerable<EnhancedScrollerCellView> ActiveCells => activeCells;
 
         /// <summary>Takes a recycled row made from that prefab, or makes a new one.</summary>
         public EnhancedScrollerCellView GetCellView(EnhancedScrollerCellView cellPrefab)

@@ -42,20 +42,7 @@ namespace UnityEngine
       this.clips = clips ?? new AnimationClip[0];
     }
 
-    public AnimationClip[] animationClips => (AnimationClip[])clips.Clone();
-
     internal AnimationClip Find(string stateName) => clips.FirstOrDefault(c => c != null && c.name == stateName);
-  }
-
-  public struct AnimatorStateInfo
-  {
-    internal string stateName;
-    internal float clipLength;
-    internal float stateTime;
-
-    public bool IsName(string name) => stateName == name;
-    public float length => clipLength;
-    public float normalizedTime => clipLength > 0f ? stateTime / clipLength : 0f;
   }
 
   public class Animator : Behaviour
@@ -92,9 +79,6 @@ namespace UnityEngine
 
     /// <summary>Moves to the state; the blend time changes nothing the stand-in shows, so the state starts as with Play.</summary>
     public void CrossFade(string stateName, float normalizedTransitionDuration) => Enter(stateName);
-
-    public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layerIndex) =>
-      new AnimatorStateInfo { stateName = stateName, clipLength = clip != null ? clip.length : 0f, stateTime = stateTime };
 
     private void Enter(string name)
     {
@@ -163,8 +147,6 @@ namespace UnityEngine
     [SerializeField] private float m_InTangent;
     [SerializeField] private float m_OutTangent;
 
-    public Keyframe(float time, float value) : this(time, value, 0f, 0f) { }
-
     public Keyframe(float time, float value, float inTangent, float outTangent)
     {
       m_Time = time;
@@ -190,12 +172,6 @@ namespace UnityEngine
     public AnimationCurve(params Keyframe[] keys)
     {
       m_Keys = (keys ?? new Keyframe[0]).OrderBy(k => k.time).ToArray();
-    }
-
-    public Keyframe[] keys
-    {
-      get => (Keyframe[])m_Keys.Clone();
-      set => m_Keys = (value ?? new Keyframe[0]).OrderBy(k => k.time).ToArray();
     }
 
     public float Evaluate(float time)

@@ -20,9 +20,10 @@ namespace UnityEngine
     public static string version => Setting("UNITY_APP_VERSION", "1.0");
 
     // UNITY_PERSISTENT_DATA_PATH, else ~/.local/share/<productName>.
+    // The folder is made when asked for, as Unity makes it for the application.
     public static string persistentDataPath =>
-      Setting("UNITY_PERSISTENT_DATA_PATH",
-        Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.UserProfile), ".local", "share", productName));
+      Directory.CreateDirectory(Setting("UNITY_PERSISTENT_DATA_PATH",
+        Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.UserProfile), ".local", "share", productName))).FullName;
 
     // UNITY_STREAMING_ASSETS_PATH, else ./StreamingAssets.
     public static string streamingAssetsPath =>

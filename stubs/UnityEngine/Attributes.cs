@@ -18,8 +18,6 @@ namespace UnityEngine
     public Type m_Type1;
     public Type m_Type2;
     public RequireComponent(Type requiredComponent) { m_Type0 = requiredComponent; }
-    public RequireComponent(Type requiredComponent, Type requiredComponent2) { m_Type0 = requiredComponent; m_Type1 = requiredComponent2; }
-    public RequireComponent(Type requiredComponent, Type requiredComponent2, Type requiredComponent3) { m_Type0 = requiredComponent; m_Type1 = requiredComponent2; m_Type2 = requiredComponent3; }
     internal Type[] Types => new[] { m_Type0, m_Type1, m_Type2 }.Where(t => t != null).ToArray();
   }
 
@@ -27,8 +25,6 @@ namespace UnityEngine
   public sealed class CreateAssetMenuAttribute : Attribute
   {
     public string menuName { get; set; }
-    public string fileName { get; set; }
-    public int order { get; set; }
   }
 
   public abstract class PropertyAttribute : Attribute { }
@@ -44,7 +40,6 @@ namespace UnityEngine
   {
     public readonly float height;
     public SpaceAttribute() { height = 8f; }
-    public SpaceAttribute(float height) { this.height = height; }
   }
 
   public class TooltipAttribute : PropertyAttribute
@@ -52,20 +47,13 @@ namespace UnityEngine
     public readonly string tooltip;
     public TooltipAttribute(string tooltip) { this.tooltip = tooltip; }
   }
-
-  public class HeaderAttribute : PropertyAttribute
-  {
-    public readonly string header;
-    public HeaderAttribute(string header) { this.header = header; }
-  }
 }
 
 namespace UnityEngine.Serialization
 {
+  // The namespace that 001's CommerceThemeGameObject names; no field here carries the attribute.
   [AttributeUsage(AttributeTargets.Field, AllowMultiple = true)]
   public class FormerlySerializedAsAttribute : Attribute
   {
-    public string oldName { get; }
-    public FormerlySerializedAsAttribute(string oldName) { this.oldName = oldName; }
   }
 }

@@ -25,8 +25,6 @@ namespace UnityEngine
     /// <summary>Frames (samples per channel).</summary>
     public int samples => data.Length / channels;
 
-    public float length => samples / (float)frequency;
-
     public bool LoadAudioData() => true;
 
     public bool UnloadAudioData() => true;

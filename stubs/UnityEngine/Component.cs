@@ -20,31 +20,16 @@ namespace UnityEngine
 
     internal override string NameCore { get => owner != null ? owner.NameCore : ""; set { if (owner != null) owner.NameCore = value; } }
 
-    public string tag { get => gameObject.tag; set => gameObject.tag = value; }
-
-    public bool CompareTag(string tag) => gameObject.CompareTag(tag);
-
     public T GetComponent<T>() => gameObject.GetComponent<T>();
-    public Component GetComponent(Type type) => gameObject.GetComponent(type);
-    public bool TryGetComponent<T>(out T component) => gameObject.TryGetComponent(out component);
     public T[] GetComponents<T>() => gameObject.GetComponents<T>();
-    public void GetComponents<T>(List<T> results) => gameObject.GetComponents(results);
-    public Component[] GetComponents(Type type) => gameObject.GetComponents(type);
 
     public T GetComponentInChildren<T>() => gameObject.GetComponentInChildren<T>();
     public T GetComponentInChildren<T>(bool includeInactive) => gameObject.GetComponentInChildren<T>(includeInactive);
-    public Component GetComponentInChildren(Type type) => gameObject.GetComponentInChildren(type);
-    public Component GetComponentInChildren(Type type, bool includeInactive) => gameObject.GetComponentInChildren(type, includeInactive);
     public T[] GetComponentsInChildren<T>() => gameObject.GetComponentsInChildren<T>();
     public T[] GetComponentsInChildren<T>(bool includeInactive) => gameObject.GetComponentsInChildren<T>(includeInactive);
-    public void GetComponentsInChildren<T>(List<T> results) => gameObject.GetComponentsInChildren(false, results);
-    public void GetComponentsInChildren<T>(bool includeInactive, List<T> results) => gameObject.GetComponentsInChildren(includeInactive, results);
-    public Component[] GetComponentsInChildren(Type type, bool includeInactive = false) => gameObject.GetComponentsInChildren(type, includeInactive);
 
     public T GetComponentInParent<T>() => gameObject.GetComponentInParent<T>();
     public Component GetComponentInParent(Type type) => gameObject.GetComponentInParent(type);
-    public T[] GetComponentsInParent<T>() => gameObject.GetComponentsInParent<T>();
-    public T[] GetComponentsInParent<T>(bool includeInactive) => gameObject.GetComponentsInParent<T>(includeInactive);
 
     internal override void DestroyNow()
     {
@@ -85,8 +70,6 @@ namespace UnityEngine
   {
     [NonSerialized] internal readonly List<Coroutine> coroutines = new List<Coroutine>();
 
-    public bool useGUILayout { get; set; } = true;
-
     /// <summary>Runs the routine at once up to its first yield, then each frame as its yields say (Runtime/Coroutines.cs).</summary>
     public Coroutine StartCoroutine(IEnumerator routine)
     {
@@ -99,21 +82,9 @@ namespace UnityEngine
       return Runtime.Coroutines.Start(this, routine);
     }
 
-    public void StopCoroutine(Coroutine routine)
-    {
-      if (routine != null) routine.Stop();
-    }
-
-    public void StopCoroutine(IEnumerator routine)
-    {
-      foreach (var c in coroutines.ToArray()) if (c.Routine == routine) c.Stop();
-    }
-
     public void StopAllCoroutines()
     {
       foreach (var c in coroutines.ToArray()) c.Stop();
     }
-
-    public static void print(object message) => Debug.Log(message);
   }
 }

@@ -9,6 +9,5 @@ namespace UnityEngine
     public static void LogWarning(object message) => Console.Out.WriteLine("Warning: " + message);
     public static void LogError(object message) => Console.Error.WriteLine("Error: " + message);
     public static void LogException(Exception exception) => Console.Error.WriteLine("Exception: " + exception);
-    public static void Assert(bool condition, object message = null) { if (!condition) LogError("Assertion failed: " + message); }
   }
 }

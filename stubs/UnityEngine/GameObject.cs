@@ -11,7 +11,6 @@ namespace UnityEngine
     [NonSerialized] internal readonly List<Component> components = new List<Component>();
     [NonSerialized] internal bool activeSelfValue = true;
     [NonSerialized] internal Runtime.SceneData sceneData;
-    [NonSerialized] internal bool dontDestroyOnLoad;
     [NonSerialized] private string tagValue = "Untagged";
 
     public GameObject() : this("New Game Object") { }
@@ -44,8 +43,6 @@ namespace UnityEngine
 
     public string tag { get => tagValue; set => tagValue = value ?? "Untagged"; }
 
-    public bool CompareTag(string tag) => tagValue == tag;
-
     public bool activeSelf => activeSelfValue;
 
     public bool activeInHierarchy
@@ -57,8 +54,6 @@ namespace UnityEngine
         return parent == null || parent.owner.activeInHierarchy;
       }
     }
-
-    public SceneManagement.Scene scene => new SceneManagement.Scene(sceneData);
 
     /// <summary>Activates or deactivates the object; OnEnable/OnDisable and Awake follow at once for the objects below it.</summary>
     public void SetActive(bool value)
@@ -120,8 +115,6 @@ namespace UnityEngine
 
     internal void RemoveComponent(Component component) => components.Remove(component);
 
-    internal IEnumerable<Component> LiveComponents => components.Where(c => !c.destroyed);
-
     public T GetComponent<T>()
     {
       foreach (var c in components) if (c is T t && !c.destroyed) return t;
@@ -134,27 +127,7 @@ namespace UnityEngine
       return null;
     }
 
-    public Component GetComponent(string type)
-    {
-      foreach (var c in components) if (!c.destroyed && (c.GetType().Name == type || c.GetType().FullName == type)) return c;
-      return null;
-    }
-
-    public bool TryGetComponent<T>(out T component)
-    {
-      component = GetComponent<T>();
-      return component != null;
-    }
-
     public T[] GetComponents<T>() => components.Where(c => !c.destroyed).OfType<T>().ToArray();
-
-    public void GetComponents<T>(List<T> results)
-    {
-      results.Clear();
-      results.AddRange(GetComponents<T>());
-    }
-
-    public Component[] GetComponents(Type type) => components.Where(c => !c.destroyed && type.IsInstanceOfType(c)).ToArray();
 
     /// <summary>Objects of this subtree in depth-first order (self first).</summary>
     internal IEnumerable<GameObject> SelfAndDescendants(bool includeInactive)
@@ -180,25 +153,9 @@ namespace UnityEngine
       return default;
     }
 
-    public Component GetComponentInChildren(Type type) => GetComponentInChildren(type, false);
-
-    public Component GetComponentInChildren(Type type, bool includeInactive) =>
-      SelfAndDescendants(includeInactive).Select(go => go.GetComponent(type)).FirstOrDefault(c => c != null);
-
     public T[] GetComponentsInChildren<T>() => GetComponentsInChildren<T>(false);
 
     public T[] GetComponentsInChildren<T>(bool includeInactive) => SelfAndDescendants(includeInactive).SelectMany(go => go.GetComponents<T>()).ToArray();
-
-    public void GetComponentsInChildren<T>(List<T> results) => GetComponentsInChildren(false, results);
-
-    public void GetComponentsInChildren<T>(bool includeInactive, List<T> results)
-    {
-      results.Clear();
-      results.AddRange(GetComponentsInChildren<T>(includeInactive));
-    }
-
-    public Component[] GetComponentsInChildren(Type type, bool includeInactive = false) =>
-      SelfAndDescendants(includeInactive).SelectMany(go => go.GetComponents(type)).ToArray();
 
     /// <summary>Self then ancestors; like Unity 2019 only active objects are searched unless includeInactive.</summary>
     internal IEnumerable<GameObject> SelfAndAncestors(bool includeInactive)
@@ -218,32 +175,6 @@ namespace UnityEngine
     }
 
     public Component GetComponentInParent(Type type) => SelfAndAncestors(false).Select(go => go.GetComponent(type)).FirstOrDefault(c => c != null);
-
-    public T[] GetComponentsInParent<T>() => GetComponentsInParent<T>(false);
-
-    public T[] GetComponentsInParent<T>(bool includeInactive) => SelfAndAncestors(includeInactive).SelectMany(go => go.GetComponents<T>()).ToArray();
-
-    // ---- finding ----
-
-    public static GameObject Find(string name)
-    {
-      if (name == null) return null;
-      if (name.Contains("/"))
-      {
-        var parts = name.TrimStart('/').Split(new[] { '/' }, 2);
-        foreach (var root in Runtime.Engine.AllGameObjects().Where(g => g.transform.parentRef == null && g.activeInHierarchy && g.name == parts[0]))
-        {
-          var found = parts.Length == 1 ? root.transform : root.transform.Find(parts[1]);
-          if (found != null && found.gameObject.activeInHierarchy) return found.gameObject;
-        }
-        return null;
-      }
-      return Runtime.Engine.AllGameObjects().FirstOrDefault(g => g.activeInHierarchy && g.name == name);
-    }
-
-    public static GameObject FindWithTag(string tag) => Runtime.Engine.AllGameObjects().FirstOrDefault(g => g.activeInHierarchy && g.tagValue == tag);
-
-    public static GameObject[] FindGameObjectsWithTag(string tag) => Runtime.Engine.AllGameObjects().Where(g => g.activeInHierarchy && g.tagValue == tag).ToArray();
 
     internal override void DestroyNow()
     {

@@ -53,28 +53,14 @@ namespace UnityEngine
     public static bool GetKey(KeyCode key) => held.Contains(key);
     public static bool GetKeyDown(KeyCode key) => down.Contains(key);
     public static bool GetKeyUp(KeyCode key) => up.Contains(key);
-    public static bool GetKey(string name) => false;
-    public static bool GetKeyDown(string name) => false;
-    public static bool GetKeyUp(string name) => false;
     public static bool GetMouseButton(int button) => GetKey(KeyCode.Mouse0 + button);
     public static bool GetMouseButtonDown(int button) => GetKeyDown(KeyCode.Mouse0 + button);
     public static bool GetMouseButtonUp(int button) => GetKeyUp(KeyCode.Mouse0 + button);
-    public static bool GetButton(string buttonName) => false;
-    public static bool GetButtonDown(string buttonName) => false;
-    public static bool GetButtonUp(string buttonName) => false;
-    public static float GetAxis(string axisName) => 0f;
-    public static float GetAxisRaw(string axisName) => 0f;
-    public static bool anyKey => held.Count > 0;
-    public static bool anyKeyDown => down.Count > 0;
-    public static string inputString => "";
     public static Vector3 mousePosition
     {
       get => pointer ?? new Vector3(Screen.width / 2f, Screen.height / 2f, 0f);
       internal set => pointer = value;
     }
-    public static Vector2 mouseScrollDelta => Vector2.zero;
-    public static bool mousePresent => false;
-    public static int touchCount => 0;
 
     /// <summary>A key (or mouse button) goes down: GetKeyDown holds until the next frame begins, GetKey until it is released.</summary>
     internal static void Press(KeyCode key)

@@ -13,7 +13,6 @@ namespace UnityEngine
 {
   public static class JsonUtility
   {
-    public static string ToJson(object obj) => ToJson(obj, false);
 
     public static string ToJson(object obj, bool prettyPrint)
     {
@@ -21,16 +20,6 @@ namespace UnityEngine
       var sb = new StringBuilder();
       WriteObject(sb, obj, prettyPrint, 0);
       return sb.ToString();
-    }
-
-    public static T FromJson<T>(string json) => (T)FromJson(json, typeof(T));
-
-    public static object FromJson(string json, Type type)
-    {
-      if (string.IsNullOrEmpty(json)) return type.IsValueType ? Activator.CreateInstance(type) : null;
-      var obj = CreateInstance(type);
-      using (var doc = Parse(json)) obj = ReadObject(doc.RootElement, obj, type);
-      return obj;
     }
 
     public static void FromJsonOverwrite(string json, object objectToOverwrite)

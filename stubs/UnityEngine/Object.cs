@@ -5,19 +5,6 @@ using System.Linq;
 
 namespace UnityEngine
 {
-  [Flags]
-  public enum HideFlags
-  {
-    None = 0,
-    HideInHierarchy = 1,
-    HideInInspector = 2,
-    DontSaveInEditor = 4,
-    NotEditable = 8,
-    DontSaveInBuild = 16,
-    DontUnloadUnusedAsset = 32,
-    DontSave = 52,
-    HideAndDontSave = 61,
-  }
 
   public class Object
   {
@@ -41,10 +28,6 @@ namespace UnityEngine
 
     /// <summary>A component's name is its GameObject's name.</summary>
     internal virtual string NameCore { get => objectName; set => objectName = value; }
-
-    public HideFlags hideFlags { get; set; }
-
-    public int GetInstanceID() => instanceId;
 
     internal void ThrowIfDestroyed()
     {
@@ -119,8 +102,6 @@ namespace UnityEngine
 
     public static T[] FindObjectsOfType<T>() where T : Object => Runtime.Engine.FindObjects(typeof(T), false).Cast<T>().ToArray();
 
-    public static Object[] FindObjectsOfType(Type type) => Runtime.Engine.FindObjects(type, false).ToArray();
-
     // ---- instantiation ----
 
     public static T Instantiate<T>(T original) where T : Object => (T)Instantiate((Object)original);
@@ -129,19 +110,9 @@ namespace UnityEngine
 
     public static T Instantiate<T>(T original, Transform parent, bool worldPositionStays) where T : Object => (T)Instantiate((Object)original, parent, worldPositionStays);
 
-    public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object => (T)Instantiate((Object)original, position, rotation);
-
-    public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation, Transform parent) where T : Object => (T)Instantiate((Object)original, position, rotation, parent);
-
     public static Object Instantiate(Object original) => Runtime.Cloner.Instantiate(original, null, false, null, null);
 
-    public static Object Instantiate(Object original, Transform parent) => Runtime.Cloner.Instantiate(original, parent, false, null, null);
-
     public static Object Instantiate(Object original, Transform parent, bool instantiateInWorldSpace) => Runtime.Cloner.Instantiate(original, parent, instantiateInWorldSpace, null, null);
-
-    public static Object Instantiate(Object original, Vector3 position, Quaternion rotation) => Runtime.Cloner.Instantiate(original, null, true, position, rotation);
-
-    public static Object Instantiate(Object original, Vector3 position, Quaternion rotation, Transform parent) => Runtime.Cloner.Instantiate(original, parent, true, position, rotation);
   }
 
   public class UnityException : Exception
@@ -154,11 +125,5 @@ namespace UnityEngine
   {
     public MissingReferenceException() { }
     public MissingReferenceException(string message) : base(message) { }
-  }
-
-  public class MissingComponentException : Exception
-  {
-    public MissingComponentException() { }
-    public MissingComponentException(string message) : base(message) { }
   }
 }

@@ -44,22 +44,6 @@ namespace UnityEngine
 
     public static float Dot(Quaternion a, Quaternion b) => a.x * b.x + a.y * b.y + a.z * b.z + a.w * b.w;
 
-    public static float Angle(Quaternion a, Quaternion b)
-    {
-      var d = Math.Min(Math.Abs(Dot(a, b)), 1f);
-      return d > 0.999999f ? 0f : (float)(Math.Acos(d) * 2.0 * Mathf.Rad2Deg);
-    }
-
-    public static Quaternion Lerp(Quaternion a, Quaternion b, float t)
-    {
-      t = Mathf.Clamp01(t);
-      if (Dot(a, b) < 0f) b = new Quaternion(-b.x, -b.y, -b.z, -b.w);
-      var q = new Quaternion(a.x + (b.x - a.x) * t, a.y + (b.y - a.y) * t, a.z + (b.z - a.z) * t, a.w + (b.w - a.w) * t);
-      return q.normalized;
-    }
-
-    public static Quaternion Slerp(Quaternion a, Quaternion b, float t) => Lerp(a, b, t);
-
     public Quaternion normalized
     {
       get

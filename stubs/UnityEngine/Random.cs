@@ -5,8 +5,6 @@ namespace UnityEngine
   {
     private static System.Random generator = new System.Random();
 
-    public static void InitState(int seed) => generator = new System.Random(seed);
-
     /// <summary>0..1 inclusive.</summary>
     public static float value { get { lock (generator) return (float)(generator.Next(0, 16777217) / 16777216.0); } }
 
@@ -16,18 +14,6 @@ namespace UnityEngine
     {
       if (maxExclusive <= minInclusive) return minInclusive;
       lock (generator) return generator.Next(minInclusive, maxExclusive);
-    }
-
-    public static Vector2 insideUnitCircle
-    {
-      get
-      {
-        while (true)
-        {
-          var v = new Vector2(Range(-1f, 1f), Range(-1f, 1f));
-          if (v.sqrMagnitude <= 1f) return v;
-        }
-      }
     }
   }
 }

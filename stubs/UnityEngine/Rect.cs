@@ -16,29 +16,19 @@ namespace UnityEngine
     public Rect(Vector2 position, Vector2 size) : this(position.x, position.y, size.x, size.y) { }
 
     public static Rect zero => new Rect(0f, 0f, 0f, 0f);
-
-    public Vector2 position { get => new Vector2(x, y); set { x = value.x; y = value.y; } }
     public Vector2 size { get => new Vector2(width, height); set { width = value.x; height = value.y; } }
     public Vector2 center => new Vector2(x + width / 2f, y + height / 2f);
     public Vector2 min => new Vector2(xMin, yMin);
-    public Vector2 max => new Vector2(xMax, yMax);
     public float xMin { get => Math.Min(x, x + width); set { var old = xMax; x = value; width = old - x; } }
     public float yMin { get => Math.Min(y, y + height); set { var old = yMax; y = value; height = old - y; } }
     public float xMax { get => Math.Max(x, x + width); set => width = value - x; }
     public float yMax { get => Math.Max(y, y + height); set => height = value - y; }
 
-    public static Rect MinMaxRect(float xmin, float ymin, float xmax, float ymax) => new Rect(xmin, ymin, xmax - xmin, ymax - ymin);
-
     /// <summary>The point as fractions of the rectangle (0..1 on each axis, clamped).</summary>
     public static Vector2 PointToNormalized(Rect rectangle, Vector2 point) =>
       new Vector2(Mathf.InverseLerp(rectangle.x, rectangle.xMax, point.x), Mathf.InverseLerp(rectangle.y, rectangle.yMax, point.y));
 
-    public static Vector2 NormalizedToPoint(Rect rectangle, Vector2 normalizedRectCoordinates) =>
-      new Vector2(Mathf.Lerp(rectangle.x, rectangle.xMax, normalizedRectCoordinates.x), Mathf.Lerp(rectangle.y, rectangle.yMax, normalizedRectCoordinates.y));
-
     public bool Contains(Vector2 point) => point.x >= xMin && point.x < xMax && point.y >= yMin && point.y < yMax;
-    public bool Contains(Vector3 point) => Contains((Vector2)point);
-    public bool Overlaps(Rect other) => other.xMax > xMin && other.xMin < xMax && other.yMax > yMin && other.yMin < yMax;
 
     public static bool operator ==(Rect a, Rect b) => a.Equals(b);
     public static bool operator !=(Rect a, Rect b) => !a.Equals(b);

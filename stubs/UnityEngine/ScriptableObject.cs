@@ -16,14 +16,6 @@ namespace UnityEngine
 
     public static T CreateInstance<T>() where T : ScriptableObject => (T)CreateInstance(typeof(T));
 
-    public static ScriptableObject CreateInstance(string className)
-    {
-      foreach (var asm in AppDomain.CurrentDomain.GetAssemblies())
-        foreach (var t in asm.GetTypes())
-          if ((t.Name == className || t.FullName == className) && typeof(ScriptableObject).IsAssignableFrom(t)) return CreateInstance(t);
-      return null;
-    }
-
     /// <summary>Makes the object and sends Awake and OnEnable, as Unity does.</summary>
     public static ScriptableObject CreateInstance(Type type)
     {
@@ -43,8 +35,6 @@ namespace UnityEngine
       lock (live) live.Remove(this);
       base.DestroyNow();
     }
-
-    public void SetDirty() { }
   }
 
   public interface ISerializationCallbackReceiver

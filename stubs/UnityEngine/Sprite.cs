@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine.Sprite, Bounds, Material, Shader and UnityEngine.Sprites.DataUtility: a sprite is a rectangle of a texture with a pivot.
+// Stand-in for UnityEngine.Sprite, Material, Shader and UnityEngine.Sprites.DataUtility: a sprite is a rectangle of a texture with a pivot.
 using System;
 
 namespace UnityEngine
@@ -37,46 +37,10 @@ namespace UnityEngine
 
     public Rect textureRect => rectValue;
 
-    public Vector2 textureRectOffset => Vector2.zero;
-
     /// <summary>Pivot in pixels from the lower-left corner of the rect.</summary>
     public Vector2 pivot => pivotPixels;
 
     public float pixelsPerUnit => pixelsPerUnitValue;
-
-    public Vector4 border => borderValue;
-
-    public bool packed => false;
-
-    public Bounds bounds
-    {
-      get
-      {
-        var size = new Vector3(rectValue.width / pixelsPerUnitValue, rectValue.height / pixelsPerUnitValue, 0f);
-        var min = new Vector3(-pivotPixels.x / pixelsPerUnitValue, -pivotPixels.y / pixelsPerUnitValue, 0f);
-        return new Bounds(min + size * 0.5f, size);
-      }
-    }
-  }
-
-  [Serializable]
-  public struct Bounds
-  {
-    public Vector3 center;
-    public Vector3 extents;
-
-    public Bounds(Vector3 center, Vector3 size)
-    {
-      this.center = center;
-      extents = size * 0.5f;
-    }
-
-    public Vector3 size { get => extents * 2f; set => extents = value * 0.5f; }
-    public Vector3 min => center - extents;
-    public Vector3 max => center + extents;
-
-    public bool Contains(Vector3 point) =>
-      point.x >= min.x && point.x <= max.x && point.y >= min.y && point.y <= max.y && point.z >= min.z && point.z <= max.z;
   }
 
   public sealed class Shader : Object
@@ -88,18 +52,8 @@ namespace UnityEngine
   {
     public Material(Shader shader) { this.shader = shader; }
 
-    public Material(Material source)
-    {
-      shader = source.shader;
-      color = source.color;
-      mainTexture = source.mainTexture;
-      name = source.name;
-    }
-
     public Shader shader { get; set; }
-    public Color color { get; set; } = Color.white;
     public Texture mainTexture { get; set; }
-    public int renderQueue { get; set; } = -1;
   }
 }
 
@@ -115,19 +69,5 @@ namespace UnityEngine.Sprites
       float w = sprite.texture.width, h = sprite.texture.height;
       return new Vector4(r.xMin / w, r.yMin / h, r.xMax / w, r.yMax / h);
     }
-
-    /// <summary>Same as the outer UV: sprites here are not trimmed.</summary>
-    public static Vector4 GetInnerUV(Sprite sprite)
-    {
-      if (sprite == null || sprite.texture == null) return Vector4.zero;
-      var b = sprite.border;
-      var r = sprite.textureRect;
-      float w = sprite.texture.width, h = sprite.texture.height;
-      return new Vector4((r.xMin + b.x) / w, (r.yMin + b.y) / h, (r.xMax - b.z) / w, (r.yMax - b.w) / h);
-    }
-
-    public static Vector4 GetPadding(Sprite sprite) => Vector4.zero;
-
-    public static Vector2 GetMinSize(Sprite sprite) => sprite == null ? Vector2.zero : new Vector2(sprite.border.x + sprite.border.z, sprite.border.y + sprite.border.w);
   }
 }

@@ -21,7 +21,5 @@ namespace UnityEngine
     }
 
     public string text => Encoding.UTF8.GetString(content);
-
-    public byte[] bytes => (byte[])content.Clone();
   }
 }

@@ -25,8 +25,6 @@ namespace UnityEngine
 
   public enum FilterMode { Point = 0, Bilinear = 1, Trilinear = 2 }
 
-  public enum TextureWrapMode { Repeat = 0, Clamp = 1, Mirror = 2, MirrorOnce = 3 }
-
   public class Texture : Object
   {
     internal int widthValue;
@@ -35,9 +33,6 @@ namespace UnityEngine
     public virtual int width { get => widthValue; set => widthValue = value; }
     public virtual int height { get => heightValue; set => heightValue = value; }
     public FilterMode filterMode { get; set; } = FilterMode.Bilinear;
-    public TextureWrapMode wrapMode { get; set; } = TextureWrapMode.Repeat;
-    public int anisoLevel { get; set; } = 1;
-    public Vector2 texelSize => new Vector2(widthValue == 0 ? 0f : 1f / widthValue, heightValue == 0 ? 0f : 1f / heightValue);
 
     /// <summary>Pixels, row by row from the bottom row up.</summary>
     internal Color32[] pixels = Array.Empty<Color32>();
@@ -77,13 +72,7 @@ namespace UnityEngine
       Allocate(width, height);
     }
 
-    public Texture2D(int width, int height, TextureFormat textureFormat, bool mipChain, bool linear) : this(width, height, textureFormat, mipChain) { }
-
     public TextureFormat format { get; private set; }
-
-    public bool isReadable => true;
-
-    public int mipmapCount => 1;
 
     public static Texture2D whiteTexture
     {
@@ -91,16 +80,6 @@ namespace UnityEngine
       {
         var t = new Texture2D(4, 4, TextureFormat.RGBA32, false) { name = "UnityWhite" };
         t.SetPixels32(Fill(16, new Color32(255, 255, 255, 255)));
-        return t;
-      }
-    }
-
-    public static Texture2D blackTexture
-    {
-      get
-      {
-        var t = new Texture2D(4, 4, TextureFormat.RGBA32, false) { name = "UnityBlack" };
-        t.SetPixels32(Fill(16, new Color32(0, 0, 0, 255)));
         return t;
       }
     }
@@ -125,19 +104,9 @@ namespace UnityEngine
       return true;
     }
 
-    public bool Resize(int width, int height, TextureFormat format, bool hasMipMap)
-    {
-      this.format = format;
-      return Resize(width, height);
-    }
-
     public void Apply() { }
-    public void Apply(bool updateMipmaps) { }
-    public void Apply(bool updateMipmaps, bool makeNoLongerReadable) { }
 
     public Color GetPixel(int x, int y) => PixelAt(x, y);
-
-    public Color GetPixelBilinear(float u, float v) => SampleBilinear(u, v);
 
     public void SetPixel(int x, int y, Color color)
     {
@@ -145,40 +114,10 @@ namespace UnityEngine
       pixels[y * widthValue + x] = color;
     }
 
-    public Color[] GetPixels() => GetPixels(0, 0, widthValue, heightValue);
-
-    public Color[] GetPixels(int x, int y, int blockWidth, int blockHeight)
-    {
-      var result = new Color[blockWidth * blockHeight];
-      for (var j = 0; j < blockHeight; j++)
-        for (var i = 0; i < blockWidth; i++)
-          result[j * blockWidth + i] = PixelAt(x + i, y + j);
-      return result;
-    }
-
-    public Color32[] GetPixels32() => (Color32[])pixels.Clone();
-
-    public void SetPixels(Color[] colors) => SetPixels(0, 0, widthValue, heightValue, colors);
-
-    public void SetPixels(int x, int y, int blockWidth, int blockHeight, Color[] colors)
-    {
-      if (colors == null || colors.Length < blockWidth * blockHeight) throw new ArgumentException("Array size must be at least width*height");
-      for (var j = 0; j < blockHeight; j++)
-        for (var i = 0; i < blockWidth; i++)
-          SetPixel(x + i, y + j, colors[j * blockWidth + i]);
-    }
-
     public void SetPixels32(Color32[] colors)
     {
       if (colors == null || colors.Length < pixels.Length) throw new ArgumentException("Array size must be at least width*height");
       Array.Copy(colors, pixels, pixels.Length);
-    }
-
-    public void SetPixels32(int x, int y, int blockWidth, int blockHeight, Color32[] colors)
-    {
-      for (var j = 0; j < blockHeight; j++)
-        for (var i = 0; i < blockWidth; i++)
-          SetPixel(x + i, y + j, colors[j * blockWidth + i]);
     }
 
     /// <summary>Copies a block of RenderTexture.active into this texture at (destX, destY).</summary>
@@ -196,16 +135,6 @@ namespace UnityEngine
         for (var i = 0; i < w; i++)
           if (sx + i < src.widthValue && sy + j < src.heightValue)
             SetPixel(destX + i, destY + j, src.pixels[(sy + j) * src.widthValue + sx + i]);
-    }
-
-    public byte[] GetRawTextureData()
-    {
-      var bytes = new byte[pixels.Length * 4];
-      for (var i = 0; i < pixels.Length; i++)
-      {
-        bytes[i * 4] = pixels[i].r; bytes[i * 4 + 1] = pixels[i].g; bytes[i * 4 + 2] = pixels[i].b; bytes[i * 4 + 3] = pixels[i].a;
-      }
-      return bytes;
     }
 
     public bool LoadImage(byte[] data) => ImageConversion.LoadImage(this, data, false);
@@ -249,8 +178,6 @@ namespace UnityEngine
 
   public static class ImageConversion
   {
-    /// <summary>Decodes PNG or JPG bytes into the texture, which takes the image's size (RGB24 for JPG, ARGB32 for others).</summary>
-    public static bool LoadImage(this Texture2D tex, byte[] data) => LoadImage(tex, data, false);
 
     public static bool LoadImage(this Texture2D tex, byte[] data, bool markNonReadable)
     {
@@ -302,17 +229,11 @@ namespace UnityEngine
 
     public static RenderTexture GetTemporary(int width, int height) => new RenderTexture(width, height, 0);
 
-    public static RenderTexture GetTemporary(int width, int height, int depthBuffer) => new RenderTexture(width, height, depthBuffer);
-
     public static void ReleaseTemporary(RenderTexture temp) { }
 
     public bool Create() => true;
 
-    public void Release() { }
-
     public void DiscardContents() { }
-
-    public bool IsCreated() => true;
   }
 
   public static class Graphics

@@ -1,11 +1,9 @@
-// Stand-in for UnityEngine.Time: frame time kept by the runtime's frame loop (Runtime/Engine.cs), real time from a stopwatch.
-using System.Diagnostics;
+// Stand-in for UnityEngine.Time: frame time kept by the runtime's frame loop (Runtime/Engine.cs).
 
 namespace UnityEngine
 {
   public static class Time
   {
-    private static readonly Stopwatch clock = Stopwatch.StartNew();
     private static float unscaled;
     private static float scaled;
     private static float levelLoadTime;
@@ -14,14 +12,8 @@ namespace UnityEngine
     public static float deltaTime { get; private set; }
     public static float unscaledTime => unscaled;
     public static float unscaledDeltaTime { get; private set; }
-    public static float timeSinceLevelLoad => scaled - levelLoadTime;
-    public static float smoothDeltaTime => deltaTime;
-    public static float fixedDeltaTime { get; set; } = 0.02f;
-    public static float fixedTime => scaled;
-    public static float maximumDeltaTime { get; set; } = 0.3333333f;
     public static float timeScale { get; set; } = 1f;
     public static int frameCount { get; private set; }
-    public static float realtimeSinceStartup => (float)clock.Elapsed.TotalSeconds;
 
     internal static void Advance(float dt)
     {

@@ -89,11 +89,6 @@ namespace UnityEngine
 
     internal virtual void OnParentSet() { }
 
-    public void DetachChildren()
-    {
-      foreach (var c in children.ToArray()) c.SetParent(null, true);
-    }
-
     public int GetSiblingIndex() => parentRef != null ? parentRef.children.IndexOf(this) : Runtime.Engine.RootIndex(owner);
 
     public void SetSiblingIndex(int index)
@@ -106,31 +101,6 @@ namespace UnityEngine
     }
 
     public void SetAsLastSibling() => SetSiblingIndex(int.MaxValue);
-
-    public void SetAsFirstSibling() => SetSiblingIndex(0);
-
-    public bool IsChildOf(Transform p)
-    {
-      for (var t = this; t != null; t = t.parentRef) if (t == p) return true;
-      return false;
-    }
-
-    /// <summary>Finds a child by name, or by a path of names separated by '/'.</summary>
-    public Transform Find(string n)
-    {
-      if (n == null) return null;
-      var t = this;
-      foreach (var part in n.Split('/'))
-      {
-        if (part.Length == 0) continue;
-        if (part == "..") { t = t.parentRef; if (t == null) return null; continue; }
-        t = t.children.FirstOrDefault(c => c.owner.name == part);
-        if (t == null) return null;
-      }
-      return t;
-    }
-
-    public Transform FindChild(string n) => Find(n);
 
     /// <summary>Enumerates the children by index, as Unity does.</summary>
     public IEnumerator GetEnumerator()
@@ -158,8 +128,6 @@ namespace UnityEngine
       set => localRotationValue = parentRef != null ? (Quaternion.Inverse(parentRef.rotation) * value).normalized : value.normalized;
     }
 
-    public Vector3 eulerAngles { get => rotation.eulerAngles; set => rotation = Quaternion.Euler(value); }
-
     public Vector3 lossyScale
     {
       get
@@ -175,17 +143,11 @@ namespace UnityEngine
       set => localPosition = parentRef != null ? parentRef.InverseTransformPoint(value) : value;
     }
 
-    public Vector3 right => rotation * Vector3.right;
-    public Vector3 up => rotation * Vector3.up;
-    public Vector3 forward => rotation * Vector3.forward;
-
     public Vector3 TransformPoint(Vector3 p)
     {
       var local = localRotationValue * Vector3.Scale(localScaleValue, p) + localPosition;
       return parentRef != null ? parentRef.TransformPoint(local) : local;
     }
-
-    public Vector3 TransformPoint(float x, float y, float z) => TransformPoint(new Vector3(x, y, z));
 
     public Vector3 InverseTransformPoint(Vector3 p)
     {
@@ -193,23 +155,6 @@ namespace UnityEngine
       var v = Quaternion.Inverse(localRotationValue) * (local - localPosition);
       return new Vector3(Div(v.x, localScaleValue.x), Div(v.y, localScaleValue.y), Div(v.z, localScaleValue.z));
     }
-
-    public Vector3 TransformDirection(Vector3 d) => rotation * d;
-    public Vector3 InverseTransformDirection(Vector3 d) => Quaternion.Inverse(rotation) * d;
-
-    public Vector3 TransformVector(Vector3 v)
-    {
-      var local = localRotationValue * Vector3.Scale(localScaleValue, v);
-      return parentRef != null ? parentRef.TransformVector(local) : local;
-    }
-
-    public void Translate(Vector3 translation) => position += translation;
-
-    public void SetPositionAndRotation(Vector3 p, Quaternion r) { rotation = r; position = p; }
-
-    public void Rotate(Vector3 eulers) => localRotationValue = (localRotationValue * Quaternion.Euler(eulers)).normalized;
-
-    public void Rotate(float x, float y, float z) => Rotate(new Vector3(x, y, z));
   }
 
   public sealed class RectTransform : Transform
@@ -217,11 +162,6 @@ namespace UnityEngine
     public enum Axis { Horizontal = 0, Vertical = 1 }
 
     public enum Edge { Left = 0, Right = 1, Top = 2, Bottom = 3 }
-
-    public delegate void ReapplyDrivenProperties(RectTransform driven);
-
-#pragma warning disable 67
-    public static event ReapplyDrivenProperties reapplyDrivenProperties;
 #pragma warning restore 67
 
     [NonSerialized] internal Vector2 anchorMinValue = new Vector2(0.5f, 0.5f);
@@ -284,43 +224,8 @@ namespace UnityEngine
     public Vector2 anchorMin { get => anchorMinValue; set => Change(() => anchorMinValue = value, true); }
     public Vector2 anchorMax { get => anchorMaxValue; set => Change(() => anchorMaxValue = value, true); }
     public Vector2 anchoredPosition { get => anchoredPositionValue; set => Change(() => anchoredPositionValue = value, false); }
-    public Vector3 anchoredPosition3D
-    {
-      get => new Vector3(anchoredPositionValue.x, anchoredPositionValue.y, localPositionValue.z);
-      set { localPositionValue.z = value.z; anchoredPosition = value; }
-    }
     public Vector2 sizeDelta { get => sizeDeltaValue; set => Change(() => sizeDeltaValue = value, true); }
     public Vector2 pivot { get => pivotValue; set => Change(() => pivotValue = value, true); }
-
-    /// <summary>Lower-left corner relative to the lower-left anchor.</summary>
-    public Vector2 offsetMin
-    {
-      get => anchoredPositionValue - Vector2.Scale(sizeDeltaValue, pivotValue);
-      set
-      {
-        var offset = value - offsetMin;
-        Change(() =>
-        {
-          sizeDeltaValue -= offset;
-          anchoredPositionValue += Vector2.Scale(offset, Vector2.one - pivotValue);
-        }, true);
-      }
-    }
-
-    /// <summary>Upper-right corner relative to the upper-right anchor.</summary>
-    public Vector2 offsetMax
-    {
-      get => anchoredPositionValue + Vector2.Scale(sizeDeltaValue, Vector2.one - pivotValue);
-      set
-      {
-        var offset = value - offsetMax;
-        Change(() =>
-        {
-          sizeDeltaValue += offset;
-          anchoredPositionValue += Vector2.Scale(offset, pivotValue);
-        }, true);
-      }
-    }
 
     public void SetSizeWithCurrentAnchors(Axis axis, float size)
     {
@@ -361,8 +266,6 @@ namespace UnityEngine
       GetLocalCorners(fourCornersArray);
       for (var i = 0; i < 4; i++) fourCornersArray[i] = TransformPoint(fourCornersArray[i]);
     }
-
-    public void ForceUpdateRectTransforms() { }
 
     internal override void OnParentSet() => Runtime.Engine.NotifyDimensionsChanged(this, null);
 

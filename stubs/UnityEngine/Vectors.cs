@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine's vector value types (Vector2, Vector3, Vector4, Vector2Int): real math.
+// Stand-in for UnityEngine's vector value types (Vector2, Vector3, Vector4): real math.
 using System;
 using System.Globalization;
 
@@ -14,8 +14,6 @@ namespace UnityEngine
 
     public static Vector2 zero => new Vector2(0f, 0f);
     public static Vector2 one => new Vector2(1f, 1f);
-    public static Vector2 up => new Vector2(0f, 1f);
-    public static Vector2 down => new Vector2(0f, -1f);
     public static Vector2 left => new Vector2(-1f, 0f);
     public static Vector2 right => new Vector2(1f, 0f);
 
@@ -28,16 +26,12 @@ namespace UnityEngine
     public float magnitude => (float)Math.Sqrt(x * x + y * y);
     public float sqrMagnitude => x * x + y * y;
     public Vector2 normalized { get { var m = magnitude; return m > 1E-05f ? this / m : zero; } }
-
-    public void Set(float newX, float newY) { x = newX; y = newY; }
     public void Normalize() { this = normalized; }
 
     public static float Distance(Vector2 a, Vector2 b) => (a - b).magnitude;
     public static float Dot(Vector2 a, Vector2 b) => a.x * b.x + a.y * b.y;
     public static Vector2 Lerp(Vector2 a, Vector2 b, float t) { t = Mathf.Clamp01(t); return new Vector2(a.x + (b.x - a.x) * t, a.y + (b.y - a.y) * t); }
-    public static Vector2 LerpUnclamped(Vector2 a, Vector2 b, float t) => new Vector2(a.x + (b.x - a.x) * t, a.y + (b.y - a.y) * t);
     public static Vector2 Scale(Vector2 a, Vector2 b) => new Vector2(a.x * b.x, a.y * b.y);
-    public void Scale(Vector2 scale) { x *= scale.x; y *= scale.y; }
 
     /// <summary>Unsigned angle in degrees between the two directions.</summary>
     public static float Angle(Vector2 from, Vector2 to)
@@ -54,24 +48,13 @@ namespace UnityEngine
       var sign = Mathf.Sign(from.x * to.y - from.y * to.x);
       return Angle(from, to) * sign;
     }
-
-    public static Vector2 Perpendicular(Vector2 inDirection) => new Vector2(-inDirection.y, inDirection.x);
-    public static Vector2 ClampMagnitude(Vector2 vector, float maxLength) => vector.sqrMagnitude > maxLength * maxLength ? vector.normalized * maxLength : vector;
     public static Vector2 Min(Vector2 a, Vector2 b) => new Vector2(Mathf.Min(a.x, b.x), Mathf.Min(a.y, b.y));
     public static Vector2 Max(Vector2 a, Vector2 b) => new Vector2(Mathf.Max(a.x, b.x), Mathf.Max(a.y, b.y));
-    public static Vector2 MoveTowards(Vector2 current, Vector2 target, float maxDistanceDelta)
-    {
-      var d = target - current; var m = d.magnitude;
-      return m <= maxDistanceDelta || m == 0f ? target : current + d / m * maxDistanceDelta;
-    }
 
     public static Vector2 operator +(Vector2 a, Vector2 b) => new Vector2(a.x + b.x, a.y + b.y);
     public static Vector2 operator -(Vector2 a, Vector2 b) => new Vector2(a.x - b.x, a.y - b.y);
-    public static Vector2 operator *(Vector2 a, Vector2 b) => new Vector2(a.x * b.x, a.y * b.y);
-    public static Vector2 operator /(Vector2 a, Vector2 b) => new Vector2(a.x / b.x, a.y / b.y);
     public static Vector2 operator -(Vector2 a) => new Vector2(-a.x, -a.y);
     public static Vector2 operator *(Vector2 a, float d) => new Vector2(a.x * d, a.y * d);
-    public static Vector2 operator *(float d, Vector2 a) => new Vector2(a.x * d, a.y * d);
     public static Vector2 operator /(Vector2 a, float d) => new Vector2(a.x / d, a.y / d);
     public static bool operator ==(Vector2 a, Vector2 b) => (a - b).sqrMagnitude < 9.99999944E-11f;
     public static bool operator !=(Vector2 a, Vector2 b) => !(a == b);
@@ -82,24 +65,6 @@ namespace UnityEngine
     public override bool Equals(object obj) => obj is Vector2 v && Equals(v);
     public override int GetHashCode() => HashCode.Combine(x, y);
     public override string ToString() => string.Format(CultureInfo.InvariantCulture, "({0:F1}, {1:F1})", x, y);
-  }
-
-  [Serializable]
-  public struct Vector2Int : IEquatable<Vector2Int>
-  {
-    public int x;
-    public int y;
-
-    public Vector2Int(int x, int y) { this.x = x; this.y = y; }
-
-    public static Vector2Int zero => new Vector2Int(0, 0);
-    public static implicit operator Vector2(Vector2Int v) => new Vector2(v.x, v.y);
-    public static bool operator ==(Vector2Int a, Vector2Int b) => a.x == b.x && a.y == b.y;
-    public static bool operator !=(Vector2Int a, Vector2Int b) => !(a == b);
-    public bool Equals(Vector2Int other) => this == other;
-    public override bool Equals(object obj) => obj is Vector2Int v && Equals(v);
-    public override int GetHashCode() => HashCode.Combine(x, y);
-    public override string ToString() => $"({x}, {y})";
   }
 
   [Serializable]
@@ -116,7 +81,6 @@ namespace UnityEngine
     public static Vector3 one => new Vector3(1f, 1f, 1f);
     public static Vector3 up => new Vector3(0f, 1f, 0f);
     public static Vector3 down => new Vector3(0f, -1f, 0f);
-    public static Vector3 left => new Vector3(-1f, 0f, 0f);
     public static Vector3 right => new Vector3(1f, 0f, 0f);
     public static Vector3 forward => new Vector3(0f, 0f, 1f);
     public static Vector3 back => new Vector3(0f, 0f, -1f);
@@ -125,22 +89,13 @@ namespace UnityEngine
     public float sqrMagnitude => x * x + y * y + z * z;
     public Vector3 normalized { get { var m = magnitude; return m > 1E-05f ? this / m : zero; } }
 
-    public void Set(float newX, float newY, float newZ) { x = newX; y = newY; z = newZ; }
-
     public static float Distance(Vector3 a, Vector3 b) => (a - b).magnitude;
     public static float Dot(Vector3 a, Vector3 b) => a.x * b.x + a.y * b.y + a.z * b.z;
     public static Vector3 Cross(Vector3 a, Vector3 b) => new Vector3(a.y * b.z - a.z * b.y, a.z * b.x - a.x * b.z, a.x * b.y - a.y * b.x);
-    public static Vector3 Lerp(Vector3 a, Vector3 b, float t) { t = Mathf.Clamp01(t); return new Vector3(a.x + (b.x - a.x) * t, a.y + (b.y - a.y) * t, a.z + (b.z - a.z) * t); }
     public static Vector3 Scale(Vector3 a, Vector3 b) => new Vector3(a.x * b.x, a.y * b.y, a.z * b.z);
-    public static Vector3 MoveTowards(Vector3 current, Vector3 target, float maxDistanceDelta)
-    {
-      var d = target - current; var m = d.magnitude;
-      return m <= maxDistanceDelta || m == 0f ? target : current + d / m * maxDistanceDelta;
-    }
 
     public static Vector3 operator +(Vector3 a, Vector3 b) => new Vector3(a.x + b.x, a.y + b.y, a.z + b.z);
     public static Vector3 operator -(Vector3 a, Vector3 b) => new Vector3(a.x - b.x, a.y - b.y, a.z - b.z);
-    public static Vector3 operator -(Vector3 a) => new Vector3(-a.x, -a.y, -a.z);
     public static Vector3 operator *(Vector3 a, float d) => new Vector3(a.x * d, a.y * d, a.z * d);
     public static Vector3 operator *(float d, Vector3 a) => new Vector3(a.x * d, a.y * d, a.z * d);
     public static Vector3 operator /(Vector3 a, float d) => new Vector3(a.x / d, a.y / d, a.z / d);
@@ -164,15 +119,6 @@ namespace UnityEngine
     public Vector4(float x, float y, float z, float w) { this.x = x; this.y = y; this.z = z; this.w = w; }
 
     public static Vector4 zero => new Vector4(0f, 0f, 0f, 0f);
-
-    public static Vector4 operator +(Vector4 a, Vector4 b) => new Vector4(a.x + b.x, a.y + b.y, a.z + b.z, a.w + b.w);
-    public static Vector4 operator -(Vector4 a, Vector4 b) => new Vector4(a.x - b.x, a.y - b.y, a.z - b.z, a.w - b.w);
-    public static Vector4 operator *(Vector4 a, float d) => new Vector4(a.x * d, a.y * d, a.z * d, a.w * d);
-    public static bool operator ==(Vector4 a, Vector4 b) => a.Equals(b);
-    public static bool operator !=(Vector4 a, Vector4 b) => !a.Equals(b);
-    public static implicit operator Vector4(Vector3 v) => new Vector4(v.x, v.y, v.z, 0f);
-    public static implicit operator Vector4(Vector2 v) => new Vector4(v.x, v.y, 0f, 0f);
-    public static implicit operator Vector2(Vector4 v) => new Vector2(v.x, v.y);
 
     public bool Equals(Vector4 other) => x.Equals(other.x) && y.Equals(other.y) && z.Equals(other.z) && w.Equals(other.w);
     public override bool Equals(object obj) => obj is Vector4 v && Equals(v);

@@ -1,18 +1,12 @@
-// Stand-in for UnityEngine.EventSystems' event data classes (AbstractEventData, BaseEventData, PointerEventData, AxisEventData)
+// Stand-in for UnityEngine.EventSystems' event data classes (AbstractEventData, BaseEventData, PointerEventData)
 // and the raycast result they carry.
 using System.Collections.Generic;
 
 namespace UnityEngine.EventSystems
 {
-  public enum MoveDirection { Left = 0, Up = 1, Right = 2, Down = 3, None = 4 }
-
   public abstract class AbstractEventData
   {
     protected bool m_Used;
-
-    public virtual bool used => m_Used;
-
-    public virtual void Reset() => m_Used = false;
 
     public virtual void Use() => m_Used = true;
   }
@@ -22,45 +16,16 @@ namespace UnityEngine.EventSystems
     private readonly EventSystem m_EventSystem;
 
     public BaseEventData(EventSystem eventSystem) { m_EventSystem = eventSystem; }
-
-    public BaseInputModule currentInputModule => m_EventSystem != null ? m_EventSystem.currentInputModule : null;
-
-    public GameObject selectedObject
-    {
-      get => m_EventSystem != null ? m_EventSystem.currentSelectedGameObject : null;
-      set { if (m_EventSystem != null) m_EventSystem.SetSelectedGameObject(value, this); }
-    }
-  }
-
-  public class AxisEventData : BaseEventData
-  {
-    public AxisEventData(EventSystem eventSystem) : base(eventSystem) { moveVector = Vector2.zero; moveDir = MoveDirection.None; }
-
-    public Vector2 moveVector { get; set; }
-    public MoveDirection moveDir { get; set; }
   }
 
   public struct RaycastResult
   {
-    public GameObject gameObject { get; set; }
     public BaseRaycaster module;
-    public float distance;
-    public float index;
-    public int depth;
-    public int sortingLayer;
-    public int sortingOrder;
-    public Vector3 worldPosition;
-    public Vector3 worldNormal;
-    public Vector2 screenPosition;
-    public bool isValid => module != null && gameObject != null;
-    public void Clear() => this = default;
   }
 
   public class PointerEventData : BaseEventData
   {
     public enum InputButton { Left = 0, Right = 1, Middle = 2 }
-
-    public enum FramePressState { Pressed = 0, Released = 1, PressedAndReleased = 2, NotChanged = 3 }
 
     public PointerEventData(EventSystem eventSystem) : base(eventSystem)
     {
@@ -76,14 +41,9 @@ namespace UnityEngine.EventSystems
       dragging = false;
       button = InputButton.Left;
     }
-
-    public List<GameObject> hovered = new List<GameObject>();
-
-    public GameObject pointerEnter { get; set; }
     public GameObject lastPress { get; private set; }
     public GameObject rawPointerPress { get; set; }
     public GameObject pointerDrag { get; set; }
-    public RaycastResult pointerCurrentRaycast { get; set; }
     public RaycastResult pointerPressRaycast { get; set; }
     public bool eligibleForClick { get; set; }
     public int pointerId { get; set; }
@@ -96,8 +56,6 @@ namespace UnityEngine.EventSystems
     public bool useDragThreshold { get; set; }
     public bool dragging { get; set; }
     public InputButton button { get; set; }
-
-    public Camera enterEventCamera => pointerCurrentRaycast.module != null ? pointerCurrentRaycast.module.eventCamera : null;
     public Camera pressEventCamera => pointerPressRaycast.module != null ? pointerPressRaycast.module.eventCamera : null;
 
     private GameObject m_PointerPress;
@@ -112,10 +70,6 @@ namespace UnityEngine.EventSystems
         m_PointerPress = value;
       }
     }
-
-    public bool IsPointerMoving() => delta.sqrMagnitude > 0f;
-
-    public bool IsScrolling() => scrollDelta.sqrMagnitude > 0f;
 
     public override string ToString() => "<b>Position</b>: " + position + "\n<b>delta</b>: " + delta + "\n<b>button</b>: " + button;
   }

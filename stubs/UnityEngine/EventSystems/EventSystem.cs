@@ -18,8 +18,6 @@ namespace UnityEngine.EventSystems
       if (es == null || es.currentSelectedGameObject == null) return;
       ExecuteEvents.Execute(es.currentSelectedGameObject, new BaseEventData(es), ExecuteEvents.updateSelectedHandler);
     }
-
-    public virtual bool IsPointerOverGameObject(int pointerId) => false;
   }
 
   public abstract class PointerInputModule : BaseInputModule { }
@@ -29,7 +27,6 @@ namespace UnityEngine.EventSystems
   public abstract class BaseRaycaster : UIBehaviour
   {
     public abstract Camera eventCamera { get; }
-    public abstract void Raycast(PointerEventData eventData, List<RaycastResult> resultAppendList);
   }
 
   [DisallowMultipleComponent]
@@ -38,7 +35,6 @@ namespace UnityEngine.EventSystems
     private static readonly List<EventSystem> systems = new List<EventSystem>();
 
     [SerializeField] private GameObject m_FirstSelected;
-    [SerializeField] private bool m_sendNavigationEvents = true;
     [SerializeField] private int m_DragThreshold = 10;
 
     private GameObject m_CurrentSelected;
@@ -57,15 +53,10 @@ namespace UnityEngine.EventSystems
         systems.Add(value);
       }
     }
-
-    public bool sendNavigationEvents { get => m_sendNavigationEvents; set => m_sendNavigationEvents = value; }
     public int pixelDragThreshold { get => m_DragThreshold; set => m_DragThreshold = value; }
-    public GameObject firstSelectedGameObject { get => m_FirstSelected; set => m_FirstSelected = value; }
     public GameObject currentSelectedGameObject => m_CurrentSelected;
-    public GameObject lastSelectedGameObject => null;
     public bool alreadySelecting => m_SelectionGuard;
     public BaseInputModule currentInputModule => GetComponent<BaseInputModule>();
-    public bool isFocused => true;
 
     private BaseEventData baseEventDataCache => m_DummyData ?? (m_DummyData = new BaseEventData(this));
 
@@ -92,12 +83,6 @@ namespace UnityEngine.EventSystems
     }
 
     public void SetSelectedGameObject(GameObject selected) => SetSelectedGameObject(selected, baseEventDataCache);
-
-    public bool IsPointerOverGameObject() => false;
-
-    public bool IsPointerOverGameObject(int pointerId) => false;
-
-    public void RaycastAll(PointerEventData eventData, List<RaycastResult> raycastResults) => raycastResults.Clear();
 
     protected override void OnEnable()
     {
@@ -137,9 +122,6 @@ namespace UnityEngine.EventSystems
       if (!(data is T t)) throw new ArgumentException("Invalid type: " + data.GetType() + " passed to event expecting " + typeof(T));
       return t;
     }
-
-    public static EventFunction<IPointerEnterHandler> pointerEnterHandler { get; } = (h, d) => h.OnPointerEnter(ValidateEventData<PointerEventData>(d));
-    public static EventFunction<IPointerExitHandler> pointerExitHandler { get; } = (h, d) => h.OnPointerExit(ValidateEventData<PointerEventData>(d));
     public static EventFunction<IPointerDownHandler> pointerDownHandler { get; } = (h, d) => h.OnPointerDown(ValidateEventData<PointerEventData>(d));
     public static EventFunction<IPointerUpHandler> pointerUpHandler { get; } = (h, d) => h.OnPointerUp(ValidateEventData<PointerEventData>(d));
     public static EventFunction<IPointerClickHandler> pointerClickHandler { get; } = (h, d) => h.OnPointerClick(ValidateEventData<PointerEventData>(d));
@@ -148,13 +130,9 @@ namespace UnityEngine.EventSystems
     public static EventFunction<IDragHandler> dragHandler { get; } = (h, d) => h.OnDrag(ValidateEventData<PointerEventData>(d));
     public static EventFunction<IEndDragHandler> endDragHandler { get; } = (h, d) => h.OnEndDrag(ValidateEventData<PointerEventData>(d));
     public static EventFunction<IDropHandler> dropHandler { get; } = (h, d) => h.OnDrop(ValidateEventData<PointerEventData>(d));
-    public static EventFunction<IScrollHandler> scrollHandler { get; } = (h, d) => h.OnScroll(ValidateEventData<PointerEventData>(d));
     public static EventFunction<IUpdateSelectedHandler> updateSelectedHandler { get; } = (h, d) => h.OnUpdateSelected(d);
     public static EventFunction<ISelectHandler> selectHandler { get; } = (h, d) => h.OnSelect(d);
     public static EventFunction<IDeselectHandler> deselectHandler { get; } = (h, d) => h.OnDeselect(d);
-    public static EventFunction<IMoveHandler> moveHandler { get; } = (h, d) => h.OnMove(ValidateEventData<AxisEventData>(d));
-    public static EventFunction<ISubmitHandler> submitHandler { get; } = (h, d) => h.OnSubmit(d);
-    public static EventFunction<ICancelHandler> cancelHandler { get; } = (h, d) => h.OnCancel(d);
 
     /// <summary>Sends the event to every active handler of that kind on the object; true if there was one. Exceptions are logged.</summary>
     public static bool Execute<T>(GameObject target, BaseEventData eventData, EventFunction<T> functor) where T : IEventSystemHandler

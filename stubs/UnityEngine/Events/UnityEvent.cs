@@ -34,14 +34,6 @@ namespace UnityEngine.Events
 
     [NonSerialized] private readonly List<Delegate> runtimeCalls = new List<Delegate>();
 
-    public int GetPersistentEventCount() => m_PersistentCalls.Count;
-
-    public Object GetPersistentTarget(int index) => m_PersistentCalls[index].target;
-
-    public string GetPersistentMethodName(int index) => m_PersistentCalls[index].methodName;
-
-    public void SetPersistentListenerState(int index, UnityEventCallState state) => m_PersistentCalls[index].callState = state;
-
     /// <summary>Removes the listeners added in code (persistent ones stay, as in Unity).</summary>
     public void RemoveAllListeners()
     {
@@ -158,7 +150,6 @@ namespace UnityEngine.Events
   public class UnityEvent : UnityEventBase
   {
     public void AddListener(UnityAction call) => AddCall(call);
-    public void RemoveListener(UnityAction call) => RemoveCall(call);
     public void Invoke() => InvokeAll(new object[0]);
   }
 
@@ -168,29 +159,5 @@ namespace UnityEngine.Events
     public void AddListener(UnityAction<T0> call) => AddCall(call);
     public void RemoveListener(UnityAction<T0> call) => RemoveCall(call);
     public void Invoke(T0 arg0) => InvokeAll(new object[] { arg0 });
-  }
-
-  [Serializable]
-  public abstract class UnityEvent<T0, T1> : UnityEventBase
-  {
-    public void AddListener(UnityAction<T0, T1> call) => AddCall(call);
-    public void RemoveListener(UnityAction<T0, T1> call) => RemoveCall(call);
-    public void Invoke(T0 arg0, T1 arg1) => InvokeAll(new object[] { arg0, arg1 });
-  }
-
-  [Serializable]
-  public abstract class UnityEvent<T0, T1, T2> : UnityEventBase
-  {
-    public void AddListener(UnityAction<T0, T1, T2> call) => AddCall(call);
-    public void RemoveListener(UnityAction<T0, T1, T2> call) => RemoveCall(call);
-    public void Invoke(T0 arg0, T1 arg1, T2 arg2) => InvokeAll(new object[] { arg0, arg1, arg2 });
-  }
-
-  [Serializable]
-  public abstract class UnityEvent<T0, T1, T2, T3> : UnityEventBase
-  {
-    public void AddListener(UnityAction<T0, T1, T2, T3> call) => AddCall(call);
-    public void RemoveListener(UnityAction<T0, T1, T2, T3> call) => RemoveCall(call);
-    public void Invoke(T0 arg0, T1 arg1, T2 arg2, T3 arg3) => InvokeAll(new object[] { arg0, arg1, arg2, arg3 });
   }
 }

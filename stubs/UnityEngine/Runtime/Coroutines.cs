@@ -1,5 +1,5 @@
 // Stand-in for Unity's coroutine scheduler: runs IEnumerator routines of MonoBehaviours frame by frame as their yields say
-// (null, WaitForSeconds, WaitForSecondsRealtime, WaitForEndOfFrame, WaitForFixedUpdate, WaitUntil/WaitWhile and other
+// (null, WaitForSeconds, WaitForEndOfFrame, WaitUntil and other
 // CustomYieldInstructions, AsyncOperation, Coroutine, nested IEnumerator).
 using System;
 using System.Collections;
@@ -73,7 +73,6 @@ namespace UnityEngine
     private object waitingFor;
     private int resumeFrame;
     private float resumeTime;
-    private float resumeRealtime;
     internal bool WaitsForEndOfFrame;
     internal bool Done;
 
@@ -96,7 +95,6 @@ namespace UnityEngine
       switch (waitingFor)
       {
         case WaitForSeconds w: return Time.time >= resumeTime;
-        case WaitForSecondsRealtime w: return Time.realtimeSinceStartup >= resumeRealtime;
         case CustomYieldInstruction y: return !y.keepWaiting;
         case AsyncOperation op: return op.isDone;
         case Coroutine other: return other.Done;
@@ -137,7 +135,6 @@ namespace UnityEngine
         switch (current)
         {
           case WaitForSeconds w: resumeTime = Time.time + w.seconds; return;
-          case WaitForSecondsRealtime w: resumeRealtime = Time.realtimeSinceStartup + w.waitTime; return;
           case WaitForEndOfFrame _: WaitsForEndOfFrame = true; return;
           case CustomYieldInstruction y: if (y.keepWaiting) return; continue;
           case AsyncOperation op: if (op.isDone) { resumeFrame = Time.frameCount + 1; waitingFor = null; } return;
@@ -157,8 +154,6 @@ namespace UnityEngine
 
   public sealed class WaitForEndOfFrame : YieldInstruction { }
 
-  public sealed class WaitForFixedUpdate : YieldInstruction { }
-
   public abstract class CustomYieldInstruction : IEnumerator
   {
     public abstract bool keepWaiting { get; }
@@ -174,68 +169,22 @@ namespace UnityEngine
     public override bool keepWaiting => !predicate();
   }
 
-  public sealed class WaitWhile : CustomYieldInstruction
-  {
-    private readonly Func<bool> predicate;
-    public WaitWhile(Func<bool> predicate) { this.predicate = predicate; }
-    public override bool keepWaiting => predicate();
-  }
-
-  public class WaitForSecondsRealtime : CustomYieldInstruction
-  {
-    private float endTime = -1f;
-    public float waitTime { get; set; }
-    public WaitForSecondsRealtime(float time) { waitTime = time; }
-    public override bool keepWaiting
-    {
-      get
-      {
-        if (endTime < 0f) endTime = Time.realtimeSinceStartup + waitTime;
-        if (Time.realtimeSinceStartup < endTime) return true;
-        endTime = -1f;
-        return false;
-      }
-    }
-  }
-
-  /// <summary>An operation that finishes in a later frame; isDone turns true when it has, and completed is raised then.
-  /// Stand-ins that make one (scene loads, asset loads, authorization) call Finish/SetProgress.</summary>
+  /// <summary>An operation that finishes in a later frame; isDone turns true when it has.
+  /// Stand-ins that make one (scene loads, asset loads, authorization) call Finish.</summary>
   public class AsyncOperation : YieldInstruction
   {
     private bool done;
-    private float progressValue;
-    private Action<AsyncOperation> completedHandlers;
 
     public bool isDone => done;
 
-    public float progress => done ? 1f : progressValue;
-
-    public int priority { get; set; }
-
-    /// <summary>When false, a scene load stops at progress 0.9 and does not finish until it is set true again.</summary>
+    /// <summary>When false, a scene load waits and does not finish until it is set true again.</summary>
     public bool allowSceneActivation { get; set; } = true;
 
-    public event Action<AsyncOperation> completed
-    {
-      add
-      {
-        if (done) value(this);
-        else completedHandlers += value;
-      }
-      remove => completedHandlers -= value;
-    }
-
-    /// <summary>Marks the operation finished and raises completed.</summary>
+    /// <summary>Marks the operation finished.</summary>
     public void Finish()
     {
       if (done) return;
       done = true;
-      progressValue = 1f;
-      var handlers = completedHandlers;
-      completedHandlers = null;
-      handlers?.Invoke(this);
     }
-
-    public void SetProgress(float value) => progressValue = value;
   }
 }

@@ -6,7 +6,7 @@
 //   Engine.RunFrames(n), Engine.RunUntil(condition, maxFrames)
 //   Engine.Run(TextReader input)           the start program's loop: frames paced in real time, one input line at a time (InputDriver), until
 //                                          the input ends or Engine.RequestQuit() (Application.Quit calls it)
-//   Engine.RequestQuit(), Engine.QuitRequested, Engine.Quitting (event)
+//   Engine.RequestQuit(), Engine.Quitting (event)
 //   Engine.Reset()                          empties the world between tests
 //   Engine.NewPrefab(name, types) / MakePrefab(obj)   objects kept out of the scene (prefab assets) for builders to hand to Instantiate
 //   Engine.SendMessage(component, name, args) / FindMessage(type, name)   call a Unity message method found by name
@@ -56,9 +56,6 @@ namespace UnityEngine.Runtime
 
     /// <summary>Frames per second the start program's loop aims at.</summary>
     public static int TargetFrameRate { get; set; } = 60;
-
-    /// <summary>True once Application.Quit (RequestQuit) was called.</summary>
-    public static bool QuitRequested => quitRequested;
 
     /// <summary>Raised once when the loop ends on a quit request, after OnApplicationQuit was sent.</summary>
     public static event Action Quitting;
@@ -194,19 +191,6 @@ namespace UnityEngine.Runtime
       prefabDepth++;
       try { return new GameObject(name, components); }
       finally { prefabDepth--; }
-    }
-
-    /// <summary>Moves a root object (with its children) out of the scene into the prefab store and returns it.</summary>
-    public static T MakePrefab<T>(T obj) where T : Object
-    {
-      var go = obj as GameObject ?? (obj as Component)?.gameObject;
-      if (go == null) return obj;
-      go.transform.SetParent(null, false);
-      go.sceneData.roots.Remove(go);
-      foreach (var g in go.SelfAndDescendants(true)) g.sceneData = assetStore;
-      assetStore.roots.Add(go);
-      RefreshHierarchy(go);
-      return obj;
     }
 
     // ---------------------------------------------------------------- messages

@@ -57,9 +57,6 @@ namespace UnityEngine.Runtime
     /// <summary>The file dialog stand-in calls this: the next input line goes to the callback instead of to a component.</summary>
     public static void AwaitLine(Action<string> callback) => awaiting = callback;
 
-    /// <summary>Withdraws the request made by AwaitLine.</summary>
-    public static void CancelAwait() => awaiting = null;
-
     /// <summary>Work of other stand-ins that a line may have started (e.g. web requests under way), which the next line waits for.</summary>
     private static readonly List<Func<bool>> pendingWork = new List<Func<bool>>();
 

@@ -11,8 +11,6 @@ namespace UnityEngine.SceneManagement
 {
   public enum LoadSceneMode { Single = 0, Additive = 1 }
 
-  public enum UnloadSceneOptions { None = 0, UnloadAllEmbeddedSceneObjects = 1 }
-
   public struct Scene : IEquatable<Scene>
   {
     internal readonly SceneData data;
@@ -21,23 +19,9 @@ namespace UnityEngine.SceneManagement
 
     public int handle => data?.handle ?? 0;
     public string name => data?.name;
-    public string path => data?.path;
-    public int buildIndex => data?.buildIndex ?? -1;
     public bool isLoaded => data != null && data.isLoaded;
-    public bool IsValid() => data != null;
-    public int rootCount => data == null ? 0 : data.roots.Count(g => !g.destroyed);
-    public bool isDirty => false;
 
     public GameObject[] GetRootGameObjects() => data == null ? new GameObject[0] : data.roots.Where(g => !g.destroyed).ToArray();
-
-    public void GetRootGameObjects(List<GameObject> rootGameObjects)
-    {
-      rootGameObjects.Clear();
-      rootGameObjects.AddRange(GetRootGameObjects());
-    }
-
-    public static bool operator ==(Scene a, Scene b) => a.data == b.data;
-    public static bool operator !=(Scene a, Scene b) => a.data != b.data;
     public bool Equals(Scene other) => data == other.data;
     public override bool Equals(object obj) => obj is Scene s && Equals(s);
     public override int GetHashCode() => handle;
@@ -61,8 +45,6 @@ namespace UnityEngine.SceneManagement
       }
     }
 
-    public static bool Contains(string name) { lock (builders) return builders.ContainsKey(name); }
-
     public static IReadOnlyList<string> Names { get { lock (builders) return order.ToArray(); } }
 
     public static void Clear() { lock (builders) { builders.Clear(); order.Clear(); } }
@@ -75,8 +57,6 @@ namespace UnityEngine.SceneManagement
         return builders.TryGetValue(name, out build);
       }
     }
-
-    internal static string NameAt(int index) { lock (builders) return index >= 0 && index < order.Count ? order[index] : null; }
   }
 
   public static class SceneManager
@@ -96,21 +76,11 @@ namespace UnityEngine.SceneManagement
     public static event UnityAction<Scene, Scene> activeSceneChanged;
 
     public static int sceneCount => Engine.loadedScenes.Count;
-    public static int sceneCountInBuildSettings => SceneBuilders.Names.Count;
 
     public static Scene GetActiveScene()
     {
       if (Engine.activeScene == null) { var _ = Engine.CurrentSceneForNew; }
       return new Scene(Engine.activeScene);
-    }
-
-    public static bool SetActiveScene(Scene scene)
-    {
-      if (scene.data == null || !scene.data.isLoaded) return false;
-      var old = Engine.activeScene;
-      Engine.activeScene = scene.data;
-      activeSceneChanged?.Invoke(new Scene(old), scene);
-      return true;
     }
 
     public static Scene GetSceneAt(int index) => new Scene(Engine.loadedScenes[index]);
@@ -124,22 +94,12 @@ namespace UnityEngine.SceneManagement
       return p != null ? new Scene(p.data) : default;
     }
 
-    public static Scene GetSceneByBuildIndex(int index) => GetSceneByName(SceneBuilders.NameAt(index));
-
     public static void LoadScene(string sceneName) => LoadScene(sceneName, LoadSceneMode.Single);
 
     /// <summary>Loads the scene at the start of the next frame.</summary>
     public static void LoadScene(string sceneName, LoadSceneMode mode) => Queue(sceneName, mode);
 
-    public static void LoadScene(int sceneBuildIndex) => LoadScene(SceneBuilders.NameAt(sceneBuildIndex));
-
-    public static void LoadScene(int sceneBuildIndex, LoadSceneMode mode) => LoadScene(SceneBuilders.NameAt(sceneBuildIndex), mode);
-
-    public static AsyncOperation LoadSceneAsync(string sceneName) => LoadSceneAsync(sceneName, LoadSceneMode.Single);
-
     public static AsyncOperation LoadSceneAsync(string sceneName, LoadSceneMode mode) => Queue(sceneName, mode);
-
-    public static AsyncOperation LoadSceneAsync(int sceneBuildIndex, LoadSceneMode mode = LoadSceneMode.Single) => Queue(SceneBuilders.NameAt(sceneBuildIndex), mode);
 
     private static AsyncOperation Queue(string sceneName, LoadSceneMode mode)
     {
@@ -159,17 +119,6 @@ namespace UnityEngine.SceneManagement
       return p.op;
     }
 
-    public static AsyncOperation UnloadSceneAsync(string sceneName) => UnloadSceneAsync(GetSceneByName(sceneName));
-
-    public static AsyncOperation UnloadSceneAsync(Scene scene)
-    {
-      if (scene.data == null || !scene.data.isLoaded) return null;
-      Unload(scene.data);
-      var op = new AsyncOperation();
-      op.Finish();
-      return op;
-    }
-
     private static void Unload(SceneData data)
     {
       foreach (var root in data.roots.ToArray()) if (!root.destroyed) root.DestroyNow();
@@ -186,11 +135,7 @@ namespace UnityEngine.SceneManagement
       {
         var p = pending.FirstOrDefault();
         if (p == null) return;
-        if (!p.op.allowSceneActivation)
-        {
-          p.op.SetProgress(0.9f);
-          return;
-        }
+        if (!p.op.allowSceneActivation) return;
         pending.Remove(p);
         Load(p);
       }

@@ -16,18 +16,10 @@ namespace UnityEngine
     [SerializeField] private RenderMode m_RenderMode = RenderMode.ScreenSpaceOverlay;
     [SerializeField] private float m_ScaleFactor = 1f;
     [SerializeField] private float m_ReferencePixelsPerUnit = 100f;
-    [SerializeField] private bool m_PixelPerfect;
-    [SerializeField] private int m_SortingOrder;
-    [SerializeField] private bool m_OverrideSorting;
 
     public RenderMode renderMode { get => m_RenderMode; set => m_RenderMode = value; }
     public float scaleFactor { get => m_ScaleFactor; set { m_ScaleFactor = value <= 0f ? 1f : value; FitToScreen(); } }
     public float referencePixelsPerUnit { get => m_ReferencePixelsPerUnit; set => m_ReferencePixelsPerUnit = value; }
-    public bool pixelPerfect { get => m_PixelPerfect; set => m_PixelPerfect = value; }
-    public int sortingOrder { get => m_SortingOrder; set => m_SortingOrder = value; }
-    public bool overrideSorting { get => m_OverrideSorting; set => m_OverrideSorting = value; }
-    public Camera worldCamera { get; set; }
-    public float planeDistance { get; set; } = 100f;
 
     public bool isRootCanvas
     {
@@ -38,19 +30,6 @@ namespace UnityEngine
         return true;
       }
     }
-
-    public Canvas rootCanvas
-    {
-      get
-      {
-        var root = this;
-        for (var t = transform.parent; t != null; t = t.parent)
-          if (t.GetComponent<Canvas>() is Canvas c) root = c;
-        return root;
-      }
-    }
-
-    public Rect pixelRect => new Rect(0f, 0f, Screen.width, Screen.height);
 
     /// <summary>Runs the pending layout and graphic rebuilds now.</summary>
     public static void ForceUpdateCanvases() => UI.CanvasUpdateRegistry.PerformUpdate();
@@ -87,9 +66,6 @@ namespace UnityEngine
     private Texture textureValue;
 
     public bool cull { get; set; }
-    public bool hasMoved => false;
-    public int absoluteDepth => -1;
-    public bool cullTransparentMesh { get; set; }
     public int materialCount { get => materials.Length; set => Array.Resize(ref materials, Math.Max(0, value)); }
 
     /// <summary>Keeps a copy of the mesh to draw.</summary>
@@ -107,29 +83,12 @@ namespace UnityEngine
     public void SetColor(Color color) => colorValue = color;
     public Color GetColor() => colorValue;
     public void SetAlpha(float alpha) => colorValue.a = alpha;
-    public float GetAlpha() => colorValue.a;
-    public float GetInheritedAlpha() => colorValue.a;
 
     public void SetMaterial(Material material, int index)
     {
       if (index >= materials.Length) materialCount = index + 1;
       materials[index] = material;
     }
-
-    public void SetMaterial(Material material, Texture texture)
-    {
-      SetMaterial(material, 0);
-      SetTexture(texture);
-    }
-
-    public Material GetMaterial() => materials.Length > 0 ? materials[0] : null;
-    public Material GetMaterial(int index) => index < materials.Length ? materials[index] : null;
     public void SetTexture(Texture texture) => textureValue = texture;
-
-    /// <summary>The texture last set (what the mesh's UVs point into).</summary>
-    public Texture GetTexture() => textureValue;
-
-    public void EnableRectClipping(Rect rect) { }
-    public void DisableRectClipping() { }
   }
 }

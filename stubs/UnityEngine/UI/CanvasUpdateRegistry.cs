@@ -7,12 +7,9 @@ namespace UnityEngine.UI
 {
   public class CanvasUpdateRegistry
   {
-    private static readonly CanvasUpdateRegistry s_Instance = new CanvasUpdateRegistry();
     private static readonly List<ICanvasElement> layoutQueue = new List<ICanvasElement>();
     private static readonly List<ICanvasElement> graphicQueue = new List<ICanvasElement>();
     private static bool performing;
-
-    public static CanvasUpdateRegistry instance => s_Instance;
 
     /// <summary>What Graphic.SetLayoutDirty calls: LayoutRebuilder.MarkLayoutForRebuild.</summary>
     public static Action<RectTransform> layoutDirtyHandler = LayoutRebuilder.MarkLayoutForRebuild;
@@ -21,8 +18,6 @@ namespace UnityEngine.UI
     {
       if (rect != null) layoutDirtyHandler?.Invoke(rect);
     }
-
-    public static bool RegisterCanvasElementForLayoutRebuild(ICanvasElement element) => TryRegisterCanvasElementForLayoutRebuild(element);
 
     public static bool TryRegisterCanvasElementForLayoutRebuild(ICanvasElement element)
     {
@@ -46,10 +41,6 @@ namespace UnityEngine.UI
       layoutQueue.Remove(element);
       graphicQueue.Remove(element);
     }
-
-    public static bool IsRebuildingLayout() => performing;
-
-    public static bool IsRebuildingGraphics() => performing;
 
     private static bool Valid(ICanvasElement e) => e != null && !e.IsDestroyed() && (!(e is Object o) || o);
 

@@ -99,8 +99,6 @@ namespace UnityEngine.UI
 
     public virtual Texture mainTexture => s_WhiteTexture;
 
-    public int depth => -1;
-
     public virtual void SetAllDirty()
     {
       SetLayoutDirty();
@@ -216,12 +214,6 @@ namespace UnityEngine.UI
     /// <summary>The rectangle of the RectTransform (no pixel snapping: the stand-in's canvases are not pixel perfect).</summary>
     public Rect GetPixelAdjustedRect() => rectTransform != null ? rectTransform.rect : Rect.zero;
 
-    public Vector2 PixelAdjustPoint(Vector2 point) => point;
-
-    public virtual void SetNativeSize() { }
-
-    public virtual bool Raycast(Vector2 sp, Camera eventCamera) => isActiveAndEnabled;
-
     public virtual void CrossFadeColor(Color targetColor, float duration, bool ignoreTimeScale, bool useAlpha) => CrossFadeColor(targetColor, duration, ignoreTimeScale, useAlpha, true);
 
     public virtual void CrossFadeColor(Color targetColor, float duration, bool ignoreTimeScale, bool useAlpha, bool useRGB)
@@ -240,27 +232,5 @@ namespace UnityEngine.UI
 
   public abstract class MaskableGraphic : Graphic
   {
-    [SerializeField] private bool m_Maskable = true;
-
-    public bool maskable
-    {
-      get => m_Maskable;
-      set
-      {
-        if (m_Maskable == value) return;
-        m_Maskable = value;
-        SetMaterialDirty();
-      }
-    }
-
-    public virtual Material GetModifiedMaterial(Material baseMaterial) => baseMaterial;
-
-    public virtual void RecalculateClipping() { }
-
-    public virtual void RecalculateMasking() { }
-
-    public virtual void SetClipRect(Rect clipRect, bool validRect) { }
-
-    public virtual void Cull(Rect clipRect, bool validRect) { }
   }
 }

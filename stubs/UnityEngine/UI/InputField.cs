@@ -78,16 +78,6 @@ namespace UnityEngine.UI
 
     public bool multiLine => m_LineType != LineType.SingleLine;
 
-    public int characterLimit
-    {
-      get => m_CharacterLimit;
-      set
-      {
-        m_CharacterLimit = Math.Max(0, value);
-        if (m_CharacterLimit > 0 && m_Text.Length > m_CharacterLimit) text = m_Text.Substring(0, m_CharacterLimit);
-      }
-    }
-
     public SubmitEvent onEndEdit { get => m_OnEndEdit; set => m_OnEndEdit = value; }
 
     public OnChangeEvent onValueChanged { get => m_OnValueChanged; set => m_OnValueChanged = value; }

@@ -28,7 +28,6 @@ namespace UnityEngine
     }
 
     public int left { get => m_Left; set => m_Left = value; }
-    public int right { get => m_Right; set => m_Right = value; }
     public int top { get => m_Top; set => m_Top = value; }
     public int bottom { get => m_Bottom; set => m_Bottom = value; }
     public int horizontal => m_Left + m_Right;
@@ -193,8 +192,6 @@ namespace UnityEngine.UI
 
     protected LayoutGroup() { }
 
-    public RectOffset padding { get => m_Padding; set { m_Padding = value; SetDirty(); } }
-
     public TextAnchor childAlignment
     {
       get => m_ChildAlignment;
@@ -300,12 +297,6 @@ namespace UnityEngine.UI
     [SerializeField] protected bool m_ChildForceExpandHeight = true;
     [SerializeField] protected bool m_ChildControlWidth = true;
     [SerializeField] protected bool m_ChildControlHeight = true;
-
-    public float spacing { get => m_Spacing; set { m_Spacing = value; SetDirty(); } }
-    public bool childForceExpandWidth { get => m_ChildForceExpandWidth; set { m_ChildForceExpandWidth = value; SetDirty(); } }
-    public bool childForceExpandHeight { get => m_ChildForceExpandHeight; set { m_ChildForceExpandHeight = value; SetDirty(); } }
-    public bool childControlWidth { get => m_ChildControlWidth; set { m_ChildControlWidth = value; SetDirty(); } }
-    public bool childControlHeight { get => m_ChildControlHeight; set { m_ChildControlHeight = value; SetDirty(); } }
 
     private void GetChildSizes(RectTransform child, int axis, bool controlSize, bool forceExpand, out float min, out float preferred, out float flexible)
     {

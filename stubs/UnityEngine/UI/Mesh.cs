@@ -15,11 +15,6 @@ namespace UnityEngine
 
     public Vector3[] vertices { get => (Vector3[])verticesValue.Clone(); set => verticesValue = (Vector3[])(value ?? Array.Empty<Vector3>()).Clone(); }
     public Color32[] colors32 { get => (Color32[])colorsValue.Clone(); set => colorsValue = (Color32[])(value ?? Array.Empty<Color32>()).Clone(); }
-    public Color[] colors
-    {
-      get => Array.ConvertAll(colorsValue, c => (Color)c);
-      set => colorsValue = Array.ConvertAll(value ?? Array.Empty<Color>(), c => (Color32)c);
-    }
     public Vector2[] uv { get => (Vector2[])uvValue.Clone(); set => uvValue = (Vector2[])(value ?? Array.Empty<Vector2>()).Clone(); }
     public Vector3[] normals { get => (Vector3[])normalsValue.Clone(); set => normalsValue = (Vector3[])(value ?? Array.Empty<Vector3>()).Clone(); }
     public Vector4[] tangents { get => (Vector4[])tangentsValue.Clone(); set => tangentsValue = (Vector4[])(value ?? Array.Empty<Vector4>()).Clone(); }
@@ -42,28 +37,5 @@ namespace UnityEngine
     public void SetNormals(List<Vector3> inNormals) => normalsValue = inNormals.ToArray();
     public void SetTangents(List<Vector4> inTangents) => tangentsValue = inTangents.ToArray();
     public void SetTriangles(List<int> inTriangles, int submesh) => trianglesValue = inTriangles.ToArray();
-    public void SetTriangles(int[] inTriangles, int submesh) => trianglesValue = (int[])inTriangles.Clone();
-    public void RecalculateBounds() { }
-  }
-
-  [Serializable]
-  public struct UIVertex
-  {
-    public Vector3 position;
-    public Vector3 normal;
-    public Vector4 tangent;
-    public Color32 color;
-    public Vector2 uv0;
-    public Vector2 uv1;
-    public Vector2 uv2;
-    public Vector2 uv3;
-
-    public static UIVertex simpleVert = new UIVertex
-    {
-      position = Vector3.zero,
-      normal = Vector3.back,
-      tangent = new Vector4(1f, 0f, 0f, -1f),
-      color = new Color32(255, 255, 255, 255),
-    };
   }
 }

@@ -24,8 +24,5 @@ namespace UnityEngine
   [Serializable]
   public struct LayerMask
   {
-    [SerializeField] private int m_Mask;
-
-    public int value { get => m_Mask; set => m_Mask = value; }
   }
 }

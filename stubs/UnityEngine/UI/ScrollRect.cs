@@ -27,11 +27,8 @@ namespace UnityEngine.UI
 
     public RectTransform content { get => m_Content; set => m_Content = value; }
     public RectTransform viewport { get => m_Viewport; set => m_Viewport = value; }
-    public ScrollRectEvent onValueChanged { get => m_OnValueChanged; set => m_OnValueChanged = value; }
 
     public Vector2 velocity { get => m_Velocity; set => m_Velocity = value; }
-
-    public void StopMovement() => m_Velocity = Vector2.zero;
 
     protected RectTransform viewRect => m_Viewport != null ? m_Viewport : (RectTransform)transform;
 

@@ -76,14 +76,9 @@ namespace UnityEngine.UI
 
     [NonSerialized] private bool hasSelection;
 
-    /// <summary>The active selectables (navigation looks among them).</summary>
-    public static List<Selectable> allSelectables => s_Selectables;
-
     public Navigation navigation { get => m_Navigation; set { m_Navigation = value; } }
 
     public ColorBlock colors { get => m_Colors; set { m_Colors = value; OnSetProperty(); } }
-
-    public Graphic targetGraphic { get => m_TargetGraphic; set { m_TargetGraphic = value; OnSetProperty(); } }
 
     public Image image { get => m_TargetGraphic as Image; set { m_TargetGraphic = value; OnSetProperty(); } }
 

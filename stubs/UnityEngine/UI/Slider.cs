@@ -18,23 +18,10 @@ namespace UnityEngine.UI
 
     protected Slider() { }
 
-    public float minValue { get => m_MinValue; set { if (m_MinValue == value) return; m_MinValue = value; Set(m_Value, true); } }
-
-    public float maxValue { get => m_MaxValue; set { if (m_MaxValue == value) return; m_MaxValue = value; Set(m_Value, true); } }
-
-    public bool wholeNumbers { get => m_WholeNumbers; set { if (m_WholeNumbers == value) return; m_WholeNumbers = value; Set(m_Value, true); } }
-
     public virtual float value
     {
       get => m_WholeNumbers ? Mathf.Round(m_Value) : m_Value;
       set => Set(value, true);
-    }
-
-    /// <summary>The value as a fraction of the range (0 when the range is empty).</summary>
-    public float normalizedValue
-    {
-      get => Mathf.Approximately(m_MinValue, m_MaxValue) ? 0f : Mathf.InverseLerp(m_MinValue, m_MaxValue, value);
-      set => this.value = Mathf.Lerp(m_MinValue, m_MaxValue, value);
     }
 
     public SliderEvent onValueChanged { get => m_OnValueChanged; set => m_OnValueChanged = value; }
