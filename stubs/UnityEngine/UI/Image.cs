@@ -146,18 +146,5 @@ namespace UnityEngine.UI
         return m_Material != null && m_Material.mainTexture != null ? m_Material.mainTexture : s_WhiteTexture;
       }
     }
-
-    protected override void OnPopulateMesh(VertexHelper vh)
-    {
-      vh.Clear();
-      var r = GetPixelAdjustedRect();
-      var c = (Color32)color;
-      vh.AddVert(new Vector3(r.xMin, r.yMin), c, new Vector2(0f, 0f));
-      vh.AddVert(new Vector3(r.xMin, r.yMax), c, new Vector2(0f, 1f));
-      vh.AddVert(new Vector3(r.xMax, r.yMax), c, new Vector2(1f, 1f));
-      vh.AddVert(new Vector3(r.xMax, r.yMin), c, new Vector2(1f, 0f));
-      vh.AddTriangle(0, 1, 2);
-      vh.AddTriangle(2, 3, 0);
-    }
   }
 }
