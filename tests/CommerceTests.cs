@@ -541,6 +541,9 @@ namespace Tests
       var month = Field<TableDataGroup>(stats, "monthTable").GetViewElementsList().Select(e => e.Data).OfType<SalesGraph.SalesMonth>().Single();
       Assert.Equal((10, 4, 2.5), (month.Demos, month.Purchases, month.Revenue));
       Assert.Equal(new object[] { month }, Tables(stats)[0]);
+      // Each earlier month of sales is paid at its end, with the month's money.
+      Assert.Equal(new[] { (new DateTime(2024, 5, 31, 23, 59, 59), 0.5), (new DateTime(2024, 3, 31, 23, 59, 59), 2.5) },
+        Tables(stats)[1].Cast<Payment>().Select(p => (p.dateTime, p.money)));
       Assert.Equal("march 2024", Field<Text>(stats, "monthLabel").text);
       Assert.Equal(new[] { 1f, 0f, 0.2f }, items.Skip(2).Take(3).Select(item => Field<Image>(item, "image").fillAmount));
       Assert.Equal(10, items.Count(item => Field<Image>(item, "image").fillAmount == 0f));
@@ -734,24 +737,36 @@ namespace Tests
         Settle();
       }
       NodeRow(Nodes(teacher, "Topic").Single().Id.ToString()).ButtonSelect();
-      var midi = Path.Combine(dir, "Scales.mid");
-      File.WriteAllBytes(midi, SongMidi);
+      var midis = new[] { "Scales", "Chords" }.Select(name => Path.Combine(dir, name + ".mid")).ToArray();
+      foreach (var midi in midis) File.WriteAllBytes(midi, SongMidi);
 
       // No editor of an earlier test blocks the screen while the dialog is open.
       Component_MnkEditor.MnkEditorFileDialog.ChangeBlockerState = null;
       In<TreeEditor>().GetComponentsInChildren<ClassesEditor>().Single().AddLessons();
-      InputDriver.Execute(midi);
-      Until(() => Nodes(teacher, "Lesson").Count == 1);
+      InputDriver.Execute(string.Join(";", midis));
+      Until(() => Nodes(teacher, "Lesson").Count == 2);
       Settle();
 
-      var song = Store.Locked(() => Store.Contents.Single(c => c.OwnerId == teacher.Id && c.Lesson));
-      Assert.Equal("Asha", Package(song.File).MetaData.Artist);
+      var songs = Store.Locked(() => Store.Contents.Where(c => c.OwnerId == teacher.Id && c.Lesson).OrderBy(c => c.Id).ToList());
+      Assert.All(songs, song => Assert.Equal("Asha", Package(song.File).MetaData.Artist));
 
       // The lesson opened (its song list filled) and renamed: the edit reaches the server.
-      var lesson = Nodes(teacher, "Lesson").Single();
-      NodeRow(lesson.Id.ToString()).ButtonSelect();
+      var lessons = Nodes(teacher, "Lesson");
+      NodeRow(lessons[0].Id.ToString()).ButtonSelect();
       Type(Field<InputField>(In<TreeEditor>().GetComponentsInChildren<ClassesEditor>().Single(), "nameInputfield"), "Scales lesson");
-      Until(() => lesson.Title == "Scales lesson");
+      Until(() => lessons[0].Title == "Scales lesson");
+
+      // Each lesson, the second opened after the first, takes the other's song from the autocomplete.
+      foreach (var (lesson, song) in lessons.Zip(Enumerable.Reverse(songs)))
+      {
+        NodeRow(lesson.Id.ToString()).ButtonSelect();
+        Settle();
+        InputDriver.Execute("Click PickSong/Field/Input");
+        InputDriver.Execute("Type " + song.SongName.Substring(0, 2));
+        InputDriver.Execute("Click ItemTemplate(Clone)");
+        Settle();
+      }
+      Assert.Equal(songs.Select(s => s.Id).Reverse(), Nodes(teacher, "Lesson").Select(l => l.SongId));
     }
   }
 }

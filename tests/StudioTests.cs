@@ -117,11 +117,14 @@ namespace Tests
       // Edited and saved: the package goes up to the server.
       Line("Click Lyricist");
       Line("Type Gulzar");
+      Line("Click Genre");
+      Line("Click Item 5: Film");
       Line("Click saveButton");
       Line("Click YesButton");
       Assert.Equal("Save success", BoxTitle);
       Line("Click YesButton");
-      Assert.Equal("Gulzar", SongPackage.Open(new ZipReader(song.File, dir)).MetaData.Lyricist);
+      var saved = SongPackage.Open(new ZipReader(song.File, dir)).MetaData;
+      Assert.Equal(("Gulzar", "Film"), (saved.Lyricist, saved.Genre));
 
       // An album, with a genre and a language of the server's lists.
       Line("ContentEditTab.ButtonGotoContents");

@@ -60,7 +60,9 @@ namespace Component_Commerce {
 			paymentsTable.Changed += delegate { scroller.verticalNormalizedPosition = 1; };
 			// Both tables show in the tab's scroll list, the month's row above the payments.
 			var tableScroll = GetComponent<StudioScrollController>();
-			monthTable.RequestUpdateScroll = paymentsTable.RequestUpdateScroll = delegate { tableScroll.Load(monthTable.GetViewElementsList().Concat(paymentsTable.GetViewElementsList()).ToList()); };
+			monthTable.RequestUpdateScroll = paymentsTable.RequestUpdateScroll = delegate {
+				tableScroll.Load(monthTable.GetViewElementsList().Concat(paymentsTable.GetViewElementsList()).ToList());
+			};
 
 			salesWidget.Initialize();
 			salesWidget.Changed += OnSalesWidgetChanged;

@@ -348,7 +348,8 @@ namespace Component_Commerce
                             CreateTree();
                             currentSelectedNodeId = "";
                             // The editor gets the node as the reloaded tree holds it, not the copy sent.
-                            treeEditor.OpenEditor((TreeObject)currentTreeNodesList.First(b => !b.isCreateButton && ((TreeObject)b.Data).id == newNode.id).Data);
+                            treeEditor.OpenEditor((TreeObject)currentTreeNodesList
+                                .First(b => !b.isCreateButton && ((TreeObject)b.Data).id == newNode.id).Data);
                         }
                     }, true);
                 },

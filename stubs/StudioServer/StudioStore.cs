@@ -157,7 +157,7 @@ namespace StudioServer
         public static StudioStore CreateSeeded()
         {
             var store = new StudioStore();
-            store.Genres.AddRange(new[] { "Pop", "Rock", "Jazz", "Classical", "Folk", "Film" });
+            store.Genres.AddRange(new[] { "Pop", "Rock", "Jazz", "Classical", "Folk", "Film", "Other" });
             store.Languages.AddRange(new[] { "English", "Hindi", "Spanish", "Tamil", "Japanese" });
             store.Tags.AddRange(new[] { "Beginner", "Intermediate", "Advanced", "Duet", "Instrumental" });
             store.TermsPages.AddRange(new[]
@@ -1111,7 +1111,7 @@ namespace StudioServer
             }
         }
 
-        /// <summary>Sales per month from the approved contents' purchases (0.50 each) and borrows (0.05 each).</summary>
+        /// <summary>Sales per month from the approved contents' purchases (0.50 each) and borrows (0.05 each), and the payments of the months before this one.</summary>
         public Reply Stats(Account caller, string email)
         {
             lock (gate)
@@ -1128,7 +1128,16 @@ namespace StudioServer
                     };
                 }).ToList();
 
-                return Reply.Ok(new Dictionary<string, object> { ["Sales"] = sales, ["Payments"] = new List<object>() });
+                // Each month's sales are paid at its end: one payment for every month of sales before this one.
+                var payments = sales.Cast<Dictionary<string, object>>()
+                    .Where(m => ((int)m["year"], (int)m["month"]).CompareTo((Now.Year, Now.Month)) < 0)
+                    .Select(m => (object)new Dictionary<string, object>
+                    {
+                        ["money"] = m["money"],
+                        ["date"] = new DateTime((int)m["year"], (int)m["month"], 1).AddMonths(1).AddSeconds(-1)
+                            .ToString(DateFormat, CultureInfo.InvariantCulture)
+                    }).ToList();
+                return Reply.Ok(new Dictionary<string, object> { ["Sales"] = sales, ["Payments"] = payments });
             }
         }
 

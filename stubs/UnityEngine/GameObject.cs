@@ -143,9 +143,12 @@ namespace UnityEngine
 
     public T GetComponentInChildren<T>() => GetComponentInChildren<T>(false);
 
+    /// <summary>As Unity, the object itself is searched active or not; inactive children only with includeInactive.</summary>
     public T GetComponentInChildren<T>(bool includeInactive)
     {
-      foreach (var go in SelfAndDescendants(includeInactive))
+      var own = destroyed ? default : GetComponent<T>();
+      if (own != null) return own;
+      foreach (var go in SelfAndDescendants(includeInactive).Skip(1))
       {
         var c = go.GetComponent<T>();
         if (c != null) return c;

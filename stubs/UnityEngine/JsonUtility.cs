@@ -205,6 +205,7 @@ namespace UnityEngine
         var current = field.GetValue(target);
         if (TryRead(property.Value, field.FieldType, current, out var value)) field.SetValue(target, value);
       }
+      if (target is ISerializationCallbackReceiver receiver) receiver.OnAfterDeserialize();
       return target;
     }
 

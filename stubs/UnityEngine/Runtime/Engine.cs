@@ -8,7 +8,7 @@
 //                                          the input ends or Engine.RequestQuit() (Application.Quit calls it)
 //   Engine.RequestQuit(), Engine.Quitting (event)
 //   Engine.Reset()                          empties the world between tests
-//   Engine.NewPrefab(name, types) / MakePrefab(obj)   objects kept out of the scene (prefab assets) for builders to hand to Instantiate
+//   Engine.NewPrefab(name, types)           objects kept out of the scene (prefab assets) for builders to hand to Instantiate
 //   Engine.SendMessage(component, name, args) / FindMessage(type, name)   call a Unity message method found by name
 using System;
 using System.Collections.Generic;
