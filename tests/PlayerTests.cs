@@ -185,9 +185,10 @@ namespace Tests
     {
       Load(Package());
 
-      InputDriver.Execute("Click MusicView(Clone)");
+      InputDriver.Execute("Click MusicView(Clone)/Content/ScoreView(Clone)/Measure 2");
 
-      Assert.InRange(player.Controller.DalnodexPlayer.CurrentTick, 1, 3839);
+      // bar 2 of 4/4 at 480 ticks a beat
+      Assert.InRange(player.Controller.DalnodexPlayer.CurrentTick, 1920, 3839);
     }
 
     [Fact]

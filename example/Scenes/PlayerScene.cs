@@ -315,6 +315,8 @@ namespace Example
       PlaceholderMusicViewSprites.Fill(view.TabSprites = root.AddComponent<TabSprites>(), font);
       Set(view, "musicFont", font);
       var content = (RectTransform)Node(root.transform, "Content").transform;
+      // Content's x is the left edge of the measures, which are placed from it ...
+      content.anchorMin = content.anchorMax = content.pivot = new Vector2(0f, 0.5f);
       Set(view, "content", content);
       Set(view, "dummyLines", Node(root.transform, "DummyLines").transform);
       Set(view, "marker", Node(root.transform, "Marker").transform);
@@ -324,7 +326,10 @@ namespace Example
       Set(view, "keySignatureLabel", Add<Text>(root.transform, "KeySignatureLabel"));
       Set(view, "faderImage", Add<CanvasGroup>(root.transform, "Fader"));
       Set(view, "fadeCurve", new AnimationCurve(new Keyframe(0f, 0f, 0f, 0f), new Keyframe(1f, 1f, 0f, 0f)));
-      Set(view, "scoreViewPrefab", Engine.NewPrefab("ScoreView", typeof(RectTransform), typeof(ScoreView)).GetComponent<ScoreView>());
+      // ... and the score's measures hang from the score view's top-left corner, which sits at Content's.
+      var scoreView = (RectTransform)Engine.NewPrefab("ScoreView", typeof(RectTransform), typeof(ScoreView)).transform;
+      scoreView.anchorMin = scoreView.anchorMax = scoreView.pivot = new Vector2(0f, 1f);
+      Set(view, "scoreViewPrefab", scoreView.GetComponent<ScoreView>());
 
       var loop = Add<MusicViewLoop>(content, "Loop");
       foreach (var field in new[] { "region", "startHandle", "endHandle" })
