@@ -189,6 +189,12 @@ namespace Tests
 
       // bar 2 of 4/4 at 480 ticks a beat
       Assert.InRange(player.Controller.DalnodexPlayer.CurrentTick, 1920, 3839);
+      // The marker moves with the measures: once the heard position gets there, it stands on the one clicked.
+      var view = player.Controller.MusicView;
+      var corners = new Vector3[4];
+      ((Transform)Inspector.Get(view, "content")).GetComponentsInChildren<RectTransform>().Single(t => t.name == "Measure 2").GetWorldCorners(corners);
+      var marker = (Transform)Inspector.Get(view, "marker");
+      Assert.True(Engine.RunUntil(() => marker.position.x > corners[0].x && marker.position.x < corners[2].x, 60));
     }
 
     [Fact]
@@ -226,7 +232,7 @@ namespace Tests
       InputDriver.Execute("Click Footer/PlayButton");
       Assert.False(dalnodex.IsPlaying);
       Assert.True(Engine.RunUntil(() => dalnodex.IsPlaying, 300));
-      Engine.RunFrames(30);
+      Engine.RunFrames(2);
       view.OnPlayButtonPressed();
       Assert.False(dalnodex.IsPlaying);
       Assert.True(dalnodex.CurrentTick > 0);

@@ -319,9 +319,11 @@ namespace Example
       content.anchorMin = content.anchorMax = content.pivot = new Vector2(0f, 0.5f);
       Set(view, "content", content);
       Set(view, "dummyLines", Node(root.transform, "DummyLines").transform);
-      Set(view, "marker", Node(root.transform, "Marker").transform);
-      Set(view, "smallMarker", Node(root.transform, "SmallMarker"));
-      Set(view, "largeMarker", Node(root.transform, "LargeMarker"));
+      // The marker's x is a place among the measures: it moves with them.
+      var marker = Node(content, "Marker").transform;
+      Set(view, "marker", marker);
+      Set(view, "smallMarker", Node(marker, "SmallMarker"));
+      Set(view, "largeMarker", Node(marker, "LargeMarker"));
       Set(view, "tempoLabel", Add<Text>(root.transform, "TempoLabel"));
       Set(view, "keySignatureLabel", Add<Text>(root.transform, "KeySignatureLabel"));
       Set(view, "faderImage", Add<CanvasGroup>(root.transform, "Fader"));
