@@ -1118,25 +1118,20 @@ namespace StudioServer
             {
                 if (!Same(caller.Email, email)) return Reply.Error(Codes.InvalidProducer);
                 var own = Contents.Where(c => c.OwnerId == caller.Id && c.Status == 2).Select(c => c.Id).ToHashSet();
-                var sales = Sales.Where(x => own.Contains(x.ContentId)).GroupBy(x => (x.When.Year, x.When.Month)).OrderBy(g => g.Key).Select(g =>
+                var months = Sales.Where(x => own.Contains(x.ContentId)).GroupBy(x => new DateTime(x.When.Year, x.When.Month, 1)).OrderBy(g => g.Key)
+                    .Select(g => (Start: g.Key, Demos: g.Count(x => !x.Purchase), Purchases: g.Count(x => x.Purchase)))
+                    .Select(m => (m.Start, m.Demos, m.Purchases, Money: m.Demos * 0.05 + m.Purchases * 0.50)).ToList();
+                var sales = months.Select(m => (object)new Dictionary<string, object>
                 {
-                    int demos = g.Count(x => !x.Purchase), purchases = g.Count(x => x.Purchase);
-                    return (object)new Dictionary<string, object>
-                    {
-                        ["year"] = g.Key.Year, ["month"] = g.Key.Month, ["demos"] = demos, ["purchases"] = purchases,
-                        ["money"] = demos * 0.05 + purchases * 0.50
-                    };
+                    ["year"] = m.Start.Year, ["month"] = m.Start.Month, ["demos"] = m.Demos, ["purchases"] = m.Purchases, ["money"] = m.Money
                 }).ToList();
 
                 // Each month's sales are paid at its end: one payment for every month of sales before this one.
-                var payments = sales.Cast<Dictionary<string, object>>()
-                    .Where(m => ((int)m["year"], (int)m["month"]).CompareTo((Now.Year, Now.Month)) < 0)
-                    .Select(m => (object)new Dictionary<string, object>
-                    {
-                        ["money"] = m["money"],
-                        ["date"] = new DateTime((int)m["year"], (int)m["month"], 1).AddMonths(1).AddSeconds(-1)
-                            .ToString(DateFormat, CultureInfo.InvariantCulture)
-                    }).ToList();
+                var payments = months.Where(m => m.Start.AddMonths(1) <= Now).Select(m => (object)new Dictionary<string, object>
+                {
+                    ["money"] = m.Money,
+                    ["date"] = m.Start.AddMonths(1).AddSeconds(-1).ToString(DateFormat, CultureInfo.InvariantCulture)
+                }).ToList();
                 return Reply.Ok(new Dictionary<string, object> { ["Sales"] = sales, ["Payments"] = payments });
             }
         }
