@@ -72,8 +72,8 @@ namespace Component_Commerce
 
         public void SetData(List<string> data)
         {
-            // itemLabels holds the caller's list itself, so Clear empties that same list.
-            itemLabels = data;
+            // itemLabels holds a copy of the caller's list, so Clear leaves the caller's list intact.
+            itemLabels = new List<string>(data);
             InstantiateItems();
             UpdateNavigationForItems();
         }
