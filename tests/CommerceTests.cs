@@ -658,6 +658,30 @@ namespace Tests
       Assert.Equal(ClassesEditorStatusDisplay.SavedText, Field<Text>(In<ClassesEditorStatusDisplay>(), "statusLabel").text);
     }
 
+    [Fact]
+    public void EachNodeKeepsItsDifficultyAndPrerequisiteWhenAnotherIsOpened()
+    {
+      var (teacher, ids) = ThreeRows(ClassNodeType.Module);
+      ClassesEditor Editor() => In<TreeEditor>().GetComponentsInChildren<ClassesEditor>().Single();
+      NodeRow(ids[0]).ButtonSelect();
+      Type(Field<InputField>(Editor(), "nameInputfield"), "Basics");
+      Settle();
+
+      // The third module is made harder and requires the first; then the first is opened, and the third again.
+      NodeRow(ids[2]).ButtonSelect();
+      Field<Dropdown>(Editor(), "difficultyDropdown").value = 2;
+      Settle();
+      var required = Field<Dropdown>(Editor(), "preRequiredDropdown");
+      required.value = required.options.FindIndex(o => o.text == "Basics");
+      Settle();
+      NodeRow(ids[0]).ButtonSelect();
+      Settle();
+      NodeRow(ids[2]).ButtonSelect();
+      Settle();
+
+      Assert.Equal(new[] { (0, "0"), (0, "0"), (2, ids[0]) }, Nodes(teacher, "Module").Select(m => (m.Difficulty, m.PreRequiredId)));
+    }
+
     /// <summary>Makes a class and rows of the given type (three classes, or three modules in the class).</summary>
     private static (StudioServer.Account, string[]) ThreeRows(ClassNodeType type)
     {

@@ -138,7 +138,7 @@ namespace Component_Commerce
                 Debug.Log("art work is null ");
             }
 
-            package.CoverBytes = TextureResizer.ResizeData(classArtwork.EncodeToJPG(), 256, 256, 95);
+            package.CoverBytes = TextureResizer.ResizeData((classArtwork != null ? classArtwork : defaultThumbnail).EncodeToJPG(), 256, 256, 95);
             package.MidiBytes = File.ReadAllBytes(songPath);
             package.Save(new ZipWriter(songApiHelper.GetSongPackagePath(content)));
         }
@@ -309,10 +309,10 @@ namespace Component_Commerce
             if (!string.IsNullOrEmpty(classData.cover_img))
             {
                 artworkImage.gameObject.SetActive(true);
-                // A cover containing "http:" is fetched asynchronously and classArtwork is set
+                // A cover containing "http:" or "https:" is fetched asynchronously and classArtwork is set
                 // only when the download returns. Any other non-empty value is read as a base64
                 // encoded image.
-                if (classData.cover_img.Contains("http:"))
+                if (classData.cover_img.Contains("http:") || classData.cover_img.Contains("https:"))
                 {
                     Commerce.Instance.Session.TryDownloadImage(classData.cover_img, new Action<bool, Texture2D>(
                         (bool success, Texture2D artwork) =>
@@ -350,7 +350,7 @@ namespace Component_Commerce
             if (!string.IsNullOrEmpty(classData.cover_img))
             {
                 artworkImage.gameObject.SetActive(true);
-                if (classData.cover_img.Contains("http:"))
+                if (classData.cover_img.Contains("http:") || classData.cover_img.Contains("https:"))
                 {
                     Commerce.Instance.Session.TryDownloadImage(classData.cover_img, new Action<bool, Texture2D>(
                         (bool success, Texture2D artwork) =>
@@ -386,10 +386,10 @@ namespace Component_Commerce
 
         private void InitializeDificulty()
         {
-            // The listener is added before the value is set, so assigning the stored difficulty
-            // also passes through OnDifficultyChanged.
-            difficultyDropdown.onValueChanged.AddListener(editorFields.OnDifficultyChanged);
+            // The listener is added after the value is set, so assigning the stored difficulty
+            // does not pass through OnDifficultyChanged.
             difficultyDropdown.value = currentNode.difficulty;
+            difficultyDropdown.onValueChanged.AddListener(editorFields.OnDifficultyChanged);
         }
         private void InitializeLesson()
         {
@@ -415,7 +415,7 @@ namespace Component_Commerce
         /// </summary>
         private void InitializeRequiredDropdowns()
         {
-            preRequiredDropdown.onValueChanged.AddListener(HandleRequiredDropDownValueChanged);
+            preRequiredDropdown.onValueChanged.RemoveListener(HandleRequiredDropDownValueChanged);
             preRequiredDropdown.ClearOptions();
             preRequiredDropdown.AddOptions(new List<string>() { "No Required " + currentNode.nodeType.ToString() });
             preRequiredDropdown.AddOptions(currentNode.parent.childList.Where((n) => n.id != currentNode.id).Select((s) => s.title).ToList());
@@ -429,6 +429,7 @@ namespace Component_Commerce
             if (preRequiredNode != null)
                 preRequiredOptionsIndex = preRequiredDropdown.options.FindIndex((i) => i.text.Equals(preRequiredNode.title));
             preRequiredDropdown.value = preRequiredOptionsIndex;
+            preRequiredDropdown.onValueChanged.AddListener(HandleRequiredDropDownValueChanged);
         }
 
         private void InitializeLessonSongsDropdown()
@@ -480,7 +481,6 @@ namespace Component_Commerce
             videoURLText.text = string.Empty;
             orderField.text = "0";
             uploadPhoto = "";
-            difficultyDropdown.value=0;
             preRequiredDropdown.ClearOptions();
             pickSongAutocomplete.ClearData();
             pickSongAutocompleteGroup.SetActive(false);
@@ -495,6 +495,7 @@ namespace Component_Commerce
             videoURLText.onEndEdit.RemoveAllListeners();
             pickSongAutocomplete.RemoveAllListeners();
             difficultyDropdown.onValueChanged.RemoveAllListeners();
+            difficultyDropdown.value=0;
             preRequiredDropdown.onValueChanged.RemoveAllListeners();
             isPublicField.onValueChanged.RemoveAllListeners();
             // Clears classArtwork too, so the artwork for the new node is only what the
@@ -653,6 +654,7 @@ namespace Component_Commerce
             Component_FileDialog.FileDialog.OpenSingleFile("Upload ArtWork", null, fileFormats, "Upload", path =>
             {
                 Commerce.Instance.Waiting = false;
+                if (string.IsNullOrEmpty(path)) return;
                 LoadUploadedPhoto(path);
             });
         }
@@ -790,7 +792,8 @@ namespace Component_Commerce
                     if(sucess)
                         Commerce.Instance.HomeController.GotoEdit(song,new Action<bool>(
                             (sucessfull)=>{
-                                Commerce.Instance.ShowPopupNetworkProblem();
+                                if (!sucessfull)
+                                    Commerce.Instance.ShowPopupNetworkProblem();
                             }));
                     else
                         Commerce.Instance.ShowPopupNetworkProblem();
