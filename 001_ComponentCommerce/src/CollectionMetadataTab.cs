@@ -143,6 +143,18 @@ namespace Component_Commerce
             }
         }
 
+        private void SelectOption(Dropdown dropdown, string text)
+        {
+            int index = dropdown.options.FindIndex(p => p.text == text);
+            if (index < 0)
+            {
+                dropdown.options.Add(new Dropdown.OptionData(text));
+                index = dropdown.options.Count - 1;
+            }
+            dropdown.value = index;
+            dropdown.RefreshShownValue();
+        }
+
         private void ButtonUploadArtwork()
         {
             string[] extensions = { "jpg", "jpeg", "png" };
@@ -155,6 +167,7 @@ namespace Component_Commerce
                 "Upload",
                 (path) => {
                     Commerce.Instance.Waiting = false;
+                    if (string.IsNullOrEmpty(path)) return;
                     byte[] imageByte = LoadImageData(path);
                     Texture2D tex = CreateArtworkFromBytes(imageByte);
                     // The stored cover is the decoded texture encoded again as JPG, so a PNG
@@ -249,10 +262,10 @@ namespace Component_Commerce
             directorInputField.text = collection.CollectionArtists;
 
             //search gere option in genrelist
-            genreDropdown.value = genreDropdown.options.FindIndex(p => p.text == collection.Genre);
+            SelectOption(genreDropdown, collection.Genre);
 
             //search language option in languages list
-            languageDropdown.value = languageDropdown.options.FindIndex(p => p.text == collection.Language);
+            SelectOption(languageDropdown, collection.Language);
 
             // Change reporting is turned on again before the cover download starts, so the
             // callback runs with it enabled.
