@@ -323,7 +323,9 @@ namespace Component_Commerce
         private void MoveTrackToBetweenElements(int indexFrom, TrackDataItem topElement, TrackDataItem botElement)
         {
             int indexTo = -1;
-            if (botElement == null)
+            if (topElement == null && botElement == null)
+                indexTo = -1;
+            else if (botElement == null)
                 indexTo = TrackNumberToTrackIndex(topElement.GetComponent<TrackDataItem>().TrackIndex) + 1;
             
             else if(topElement == null)
