@@ -180,10 +180,18 @@ namespace Component_Commerce
                 {
                     Commerce.Instance.Editor.Load(currentFile);
                 }
-                else
+                else if (string.IsNullOrEmpty(currentContent.FileURL))
                 {
                     Commerce.Instance.Editor.Create(currentContent.ContentTableData);
                     Commerce.Instance.Editor.Save(currentFile);
+                }
+                else
+                {
+                    // The server package could not be fetched, so nothing is created or saved over it.
+                    SetNoContentScreenActive(true);
+                    Commerce.Instance.Session.SetCurrentContent(null);
+                    Commerce.Instance.Waiting = false;
+                    Commerce.Instance.ShowPopupNetworkProblem(null);
                 }
             });
         }
