@@ -150,7 +150,12 @@ public class Draggable : MonoBehaviour, IBeginDragHandler, IDragHandler, IEndDra
         {
             // The placeholder moves first; the row then takes the placeholder's index, so an
             // invalid drop returns the row to where it started.
-            placeHolder.transform.SetSiblingIndex(GetNewSiblingIndex());
+            int newIndex = GetNewSiblingIndex();
+            if (newIndex > placeHolder.transform.GetSiblingIndex())
+            {
+                newIndex--;
+            }
+            placeHolder.transform.SetSiblingIndex(newIndex);
 
             onEndDrag?.Invoke();
         }
