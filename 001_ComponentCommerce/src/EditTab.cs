@@ -35,7 +35,15 @@ namespace Component_Commerce
 
         public override void CommitChanges(Action onEndCommit)
         {
-            ((EditTabSubPage)dictionaryOfSubPanel[currentSubPanel]).SaveCurrentEdition(onEndCommit);
+            TabSubPanelState otherSubPanel = currentSubPanel == TabSubPanelState.CONTENT_EDITION_PANEL ? TabSubPanelState.COLLECTION_EDITION_PANEL : TabSubPanelState.CONTENT_EDITION_PANEL;
+            EditTabSubPage otherPage = (EditTabSubPage)dictionaryOfSubPanel[otherSubPanel];
+            ((EditTabSubPage)dictionaryOfSubPanel[currentSubPanel]).SaveCurrentEdition(() =>
+            {
+                if (otherPage.HasEditionToSave())
+                    otherPage.SaveCurrentEdition(onEndCommit);
+                else if (onEndCommit != null)
+                    onEndCommit();
+            });
         }
 
         public override void OnDidHide()
