@@ -282,6 +282,7 @@ namespace Component_Commerce
 				else
 				{
 					Debug.LogError("the response is unknown!");
+					callback(new[] { RegisterErrors.NetworkProblem });
 				}
 			});
 		}
