@@ -124,7 +124,8 @@ namespace Component_Commerce
         /// </summary>
         private void TryUpdateNotifications(NotificationParameters notificationParameters, System.Action<List<NotificationData>> finishCallback)
         {
-            if (isVisible)
+            var waitingShown = isVisible;
+            if (waitingShown)
             {
                 Commerce.Instance.Waiting = true;
             }
@@ -132,7 +133,7 @@ namespace Component_Commerce
             Commerce.Instance.Session.TryUpdateNotifications(Commerce.Instance.Session.User.email, notificationParameters,
                 (success, listNotifications) =>
                 {
-                    if (isVisible)
+                    if (waitingShown)
                     {
                         Commerce.Instance.Waiting = false;
                     }
