@@ -262,12 +262,23 @@ namespace Tests
       var country = Field<Dropdown>(Field<AddressRegistrationField>(tab, "addressRegistration"), "countryDropdown");
       country.value = country.options.FindIndex(o => o.text == "India");
       Field<Toggle>(tab, "IsApplyingForTeacher").isOn = true;
+      // A portfolio pdf picked for a file slot, then another in its place: the form sends the second one's own bytes.
+      var pdfs = new[] { "old", "portfolio" }.Select(name => Path.Combine(dir, name + ".pdf")).ToArray();
+      foreach (var pdf in pdfs)
+      {
+        File.WriteAllText(pdf, "%PDF-1.4 " + pdf);
+        Click(Field<Button>(tab, "ButtonFile1"));
+        InputDriver.Execute(pdf);
+        Settle();
+      }
       Click(submit);
       Settle();
 
       Assert.Equal((LoginController.Tabs.Pending, true), (In<LoginController>().CurrentTabId, Field<GameObject>(In<PendingTab>(), "thanksGroup").activeSelf));
       var account = Store.Locked(() => Store.Accounts.Single(a => a.Email == email));
       Assert.Equal(("IN", "+919876543210", "1"), (account.Registration["countryCode"], account.Registration["phoneNumber"], account.Registration["flg_teacher"]));
+      var files = account.Registration["files"];
+      Assert.Equal((false, true), (files.Contains(Convert.ToBase64String(File.ReadAllBytes(pdfs[0]))), files.Contains(Convert.ToBase64String(File.ReadAllBytes(pdfs[1])))));
       Assert.False(account.Approved);
     }
 

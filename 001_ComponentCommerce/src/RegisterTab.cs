@@ -145,15 +145,16 @@ namespace Component_Commerce
 
         /// <summary>
         /// Reads the file as an image and re-encodes it as JPEG in Base64. The same path is used
-        /// for pdf and docx picks, so whatever LoadImage leaves in the texture is what gets
-        /// encoded.
+        /// for pdf and docx picks; a file that does not decode as an image is sent as its raw
+        /// bytes in Base64.
         /// </summary>
         private string GetFileContent(string p_path)
         {
             byte[] fileContent = File.ReadAllBytes(p_path);
             // The 0x0 size is a placeholder; LoadImage resizes the texture to the decoded image.
             var texture2D = new Texture2D(0, 0, TextureFormat.ARGB32, false);
-            texture2D.LoadImage(fileContent);
+            if (!texture2D.LoadImage(fileContent))
+                return Convert.ToBase64String(fileContent);
             return Convert.ToBase64String(texture2D.EncodeToJPG());
         }
 
@@ -509,8 +510,8 @@ namespace Component_Commerce
                         };
                         EnableRemoveButton(fieldType, true);
                         SetFileText(fieldType, fileInfo.Name);
-                        // Picking again for a filled slot adds a second entry with the same tag;
-                        // RemoveFile drops both.
+                        // Picking again for a filled slot replaces the entry with the same tag.
+                        UploadedFiles.RemoveAll(file => file.file_guid == fieldType.ToString());
                         UploadedFiles.Add(json);
                     }
                 }
