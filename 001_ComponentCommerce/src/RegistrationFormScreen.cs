@@ -98,6 +98,7 @@ namespace Component_Commerce
             // Comparison is skipped while the other field is empty.
             if (passwordField.valueField != field && field.Length > 0)
             {
+                passwordField.isShowingError = true;
                 ShowError(passwordField, "Passwords don't match");
                 return false;
             }
@@ -196,6 +197,7 @@ namespace Component_Commerce
                     {
                         if (textField.valueField.Length < 2)
                         {
+                            textField.isShowingError = true;
                             ShowError(textField, "The field should contain more than one letter");
                             return false;
                         }
@@ -206,6 +208,7 @@ namespace Component_Commerce
                     {
                         if (textField.valueField.Length < 6)
                         {
+                            textField.isShowingError = true;
                             ShowError(textField, "The field should contain at least 6 digits");
                             return false;
                         }
