@@ -15,6 +15,7 @@ namespace Component_Commerce
         private readonly List<TableViewHeaderButton> buttons = new List<TableViewHeaderButton>();
         [SerializeField] private bool isInteractive = true;
         [SerializeField] private TableViewHeaderButton prototypeButton;
+        private Action<int> subscribedClick;
 
         #endregion
 
@@ -51,7 +52,9 @@ namespace Component_Commerce
                 }
             }
 
-            Clicked += tableHeader.onClicked;
+            Clicked -= subscribedClick;
+            subscribedClick = tableHeader.onClicked;
+            Clicked += subscribedClick;
             // Bolds the currently sorted column. When isInteractive is false, nothing is
             // highlighted.
             HighlightButton(tableHeader.Adapter.GetCurrentSortedColumn());
