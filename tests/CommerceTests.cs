@@ -748,6 +748,24 @@ namespace Tests
     }
 
     [Fact]
+    public void AModuleMovedIntoTheGapADeletionLeftTakesIt()
+    {
+      var (teacher, ids) = ThreeRows(ClassNodeType.Module);
+      ClassesEditor Editor() => In<TreeEditor>().GetComponentsInChildren<ClassesEditor>().Single();
+      NodeRow(ids[1]).ButtonSelect();
+      Editor().DeleteNode();
+      Box.ButtonYes();
+      Settle();
+
+      // Orders 1 and 3 are left; the third module is moved to 2, which no module holds.
+      NodeRow(ids[2]).ButtonSelect();
+      Type(Field<InputField>(Editor(), "orderField"), "2");
+      Settle();
+
+      Assert.Equal(new[] { (ids[0], 1), (ids[2], 2) }, Nodes(teacher, "Module").Select(m => (m.Id.ToString(), m.NumOrder)));
+    }
+
+    [Fact]
     public void AClassDraggedUpOrDownTakesThePlaceItIsDroppedAt()
     {
       var (teacher, ids) = ThreeRows(ClassNodeType.Class);

@@ -423,7 +423,7 @@ namespace Component_Commerce
             {
                 Debug.Log("### Update Node Prev Num Order " + updatedNode.prev_num_order + " new num order " + updatedNode.num_order);
                 // Finds the sibling that now shares the moved node's num_order. If none does, i
-                // ends at Count and the index below is out of range.
+                // ends at Count and no sibling is shifted.
                 int i = 0;
                 for (; i < nodesToSort.Count; i++)
                 {
@@ -433,7 +433,7 @@ namespace Component_Commerce
                 
                 // Moving up: siblings from the one that collided down to the moved node shift one
                 // place later. For example, with A1 B2 C3, moving C to 1 makes A 2 and B 3.
-                if(updatedNode.prev_num_order > nodesToSort[i].num_order)
+                if(updatedNode.prev_num_order > updatedNode.num_order)
                 {
                     for (; i < nodesToSort.Count; i++)
                     {
