@@ -178,13 +178,13 @@ namespace Component_Gakufu {
                 VerticalTextAlignment.Top);
             float fix = 0f;
 
-            // Half and breve heads keep the default text colour and move down by 1; every other
-            // head, or no type at all, gets white text.
+            // Half and breve heads keep the default text colour and move down by 1; whole heads
+            // keep the default text colour; every other head, or no type at all, gets white text.
             if (Note.Type != null) {
                 if (Note.Type.Value == NoteTypeValue.Half || Note.Type.Value == NoteTypeValue.Breve) {
                     fix = 1f;
                 }
-                else {
+                else if (Note.Type.Value != NoteTypeValue.Whole) {
                     text.Color = WhiteColor;
                 }
             }
