@@ -97,7 +97,7 @@ namespace Component_Gakufu
             {
                 foreach (KeyValuePair<string, SlurData> keyValue in registry)
                 {
-                    if (keyValue.Value.StaffIndex == staffIndex && !noteheadView.NoteView.IsRest)
+                    if (keyValue.Value.PartIndex == partIndex && keyValue.Value.StaffIndex == staffIndex && !noteheadView.NoteView.IsRest)
                     {
                         keyValue.Value.Add(noteheadView.NoteView);
                     }
