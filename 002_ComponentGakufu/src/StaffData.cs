@@ -109,9 +109,9 @@ namespace Component_Gakufu
 		/// </summary>
 		public float YToLineRound(float y)
 		{
-			// The cast truncates toward zero, so it floors for positive values and can be off by a
-			// half step for values below zero.
-			return (int) (YToLine(y)*2)/2f;
+			// Doubling, rounding to the nearest whole number and halving gives the
+			// nearest half line.
+			return (float) System.Math.Round(YToLine(y)*2)/2f;
 		}
 	}
 }
