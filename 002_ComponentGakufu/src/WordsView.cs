@@ -32,8 +32,8 @@ namespace Component_Gakufu
         public static bool IsWords(string text)
         {
             // Text that contains "=" together with "qaa" or "qs" counts as a metric modulation,
-            // not words. Null text reaches Contains before the empty-text check.
-            if (IsMetricModulation(text))
+            // not words.
+            if (string.IsNullOrEmpty(text) || IsMetricModulation(text))
             {
                 return false;
             }
