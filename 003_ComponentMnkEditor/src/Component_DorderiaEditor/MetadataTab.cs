@@ -354,14 +354,16 @@ namespace Component_DorderiaEditor
             }
 
             var index = options.FindIndex(o => o.text == SongPackage.MetaData.Language);
-            languageDropdown.value = index != -1 ? index : otherOptionIndex;
 
-            // An unlisted language is overwritten in the package with "Hindi", while the dropdown
-            // shows the last option. This write happens even during ignoreChanges.
+            // An unlisted language is overwritten in the package with "Hindi", which the dropdown
+            // then shows (the last option when "Hindi" is unlisted too). This write happens even
+            // during ignoreChanges.
             if (index == -1)
             {
                 SongPackage.MetaData.Language = "Hindi";
+                index = options.FindIndex(o => o.text == SongPackage.MetaData.Language);
             }
+            languageDropdown.value = index != -1 ? index : otherOptionIndex;
         }
 
         private void UpdateArtworkThumbnail()
