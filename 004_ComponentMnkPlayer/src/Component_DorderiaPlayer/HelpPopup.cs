@@ -103,6 +103,9 @@ namespace Component_DorderiaPlayer {
 
         public void Show() {
             // Always reopens on the first page.
+            isHiding = false;
+            animating = false;
+            pagesGroup.alpha = 1f;
             Goto(0);
             Sounds.WindowOpen();
             gameObject.SetActive(true);
