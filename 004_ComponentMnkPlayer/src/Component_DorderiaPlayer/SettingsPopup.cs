@@ -93,6 +93,7 @@ namespace Component_DorderiaPlayer {
             UpdateNoteNameModeToggles();
             Sounds.WindowOpen();
             gameObject.SetActive(true);
+            isHiding = false;
             GetComponent<Animator>().Play("Open");
 
             PlaybackEvents.Trigger(PlaybackEvents.Events.SettingsPopup, true);
