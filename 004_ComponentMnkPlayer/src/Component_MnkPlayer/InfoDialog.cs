@@ -53,8 +53,9 @@ namespace Component_MnkPlayer
             {
                 gameObject.SetActive(false);
                 isHiding = false;
-                callback?.Invoke();
+                var pending = callback;
                 callback = null;
+                pending?.Invoke();
             }
         }
 
@@ -92,6 +93,7 @@ namespace Component_MnkPlayer
             // A null button text gives "OK"; an empty string is kept as given.
             buttonLabel.text = button ?? "OK";
             this.callback = callback;
+            isHiding = false;
             Sounds.WindowOpen();
             gameObject.SetActive(true);
             GetComponent<Animator>().Play("Open");
