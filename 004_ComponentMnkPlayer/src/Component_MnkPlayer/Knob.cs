@@ -36,7 +36,10 @@ namespace Component_MnkPlayer
 		{
 			// Angle measured clockwise from straight up, clamped to the min..max sweep and
 			// normalised to 0..1. With the defaults -45..225, pointing right (90) gives 0.5.
-			var angle = (Mathf.Clamp(Mathf.Atan2(eventData.position.x - transform.position.x, eventData.position.y - transform.position.y) * Mathf.Rad2Deg, minAngle, maxAngle) - minAngle) / (maxAngle - minAngle);
+			var raw = Mathf.Atan2(eventData.position.x - transform.position.x, eventData.position.y - transform.position.y) * Mathf.Rad2Deg;
+			var gap = (360f - (maxAngle - minAngle)) / 2f;
+			raw = Mathf.Repeat(raw - minAngle + gap, 360f) - gap + minAngle;
+			var angle = (Mathf.Clamp(raw, minAngle, maxAngle) - minAngle) / (maxAngle - minAngle);
 
 			Value = Mathf.Lerp(minValue, maxValue, angle);
 		}
