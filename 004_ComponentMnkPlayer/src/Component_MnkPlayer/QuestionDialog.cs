@@ -50,10 +50,11 @@ namespace Component_MnkPlayer
             {
                 gameObject.SetActive(false);
                 isHiding = false;
-                // Cleared after the call so the answer is delivered once; a callback that reopens
-                // the dialog gets its new callback cleared straight away.
-                callback?.Invoke(callbackYes);
+                // Cleared before the call so the answer is delivered once; a callback that reopens
+                // the dialog keeps its new callback.
+                var pending = callback;
                 callback = null;
+                pending?.Invoke(callbackYes);
             }
         }
 
@@ -93,6 +94,7 @@ namespace Component_MnkPlayer
             yesLabel.text = yes ?? "Yes";
             noLabel.text = no ?? "Cancel";
             this.callback = callback;
+            isHiding = false;
             Sounds.WindowOpen();
             gameObject.SetActive(true);
             GetComponent<Animator>().Play("Open");
