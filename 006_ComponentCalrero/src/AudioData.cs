@@ -109,11 +109,11 @@ namespace Component_Calrero
         }
 
         /// <summary>
-        /// Starts at short.MinValue, so count 0 returns that value. Negating -32768 stays -32768.
+        /// Starts at 0, so count 0 returns silence. Negating -32768 stays -32768.
         /// </summary>
         private static short GetMaxAbs(short[] data, int offset, int count, int channels, int channelOffset)
         {
-            short max = short.MinValue;
+            short max = 0;
             var fromIndex = offset*channels + channelOffset;
             var toIndex = fromIndex + count*channels;
 
