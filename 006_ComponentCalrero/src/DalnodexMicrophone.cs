@@ -53,11 +53,11 @@ namespace Component_Calrero
         /// Ends the current microphone recording session and returns the recorded audio data.
         /// </summary>
         /// <returns>
-        /// The recorded audio data. Returns null if there is no ongoing microphone recording session.
+        /// The recorded audio data. Returns null if no microphone recording session was started.
         /// </returns>
         public static AudioData EndRecording()
         {
-            if (Microphone.IsRecording(null) == false)
+            if (audioClip == null)
             {
                 Debug.Log("Not recording");
                 return null;
