@@ -128,9 +128,13 @@ namespace Component_Calrero
 
             Thread thread = new Thread(() =>
             {
-                // Length comes from the first layer only, so an empty mixer fails here on the
-                // render thread.
-                int length = (int)(newMixer.Layers[0].AudioData.Duration * sampleRate * 2);
+                // Length comes from the layer that ends last, its offset counted, so an empty
+                // mixer renders empty audio.
+                double maxDuration = 0.0;
+                foreach (var layer in newMixer.Layers)
+                    if (layer.AudioData.Duration + layer.OffsetInSeconds > maxDuration)
+                        maxDuration = layer.AudioData.Duration + layer.OffsetInSeconds;
+                int length = (int)(maxDuration * sampleRate * 2);
                 int size = length * 2;
                 ByteShortArray values = new ByteShortArray(size);
                 MemoryDebug.PrintAudioBufferInfo("AudioMixer render", values.ShortsLength, 2, sampleRate, 16);
