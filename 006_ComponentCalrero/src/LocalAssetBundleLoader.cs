@@ -23,6 +23,9 @@ namespace Component_Calrero
         private readonly Dictionary<BankProgramIndex, string> programPaths =
             new Dictionary<BankProgramIndex, string>();
 
+        private readonly Dictionary<BankProgramIndex, int> programBundleUsers =
+            new Dictionary<BankProgramIndex, int>();
+
         public LocalAssetBundleLoader(MonoBehaviour manager, string[] paths)
         {
             this.manager = manager;
@@ -131,15 +134,26 @@ namespace Component_Calrero
                     programBundles[index] = bundle;
                 }
 
+                int users;
+                programBundleUsers.TryGetValue(index, out users);
+                programBundleUsers[index] = users + 1;
+
                 // The first .txt asset in the bundle is the SFZ definition; sample paths resolve
                 // relative to its directory.
                 var sfzPath = bundle.GetAllAssetNames().FirstOrDefault(name => name.EndsWith(".txt"));
+                if (sfzPath == null)
+                {
+                    ReleaseBundle(index);
+                    callback(null);
+                    yield break;
+                }
                 var sfzTextAssetRequest = bundle.LoadAssetAsync<TextAsset>(sfzPath);
                 yield return sfzTextAssetRequest;
 
                 var sfzFile = sfzTextAssetRequest.asset as TextAsset;
                 if (sfzFile == null)
                 {
+                    ReleaseBundle(index);
                     callback(null);
                     yield break;
                 }
@@ -177,13 +191,16 @@ namespace Component_Calrero
                     yield return new WaitForSeconds(0.25f);
                 }
 
-                Debug.Log("Unloading asset bundle at: " + path);
-                // Removes the cache entry first so a later load reopens the file instead of using
-                // an unloaded bundle.
-                programBundles.Remove(index);
-                // Unload(true) also destroys loaded assets; sample data must already be copied
-                // into the instrument.
-                bundle.Unload(true);
+                if (ReleaseBundle(index))
+                {
+                    Debug.Log("Unloading asset bundle at: " + path);
+                    // Removes the cache entry first so a later load reopens the file instead of using
+                    // an unloaded bundle.
+                    programBundles.Remove(index);
+                    // Unload(true) also destroys loaded assets; sample data must already be copied
+                    // into the instrument.
+                    bundle.Unload(true);
+                }
                 bundle = null;
 
                 GC.Collect();
@@ -194,6 +211,19 @@ namespace Component_Calrero
             {
                 callback(null);
             }
+        }
+
+        private bool ReleaseBundle(BankProgramIndex index)
+        {
+            var users = programBundleUsers[index] - 1;
+            if (users > 0)
+            {
+                programBundleUsers[index] = users;
+                return false;
+            }
+
+            programBundleUsers.Remove(index);
+            return true;
         }
 
         private void RegisterPaths(IEnumerable<string> pathsToRegister)
