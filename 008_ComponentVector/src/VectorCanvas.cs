@@ -106,8 +106,8 @@ namespace Component_Vector
 
     internal void RenderRectangle(Vector2 position, Vector2 size, Vector2 anchor, float? rotation = null, Color32? colorOverride = null)
     {
-      // Uses Graphic's inherited color, not the Color property that the other Render methods use.
-      VectorRenderer.DrawSprite(vertexHelper, white, position, size, anchor, rotation, colorOverride ?? color);
+      // Uses the Color property, like the other Render methods.
+      VectorRenderer.DrawSprite(vertexHelper, white, position, size, anchor, rotation, colorOverride ?? Color);
     }
 
     internal void RenderSprite(Sprite sprite, Vector2 position, Vector2 size, Vector2 anchor, float? rotation = null, Color32? colorOverride = null)
