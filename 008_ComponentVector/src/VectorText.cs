@@ -52,11 +52,11 @@ namespace Component_Vector
       }
 
       // Vertical alignment moves both the bounds and the draw position, so they stay consistent.
-      Offset.y -= verticalOffset;
+      Offset.y += verticalOffset;
 
       // The draw position is shifted opposite to Offset so the text lands inside its reported
       // bounds.
-      alignmentOffset = new Vector2(-Offset.x, verticalOffset);
+      alignmentOffset = new Vector2(-Offset.x, -verticalOffset);
     }
 
     public override void Render(VectorCanvas canvas, Vector2 parentPosition)
