@@ -109,6 +109,7 @@ namespace Component_DorderiaPlayer {
         }
 
         public void Show() {
+            isHiding = false;
             Sounds.WindowOpen();
             gameObject.SetActive(true);
             GetComponent<Animator>().Play("Open");
