@@ -262,12 +262,23 @@ namespace Tests
       var country = Field<Dropdown>(Field<AddressRegistrationField>(tab, "addressRegistration"), "countryDropdown");
       country.value = country.options.FindIndex(o => o.text == "India");
       Field<Toggle>(tab, "IsApplyingForTeacher").isOn = true;
+      // A portfolio pdf picked for a file slot, then another in its place: the form sends the second one's own bytes.
+      var pdfs = new[] { "old", "portfolio" }.Select(name => Path.Combine(dir, name + ".pdf")).ToArray();
+      foreach (var pdf in pdfs)
+      {
+        File.WriteAllText(pdf, "%PDF-1.4 " + pdf);
+        Click(Field<Button>(tab, "ButtonFile1"));
+        InputDriver.Execute(pdf);
+        Settle();
+      }
       Click(submit);
       Settle();
 
       Assert.Equal((LoginController.Tabs.Pending, true), (In<LoginController>().CurrentTabId, Field<GameObject>(In<PendingTab>(), "thanksGroup").activeSelf));
       var account = Store.Locked(() => Store.Accounts.Single(a => a.Email == email));
       Assert.Equal(("IN", "+919876543210", "1"), (account.Registration["countryCode"], account.Registration["phoneNumber"], account.Registration["flg_teacher"]));
+      var files = account.Registration["files"];
+      Assert.Equal((false, true), (files.Contains(Convert.ToBase64String(File.ReadAllBytes(pdfs[0]))), files.Contains(Convert.ToBase64String(File.ReadAllBytes(pdfs[1])))));
       Assert.False(account.Approved);
     }
 
@@ -658,6 +669,30 @@ namespace Tests
       Assert.Equal(ClassesEditorStatusDisplay.SavedText, Field<Text>(In<ClassesEditorStatusDisplay>(), "statusLabel").text);
     }
 
+    [Fact]
+    public void EachNodeKeepsItsDifficultyAndPrerequisiteWhenAnotherIsOpened()
+    {
+      var (teacher, ids) = ThreeRows(ClassNodeType.Module);
+      ClassesEditor Editor() => In<TreeEditor>().GetComponentsInChildren<ClassesEditor>().Single();
+      NodeRow(ids[0]).ButtonSelect();
+      Type(Field<InputField>(Editor(), "nameInputfield"), "Basics");
+      Settle();
+
+      // The third module is made harder and requires the first; then the first is opened, and the third again.
+      NodeRow(ids[2]).ButtonSelect();
+      Field<Dropdown>(Editor(), "difficultyDropdown").value = 2;
+      Settle();
+      var required = Field<Dropdown>(Editor(), "preRequiredDropdown");
+      required.value = required.options.FindIndex(o => o.text == "Basics");
+      Settle();
+      NodeRow(ids[0]).ButtonSelect();
+      Settle();
+      NodeRow(ids[2]).ButtonSelect();
+      Settle();
+
+      Assert.Equal(new[] { (0, "0"), (0, "0"), (2, ids[0]) }, Nodes(teacher, "Module").Select(m => (m.Difficulty, m.PreRequiredId)));
+    }
+
     /// <summary>Makes a class and rows of the given type (three classes, or three modules in the class).</summary>
     private static (StudioServer.Account, string[]) ThreeRows(ClassNodeType type)
     {
@@ -710,6 +745,24 @@ namespace Tests
       DropBelow(teacher, c, NodeRow(Nodes(teacher, "Class").Single().Id.ToString()), c, a, b);
       DropBelow(teacher, c, NodeRow(a), a, c, b);
       DropBelow(teacher, c, NodeRow(b), a, b, c);
+    }
+
+    [Fact]
+    public void AModuleMovedIntoTheGapADeletionLeftTakesIt()
+    {
+      var (teacher, ids) = ThreeRows(ClassNodeType.Module);
+      ClassesEditor Editor() => In<TreeEditor>().GetComponentsInChildren<ClassesEditor>().Single();
+      NodeRow(ids[1]).ButtonSelect();
+      Editor().DeleteNode();
+      Box.ButtonYes();
+      Settle();
+
+      // Orders 1 and 3 are left; the third module is moved to 2, which no module holds.
+      NodeRow(ids[2]).ButtonSelect();
+      Type(Field<InputField>(Editor(), "orderField"), "2");
+      Settle();
+
+      Assert.Equal(new[] { (ids[0], 1), (ids[2], 2) }, Nodes(teacher, "Module").Select(m => (m.Id.ToString(), m.NumOrder)));
     }
 
     [Fact]
