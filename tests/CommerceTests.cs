@@ -608,6 +608,9 @@ namespace Tests
 
     private static TreeButtonData CreateRow(ClassNodeType type) => TreeRows().First(r => r.IsAddButton && r.CurrentTreeObject.nodeType == type);
 
+    /// <summary>The editor the tree shows for the selected node (a class's or another node's).</summary>
+    private static ClassesEditor NodeEditor() => In<TreeEditor>().GetComponentsInChildren<ClassesEditor>().Single();
+
     private static TreeButtonData NodeRow(string id) => TreeRows().Single(r => !r.IsAddButton && r.CurrentTreeObject.id == id);
 
     private static List<StudioServer.ClassNode> Nodes(StudioServer.Account teacher, string type) =>
@@ -626,7 +629,7 @@ namespace Tests
       Boot();
       LogIn(teacher.Email, Password);
 
-      var editor = In<TreeEditor>().GetComponentsInChildren<ClassesEditor>().Single();
+      var editor = NodeEditor();
       Assert.Equal((theClass.Id.ToString(), "Piano"), (editor.currentNode.id, Field<InputField>(editor, "nameInputfield").text));
     }
 
@@ -655,7 +658,7 @@ namespace Tests
       // The second module, which the editor opened when it was made, renamed and moved first.
       var first = modules[0].Id.ToString();
       var second = modules[1].Id.ToString();
-      var editor = In<TreeEditor>().GetComponentsInChildren<ClassesEditor>().Single();
+      var editor = NodeEditor();
       Assert.Equal(second, editor.currentNode.id);
       Type(Field<InputField>(editor, "nameInputfield"), "Second module");
       Until(() => modules[1].Title == "Second module");
@@ -673,16 +676,15 @@ namespace Tests
     public void EachNodeKeepsItsDifficultyAndPrerequisiteWhenAnotherIsOpened()
     {
       var (teacher, ids) = ThreeRows(ClassNodeType.Module);
-      ClassesEditor Editor() => In<TreeEditor>().GetComponentsInChildren<ClassesEditor>().Single();
       NodeRow(ids[0]).ButtonSelect();
-      Type(Field<InputField>(Editor(), "nameInputfield"), "Basics");
+      Type(Field<InputField>(NodeEditor(), "nameInputfield"), "Basics");
       Settle();
 
       // The third module is made harder and requires the first; then the first is opened, and the third again.
       NodeRow(ids[2]).ButtonSelect();
-      Field<Dropdown>(Editor(), "difficultyDropdown").value = 2;
+      Field<Dropdown>(NodeEditor(), "difficultyDropdown").value = 2;
       Settle();
-      var required = Field<Dropdown>(Editor(), "preRequiredDropdown");
+      var required = Field<Dropdown>(NodeEditor(), "preRequiredDropdown");
       required.value = required.options.FindIndex(o => o.text == "Basics");
       Settle();
       NodeRow(ids[0]).ButtonSelect();
@@ -751,15 +753,14 @@ namespace Tests
     public void AModuleMovedIntoTheGapADeletionLeftTakesIt()
     {
       var (teacher, ids) = ThreeRows(ClassNodeType.Module);
-      ClassesEditor Editor() => In<TreeEditor>().GetComponentsInChildren<ClassesEditor>().Single();
       NodeRow(ids[1]).ButtonSelect();
-      Editor().DeleteNode();
+      NodeEditor().DeleteNode();
       Box.ButtonYes();
       Settle();
 
       // Orders 1 and 3 are left; the third module is moved to 2, which no module holds.
       NodeRow(ids[2]).ButtonSelect();
-      Type(Field<InputField>(Editor(), "orderField"), "2");
+      Type(Field<InputField>(NodeEditor(), "orderField"), "2");
       Settle();
 
       Assert.Equal(new[] { (ids[0], 1), (ids[2], 2) }, Nodes(teacher, "Module").Select(m => (m.Id.ToString(), m.NumOrder)));
@@ -795,7 +796,7 @@ namespace Tests
 
       // No editor of an earlier test blocks the screen while the dialog is open.
       Component_MnkEditor.MnkEditorFileDialog.ChangeBlockerState = null;
-      In<TreeEditor>().GetComponentsInChildren<ClassesEditor>().Single().AddLessons();
+      NodeEditor().AddLessons();
       InputDriver.Execute(string.Join(";", midis));
       Until(() => Nodes(teacher, "Lesson").Count == 2);
       Settle();
@@ -806,7 +807,7 @@ namespace Tests
       // The lesson opened (its song list filled) and renamed: the edit reaches the server.
       var lessons = Nodes(teacher, "Lesson");
       NodeRow(lessons[0].Id.ToString()).ButtonSelect();
-      Type(Field<InputField>(In<TreeEditor>().GetComponentsInChildren<ClassesEditor>().Single(), "nameInputfield"), "Scales lesson");
+      Type(Field<InputField>(NodeEditor(), "nameInputfield"), "Scales lesson");
       Until(() => lessons[0].Title == "Scales lesson");
 
       // Each lesson, the second opened after the first, takes the other's song from the autocomplete.
