@@ -122,12 +122,7 @@ namespace Component_Commerce
                     }
                     else
                     {
-                        SetNoContentScreenActive(true);
-                        // A failed fetch drops the selection so the tab falls back to the
-                        // no-content screen.
-                        Commerce.Instance.Session.SetCurrentContent(null);
-                        Commerce.Instance.Waiting = false;
-                        Commerce.Instance.ShowPopupNetworkProblem(null);
+                        DropContentAfterNetworkProblem();
                     }
                 });
                 
@@ -146,6 +141,17 @@ namespace Component_Commerce
             (() => parentEditorForContentPrefab.childCount > 0 && 
                    parentEditorForContentPrefab.GetChild(0).gameObject.activeSelf);
             Commerce.Instance.Waiting = false;
+        }
+
+        /// <summary>
+        /// A failed fetch drops the selection so the tab falls back to the no-content screen.
+        /// </summary>
+        private void DropContentAfterNetworkProblem()
+        {
+            SetNoContentScreenActive(true);
+            Commerce.Instance.Session.SetCurrentContent(null);
+            Commerce.Instance.Waiting = false;
+            Commerce.Instance.ShowPopupNetworkProblem(null);
         }
 
         private void SetNoContentScreenActive(bool value)
@@ -188,10 +194,7 @@ namespace Component_Commerce
                 else
                 {
                     // The server package could not be fetched, so nothing is created or saved over it.
-                    SetNoContentScreenActive(true);
-                    Commerce.Instance.Session.SetCurrentContent(null);
-                    Commerce.Instance.Waiting = false;
-                    Commerce.Instance.ShowPopupNetworkProblem(null);
+                    DropContentAfterNetworkProblem();
                 }
             });
         }
