@@ -225,6 +225,15 @@ namespace Tests
       Settle();
       Assert.True(account.AcceptedTerms);
       Assert.True(Shown<HomeController>());
+
+      // A single page is the last already: accept reveals the agreement instead of stepping past it.
+      var onePage = ScriptableObject.CreateInstance<Terms>();
+      onePage.Pages = new[] { new Terms.Page { Content = "Only page" } };
+      Inspector.Set(terms, "terms", onePage);
+      terms.Show();
+      terms.ButtonAgree();
+      Assert.True(Field<GameObject>(terms, "gameObjectAgreeToTerms").activeSelf);
+      Assert.Contains(terms.GetComponentsInChildren<Text>(), t => t.text == "Only page");
     }
 
     // ------------------------------------------------------------------ registration

@@ -37,7 +37,7 @@ namespace Component_Commerce
 
         /// <summary>
         /// Without loaded terms this behaves as a rejection. With the toggle on it finishes only on
-        /// the last page; otherwise it advances one page.
+        /// the last page; otherwise it advances one page, up to the last.
         /// </summary>
         public void ButtonAgree()
         {
@@ -59,15 +59,16 @@ namespace Component_Commerce
             }
             else
             {
-                // Stepping onto the last page disables accept and reveals the toggle, so the user
-                // must tick it before ButtonAgree can finish.
-                if (currentPageIndex + 1 == terms.Pages.Length - 1)
+                // Stepping onto the last page (or accepting a single page, which is the last
+                // already) disables accept and reveals the toggle, so the user must tick it before
+                // ButtonAgree can finish.
+                if (currentPageIndex + 1 >= terms.Pages.Length - 1)
                 {
                     buttonAccept.interactable = false;
                     gameObjectAgreeToTerms.gameObject.SetActive(true);
                 }
 
-                currentPageIndex++;
+                if (currentPageIndex < terms.Pages.Length - 1) currentPageIndex++;
                 UpdateContent();
             }
         }
