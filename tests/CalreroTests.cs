@@ -235,6 +235,35 @@ namespace Tests
     }
 
     [Fact]
+    public void ClonesOfAnEffectKeepTheirOwnNativeState()
+    {
+      var tone = Tone(4000, 0.5);
+      var silence = new float[tone.Length];
+      var output = new float[tone.Length];
+
+      // A clone made after another keeps the first one's cut, though it sets up its slot with other values in between.
+      var eq = ScriptableObject.CreateInstance<FastEqualizerEffect>();
+      eq.slot = 7;
+      eq.parameters.midGain = -30;
+      var first = eq.Clone();
+      var second = (FastEqualizerEffect)eq.Clone();
+      second.parameters.midGain = 0;
+      first.Process(tone, output);
+      second.Process(tone, output);
+      first.Process(tone, output);
+      Assert.InRange(Rms(output, 0.1, 0.5) / Rms(tone, 0.1, 0.5), 0, 0.05);
+
+      // Setting up a second reverb clone leaves the tail that the first one holds.
+      var reverb = ScriptableObject.CreateInstance<FastReverbEffect>();
+      var firstReverb = reverb.Clone();
+      var secondReverb = reverb.Clone();
+      firstReverb.Process(tone, output);
+      secondReverb.Process(silence, output);
+      firstReverb.Process(silence, output);
+      Assert.InRange(Rms(output, 0, 0.2), 1e-3, 1);
+    }
+
+    [Fact]
     public void ToWaveWritesSamplesThatReadBackTheSame()
     {
       var data = new AudioData(new[] { 0f, 0.5f, -0.5f, 1f, -1f, 0.25f }, 2, 22050);

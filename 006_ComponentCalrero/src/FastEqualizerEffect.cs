@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using UnityEngine;
 
 namespace Component_Calrero
@@ -53,8 +54,13 @@ namespace Component_Calrero
         public int slot;
 
         /// <summary>
-        /// The clone gets a slot two above this one, so it keeps native filter state separate from
-        /// the source effect.
+        /// The slots of the equalizers that have set up their native state or been cloned.
+        /// </summary>
+        private static readonly HashSet<int> SlotsInUse = new HashSet<int>();
+
+        /// <summary>
+        /// The clone gets a slot two above this one, or the next above that which no other
+        /// equalizer uses, so it keeps native filter state separate from every other effect.
         /// </summary>
         public override IAudioMixerEffect Clone()
         {
@@ -63,7 +69,11 @@ namespace Component_Calrero
             clone.samplerate = samplerate;
             // Forces the clone to push its parameters to its own native slot on first Process.
             clone.dirty = true;
-            clone.slot = slot + 2;
+            lock (SlotsInUse)
+            {
+                clone.slot = slot + 2;
+                while (!SlotsInUse.Add(clone.slot)) clone.slot++;
+            }
             return clone;
         }
 
@@ -88,6 +98,7 @@ namespace Component_Calrero
             // Initialize, set parameters.
             if (dirty)
             {
+                lock (SlotsInUse) SlotsInUse.Add(slot);
                 NativeAudioMixerEffects.RunEqualizerInitialize(
                     slot,
                     parameters.masterGain,

@@ -1,4 +1,5 @@
 using System;
+using System.Threading;
 using UnityEngine;
 
 namespace Component_Calrero
@@ -53,11 +54,13 @@ namespace Component_Calrero
         public ReverbParameters parameters = new ReverbParameters();
 
         /// <summary>
-        /// Not serialized, so an asset loaded from disk uses slot 0; only a clone is moved to slot
-        /// 1.
+        /// Not serialized, so an asset loaded from disk uses slot 0; only a clone is moved to a slot
+        /// of its own.
         /// </summary>
         [NonSerialized]
         private int slot;
+
+        private static int lastCloneSlot;
 
         public override IAudioMixerEffect Clone()
         {
@@ -65,9 +68,9 @@ namespace Component_Calrero
             clone.parameters.CopyFrom(parameters);
             clone.samplerate = samplerate;
             clone.dirty = true;
-            // Every clone shares slot 1, so two live clones would drive the same native reverb
+            // Each clone takes the next slot, so no two live clones drive the same native reverb
             // state.
-            clone.slot = 1;
+            clone.slot = Interlocked.Increment(ref lastCloneSlot);
             return clone;
         }
 
