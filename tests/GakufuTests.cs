@@ -100,6 +100,19 @@ public class GakufuTests
   </part>
 </score-partwise>";
 
+    // A guitar part of two staves: the notes on a treble staff and the same on a six-line tab.
+    const string StaffAndTab = @"<score-partwise>
+  <part-list><score-part id=""P1""/></part-list>
+  <part id=""P1"">
+    <measure number=""1"">
+      <attributes><divisions>1</divisions><staves>2</staves>
+        <clef number=""1""><sign>G</sign><line>2</line></clef><clef number=""2""><sign>TAB</sign><line>5</line></clef>
+        <staff-details number=""2""><staff-lines>6</staff-lines></staff-details></attributes>
+      <note><rest measure=""yes""/><duration>4</duration><voice>1</voice><staff>1</staff></note>
+    </measure>
+  </part>
+</score-partwise>";
+
     readonly MusicFont font;
 
     public GakufuTests()
@@ -158,6 +171,10 @@ public class GakufuTests
         var all = new ScoreData(ThreeParts);
         Assert.Equal(2, all.Staves.BraceGroups.Single().Offset);
         Assert.Equal(new[] { false, false, true, true }, Enumerable.Range(0, 4).Select(i => all.Staves[i].IsBracketed));
+
+        // Each staff of a part keeps its own clef and lines.
+        var guitar = new ScoreData(StaffAndTab);
+        Assert.Equal(new[] { (ClefSign.G, 5), (ClefSign.TAB, 6) }, Enumerable.Range(0, 2).Select(i => (guitar.Staves[i].ClefSign, guitar.Staves[i].Lines)));
     }
 
     [Fact]

@@ -123,14 +123,17 @@ namespace Component_Gakufu
 			{
 				int staffCount;
 				int lineCount;
-				GetStaffAndLineCount(part, out staffCount, out lineCount);
+				GetStaffAndLineCount(part, 1, out staffCount, out lineCount);
 
 				ClefSign clefSign;
-				GetClefSign(part, out clefSign);
 
 				var stavesList = new List<StaffData>();
 				for (var i = 0; i < staffCount; i++)
 				{
+					// Each staff takes the clef and staff details numbered for it.
+					GetStaffAndLineCount(part, i + 1, out _, out lineCount);
+					GetClefSign(part, i + 1, out clefSign);
+
 					var staff = new StaffData
 					{
 						Lines = lineCount,
@@ -149,10 +152,10 @@ namespace Component_Gakufu
 			MarkStavesThatHaveBrackets();
 		}
 
-		private static void GetClefSign(Measure part, out ClefSign clefSign)
+		private static void GetClefSign(Measure part, int staffNumber, out ClefSign clefSign)
 		{
-			// The last clef found in the measure wins, and every staff of the part gets the same
-			// sign.
+			// The last clef of the staff found in the measure wins; a clef without a number is
+			// staff 1's.
 			clefSign = ClefSign.None;
 			foreach (var element in part.Elements)
 			{
@@ -161,14 +164,15 @@ namespace Component_Gakufu
 					continue;
 
 				foreach (var clef in attributes.Clefs)
-					clefSign = clef.Sign;
+					if ((clef.Number ?? 1) == staffNumber)
+						clefSign = clef.Sign;
 			}
 		}
 
-		private static void GetStaffAndLineCount(Measure part, out int staffCount, out int lineCount)
+		private static void GetStaffAndLineCount(Measure part, int staffNumber, out int staffCount, out int lineCount)
 		{
-			// The defaults are one staff with five lines, and the last staff-details value applies
-			// to all staves of the part.
+			// The defaults are one staff with five lines, and the last staff-details value of the
+			// staff applies; staff details without a number apply to every staff of the part.
 			staffCount = 1;
 			lineCount = 5;
 			foreach (var element in part.Elements)
@@ -184,7 +188,7 @@ namespace Component_Gakufu
 					continue;
 
 				foreach (var staffDetail in attributes.StaffDetails)
-					if (staffDetail.StaffLines.HasValue)
+					if (staffDetail.StaffLines.HasValue && (staffDetail.Number ?? staffNumber) == staffNumber)
 						lineCount = staffDetail.StaffLines.Value;
 			}
 		}
