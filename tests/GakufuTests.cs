@@ -113,6 +113,24 @@ public class GakufuTests
   </part>
 </score-partwise>";
 
+    // Two voices on one staff, the lower one sliding from its first note to its second.
+    const string SlideInTheLowerVoice = @"<score-partwise>
+  <part-list><score-part id=""P1""/></part-list>
+  <part id=""P1"">
+    <measure number=""1"">
+      <attributes><divisions>1</divisions><time><beats>2</beats><beat-type>4</beat-type></time>
+        <clef><sign>G</sign><line>2</line></clef></attributes>
+      <note><pitch><step>C</step><octave>5</octave></pitch><duration>1</duration><voice>1</voice><type>quarter</type></note>
+      <note><pitch><step>D</step><octave>5</octave></pitch><duration>1</duration><voice>1</voice><type>quarter</type></note>
+      <backup><duration>2</duration></backup>
+      <note><pitch><step>E</step><octave>4</octave></pitch><duration>1</duration><voice>2</voice><type>quarter</type>
+        <notations><slide type=""start""/></notations></note>
+      <note><pitch><step>G</step><octave>4</octave></pitch><duration>1</duration><voice>2</voice><type>quarter</type>
+        <notations><slide type=""stop""/></notations></note>
+    </measure>
+  </part>
+</score-partwise>";
+
     readonly MusicFont font;
 
     public GakufuTests()
@@ -221,6 +239,11 @@ public class GakufuTests
         // The next frame turns the items into the measure's mesh.
         Engine.Frame();
         Assert.NotEmpty(first.GetComponent<CanvasRenderer>().GetMesh().vertices);
+
+        // A slide in the lower voice is drawn from its note to the next.
+        var slid = NewScoreView();
+        slid.Load(font, new ScoreData(SlideInTheLowerVoice), 0);
+        Assert.Single(slid.Measures[0].VectorCanvas.Items.OfType<SlideView>());
     }
 
     [Fact]

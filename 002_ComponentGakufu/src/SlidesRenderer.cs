@@ -220,9 +220,8 @@ namespace Component_Gakufu
         }
 
         /// <summary>
-        /// Gives every notehead in the list's first note that has any slide or glissando, start or
-        /// stop. Only the first note is examined; an empty list comes back when it is on another
-        /// staff or the list is empty.
+        /// Gives every notehead of the list's notes on the staff that has any slide or glissando,
+        /// start or stop; an empty list comes back when there is none.
         /// </summary>
         private List<NoteheadView> CalculateSlides(List<NoteView> notes, int staffIndex)
         {
@@ -255,12 +254,9 @@ namespace Component_Gakufu
                         }
                     }
                 }
-
-                // Returning inside the loop means any later notes are never looked at.
-                return list;
             }
 
-            return new List<NoteheadView>();
+            return list;
         }
 
         // A slide that is partially created.
