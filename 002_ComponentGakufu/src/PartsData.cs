@@ -122,17 +122,14 @@ namespace Component_Gakufu
 			foreach (var part in measure.MeasureParts)
 			{
 				int staffCount;
-				int lineCount;
-				GetStaffAndLineCount(part, 1, out staffCount, out lineCount);
-
-				ClefSign clefSign;
+				GetStaffAndLineCount(part, 1, out staffCount, out _);
 
 				var stavesList = new List<StaffData>();
 				for (var i = 0; i < staffCount; i++)
 				{
 					// Each staff takes the clef and staff details numbered for it.
-					GetStaffAndLineCount(part, i + 1, out _, out lineCount);
-					GetClefSign(part, i + 1, out clefSign);
+					GetStaffAndLineCount(part, i + 1, out _, out var lineCount);
+					GetClefSign(part, i + 1, out var clefSign);
 
 					var staff = new StaffData
 					{
